@@ -146,7 +146,11 @@ namespace ITS
       // Each holiday is compared with the date itself and with the day before. If the day before
       // is a holiday, the date is a bridging national holiday when it falls after 1988-05-01 and
       // the next holiday in order is the day after. Otherwise it is a substitute holiday when it
-      // falls after 1973-04-01 and the day before was a Sunday. The first non-Weekday result wins.
+      // falls after 1973-04-01 and the day before was a Sunday. A holiday on the date itself comes
+      // first; otherwise the first non-Weekday result wins.
+      var exact = originals.FirstOrDefault( original => original.Date == date.Date );
+      if( exact != null )
+        return exact.Type;
       var holiday = originals.Select( ( original, index ) =>
                              ( original.Date == date.Date ) ? original.Type :
                              ( original.Date == date.AddDays( -1 ).Date ) ? ( date > new DateTime( 1988, 5, 1 ) && originals[( index + 1 ) % originals.Length].Date == date.AddDays( 1 ).Date ) ? JapaneseHolidayType.NationalHoliday :

@@ -1,0 +1,4 @@
+using Xunit;
+
+// Console redirection and Windows Forms under Mono want one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
