@@ -51,7 +51,7 @@ namespace PelsaVan.CodeToHtml {
                 }
 
                 var outfile = Files.DeskTop.GetRelativeFile("./output/html/" + file_name + ".html");
-                var html2 = csharpConverter.SaveHtmlFile(outfile, html, saveRelativeCss: !args.Contains("/nocss"));
+                var html2 = csharpConverter.SaveHtmlFile(outfile, html, useCss: !args.Contains("/nocss"));
                 System.Windows.Forms.Clipboard.SetText(html2);
 
             }
@@ -100,10 +100,10 @@ namespace PelsaVan.CodeToHtml {
                 }
             }
 
-            // Shift the byte under mask 0x00FF0000 one step: 0x00800000 becomes 0x007F0000, while
-            // 0xFE and 0xFF both end as 0x00FF0000.
+            // Shift the byte under mask 0x00FF0000 one step: 0x00800000 becomes 0x007F0000 and
+            // 0x00 becomes 0x01, while 0xFE and 0xFF both end as 0x00FF0000.
             int B = color & 0x00FF0000;
-            B = B >= 0x00FE0000 ? 0x00FF0000 : B - 0x00010000;
+            B = B >= 0x00FE0000 ? 0x00FF0000 : B == 0 ? 0x00010000 : B - 0x00010000;
 
             // Only the low 16 bits are kept alongside the new byte, so any bits above 0x00FFFFFF
             // are dropped.

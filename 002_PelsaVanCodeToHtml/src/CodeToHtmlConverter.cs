@@ -5,7 +5,6 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using PelsaVan;
-using PelsaVan.Arithmetic;
 using PelsaVan.IO;
 using PelsaVan.Net;
 using PelsaVan.Numerics;
@@ -57,6 +56,11 @@ namespace PelsaVan.CodeToHtml
         /// 区切り文字のエスケープ文字列
         /// </summary>
         private const string __indicator_spliter = "##_spliter";
+
+        /// <summary>
+        /// rtf内の # を置換するための識別子です。
+        /// </summary>
+        private const string __indicator_sharp = "##_sharp";
 
         /// <summary>
         /// rtfのheader部分の特定のtagを判定するために使用します。
@@ -174,8 +178,10 @@ namespace PelsaVan.CodeToHtml
             // group regex below only sees real RTF group braces. "\\\\" must be replaced before
             // "\\{" and "\\}", or an escaped backslash followed by a brace would be read as an
             // escaped brace. Any literal "@@" in the source is hidden as "##_spliter", so that
-            // only the converter's own separators split groups.
+            // only the converter's own separators split groups, and each literal "#" as
+            // "##_sharp", so that "##" in the source is not read as a backslash.
             string text = MakeRtfText(rtfSource)
+                          .Replace("#", __indicator_sharp)
                           .Replace("\\\\", __indicator)
                           .Replace("\\{", __indicator_begin)
                           .Replace("\\}", __indicator_end)
@@ -323,7 +329,7 @@ namespace PelsaVan.CodeToHtml
                                .Replace(__indicator_begin, "{")
                                .Replace(__indicator_end, "}")
                                .Replace(__indicator_break, __break_node)
-                               .Replace(__indicator, "\\");
+                               .ReplaceByRegex(__indicator_sharp + "|" + __indicator, m => m.Value == __indicator ? "\\" : "#");
             // Each line break closes the current code element and reopens it with the same class,
             // so no element spans two lines. Elements that end up empty are then removed.
             nodeText = nodeClass + nodeText.ReplaceByRegex(__break_node, m => "</code><br>" + nodeClass) + ClassFooter;
@@ -611,7 +617,7 @@ namespace PelsaVan.CodeToHtml
 
         private void MakeLinks(string[] code, FileInfo saveTarget)
         {
-            if (saveTarget == null) { return; }
+            if (saveTarget == null || !saveTarget.Directory.Exists) { return; }
             // Page names are split on '-', so "A-B.html" gives the link keys "A" and "B".
             // ToDictionary fails on a duplicate key, for example when two pages share a part of
             // their names. Pages whose names do not start with a letter, and the target page
@@ -681,11 +687,11 @@ namespace PelsaVan.CodeToHtml
                            + "<script type=\"text/javascript\" src=\"./" + jsFile.Name + "\"></script>\r\n";
 
             // One result is made for each editor version. The one whose HTML holds
-            // "UndefinedColor" the most is picked, so ties keep the earlier version. If no
+            // "UndefinedColor" the fewest times is picked, so ties keep the earlier version. If no
             // versions were given, the constructor has already added the default one, so this is
             // never empty.
             var result = MakeHtmlAndCss(rtfSource, setting, saveTarget)
-                         .OrderByDescending(tuple => tuple.Item1
+                         .OrderBy(tuple => tuple.Item1
                                                        .AllRangeOf("UndefinedColor")
                                                        .Count())
                          .FirstOrDefault();

@@ -315,7 +315,7 @@ namespace PelsaVan
 												valueLength: valueLength, 
 												alignment: alignment, 
 												separator: separator, 
-												@base: @base != null ? new StringWriter(@base) : null);
+												baseWriter: @base != null ? new TextWriter[] { new StringWriter(@base) } : null);
 			Console.WriteLine("Console Mode " + writer.ToWriterName());
 			// The console width is sized for 16 columns: e.g. width 8 (raised to 10) and separator
 			// ", " gives (10 + 2) * 16 = 192.

@@ -1,6 +1,5 @@
 using System.IO;
 using PelsaVan.Text;
-using PelsaVan.Events;
 using PelsaVan.IO;
 
 namespace PelsaVan

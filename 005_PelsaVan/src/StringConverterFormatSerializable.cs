@@ -2,8 +2,6 @@ using System;
 
 using PelsaVan.Text;
 
-using static PelsaVan.TypeInference;
-
 namespace PelsaVan
 {
 	[Serializable]

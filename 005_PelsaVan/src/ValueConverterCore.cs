@@ -1,7 +1,5 @@
 using System;
 
-using PelsaVan.Reflection;
-
 namespace PelsaVan
 {
 	[Serializable]

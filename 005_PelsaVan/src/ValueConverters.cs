@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 
-using PelsaVan.Overly;
 using PelsaVan.Text;
 using PelsaVan.Reflection;
 using PelsaVan.Runtime.Serialization;
@@ -59,8 +58,8 @@ namespace PelsaVan
 				if (null != info) { return StringConverter<T>(new NumberFormatEditable(info.OutputFormat)); }
 			}
 			// With no parser, every text converts to defaultValue.
-			expressionFromText = expressionFromText ?? (_ => defaultValue);	// default return initial value
-			if (typeof(T).IsValueType) {
+			if (null == fromText && null == codeFromText) expressionFromText = expressionFromText ?? (_ => defaultValue);	// default return initial value
+			if (typeof(T).IsValueType && null == fromItem && null == codeFromItem) {
 				// Only value types receive an expression default, because ToString on a null
 				// reference would throw.
 				expressionFromItem = expressionFromItem ?? (obj => obj.ToString());	// default ToString

@@ -78,6 +78,16 @@ namespace PelsaVan
             var result = converter.Convert(null);
             return result;
         }
+
+        public static string FromValue<T>(this IValueConverter<string, T> converter, T value)
+        {
+            return converter.Convert(value);
+        }
+
+        public static T ToValue<T>(this IValueConverter<string, T> converter, string text)
+        {
+            return converter.Convert(text);
+        }
         #endregion
 
         #region from Comparer

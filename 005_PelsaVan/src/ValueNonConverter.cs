@@ -1,7 +1,5 @@
 using System;
 
-using PelsaVan.Runtime.Serialization;
-
 namespace PelsaVan
 {
 	[Serializable]

@@ -216,6 +216,30 @@ namespace PelsaVan.Analysis
 			_data_types = Enumerable.Range(0, copy.Dim).Select(i => copy.GetDataType(i)).ToArray();
 		}
 
+		/// <summary>
+		/// 指定した添え字の項目を除いたキャッシュ版統計値の構成要素の作成
+		/// </summary>
+		/// <param name="copy">情報の複製元</param>
+		/// <param name="removeIndex">除く項目の添え字</param>
+		public StatisticalValuesCoreCash(StatisticalValuesCore copy, int removeIndex)
+			:
+			base(copy.Dim - 1)
+		{
+			Checker.ArgumentTrue(0 <= removeIndex && removeIndex < copy.Dim, 1, null);
+
+			Func<double, int, bool> predication = (value, index) => index != removeIndex;
+
+			_fluctuation = copy.FluctuationArray.Where(predication).ToArray();
+			_fluctuation_std = copy.StandardFluctuationArray
+					.AsEnumerable(true)
+					.Where((line, index) => index != removeIndex)
+					.Select(line => line.Where(predication))
+					.ToArrayMatrix();
+			_total_waight = copy.TotalWaight;
+			_data_count = copy.DataCount;
+			_data_types = Enumerable.Range(0, copy.Dim).Where(i => i != removeIndex).Select(i => copy.GetDataType(i)).ToArray();
+		}
+
 		#endregion
 		#region StatisticalValuesメンバの実装
 
@@ -483,6 +507,13 @@ namespace PelsaVan.Analysis
 		/// データ型のリストを追加
 		/// </summary>
 		private readonly IDataHead[] _data_types;
+		/// <summary>
+		/// 複製時の平均、変動、相関、総重み
+		/// </summary>
+		private readonly double[] _average_cash;
+		private readonly double[] _fluctuation_cash;
+		private readonly double[,] _correlation_cash;
+		private readonly double _total_waight_cash;
 
 		#endregion
 		#region コンストラクタ
@@ -497,6 +528,10 @@ namespace PelsaVan.Analysis
 		{
 			_data_count = copy.DataCount;
 			_data_types = Enumerable.Range(0, copy.Dim).Select(i => copy.GetDataType(i)).ToArray();
+			_average_cash = AverageArray.ToArray();
+			_fluctuation_cash = FluctuationArray.ToArray();
+			_correlation_cash = CorrelationCoefficientArray.ToArrayCopy();
+			_total_waight_cash = TotalWaight;
 		}
 
 		/// <summary>
@@ -513,17 +548,25 @@ namespace PelsaVan.Analysis
 			// The item types skip removeIndex so that they stay aligned with the reduced arrays
 			// built by the base constructor.
 			_data_types = Enumerable.Range(0, copy.Dim).Where(i => i != removeIndex).Select(i => copy.GetDataType(i)).ToArray();
+			_average_cash = AverageArray.ToArray();
+			_fluctuation_cash = FluctuationArray.ToArray();
+			_correlation_cash = CorrelationCoefficientArray.ToArrayCopy();
+			_total_waight_cash = TotalWaight;
 		}
 
 		#endregion
 		#region StatisticalValuesメンバの実装
 
 		/// <summary>
-		/// The values were already copied in the constructor, so this keeps them and only reports
-		/// success.
+		/// The sealed Update zeroes the areas first, so the values copied in the constructor are
+		/// written back.
 		/// </summary>
 		protected override bool Update(double[] average, double[] fluctuation, double[,] correlation, ref double totalWaight)
 		{
+			Array.Copy(_average_cash, average, average.Length);
+			Array.Copy(_fluctuation_cash, fluctuation, fluctuation.Length);
+			Array.Copy(_correlation_cash, correlation, correlation.Length);
+			totalWaight = _total_waight_cash;
 			return true;
 		}
 

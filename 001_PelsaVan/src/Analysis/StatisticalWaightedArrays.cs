@@ -36,10 +36,10 @@ namespace PelsaVan.Analysis {
             base( parameters ) {
 
             // A waight vector backed by a double[] is used by reference, so its weights are
-            // shared; anything else gets a zeroed array of length DataCount.
+            // shared; any other vector is copied, and no waight gives every record weight 1.
             _waight_array = TypeInference.TypeSwitch( TypeInference.Cash( waight ) )
                 .Case<IComposite<double[]> , double[]>( cast => cast.Base )
-                .Default( () => new double[ DataCount ] );
+                .Default( () => waight != null ? waight.ToArray() : TypeInference.Cash( 1d ).Repeat( DataCount ).ToArray() );
 
             // Without a waight, a "Waight" double header is made; either way the vector wraps
             // _waight_array, not a copy.

@@ -456,7 +456,7 @@ namespace PelsaVan.Analysis
         /// </summary>
         public static T NormDensity<T>(T X)
         {
-            OperationInfo<T> op = PelsaVan.Analysis.OperationInfo<T>.Info;
+            OperationInfo<T> op = PelsaVan.OperationInfo<T>.Info;
             return op.Divide(op.Exp(op.Negate(op.Divide(op.Multiply(X, X), op.ConstInt(2)))), op.Sqrt(op.Multiply(op.ConstInt(2), op.ConstReal(Math.PI))));
         }
 
@@ -467,7 +467,7 @@ namespace PelsaVan.Analysis
         /// <returns></returns>
         public static T NormSInv<T>(T P)
         {
-            OperationInfo<T> op = PelsaVan.Analysis.OperationInfo<T>.Info;
+            OperationInfo<T> op = PelsaVan.OperationInfo<T>.Info;
             // The endpoints are tested before the range check so that 0 and 1 map to the
             // infinities instead of the invalid value.
             if (op.IsSameValue(P, 0))
@@ -498,7 +498,7 @@ namespace PelsaVan.Analysis
         }
         public static T TInv<T>(int n, T P)
         {
-            OperationInfo<T> op = PelsaVan.Analysis.OperationInfo<T>.Info;
+            OperationInfo<T> op = PelsaVan.OperationInfo<T>.Info;
             if (op.IsSameValue(P, 0))
             {
                 return op.ConstReal(double.PositiveInfinity);
@@ -525,7 +525,7 @@ namespace PelsaVan.Analysis
 
         public static T TDist<T>(int n, T t)
         {
-            OperationInfo<T> op = PelsaVan.Analysis.OperationInfo<T>.Info;
+            OperationInfo<T> op = PelsaVan.OperationInfo<T>.Info;
             if (n <= 0)
             {
                 return op.ConstInvalid();
@@ -549,7 +549,7 @@ namespace PelsaVan.Analysis
         /// <returns></returns>
         public static T FDist<T>(int m, int n, T F)
         {
-            OperationInfo<T> op = PelsaVan.Analysis.OperationInfo<T>.Info;
+            OperationInfo<T> op = PelsaVan.OperationInfo<T>.Info;
             if (n <= 0 || m <= 0)
             {
                 return op.ConstInvalid();

@@ -59,6 +59,7 @@ namespace PelsaVan.Drawing
                 degree -= Math.Floor(degree);
                 degree *= FullRotateDegree;
                 degree -= HalfRotateDegree;
+                if (degree == MinDegree) degree = MaxDegree;
             }
             this._deg = degree;
         }

@@ -1,6 +1,5 @@
 namespace PelsaVan.Drawing
 {
-    using PelsaVanLib;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
@@ -81,7 +80,7 @@ namespace PelsaVan.Drawing
                 Colors.ToHsv(this.DefaultColor, ref h, out s, out v);
                 // The offset is at most MaxHue*255. The default 300/360 gives 212 at ratio 1. The
                 // & 255 wraps the hue around the colour circle.
-                h = h + ToColorValue(validRatioMain * MaxHue, 0, 255);
+                h = h + ToColorValue(validRatioMain * MaxHue, 255, 0);
                 Colors.HsvtoRgb(h & 255, s, v, out r, out g, out b);
             }
             protected override void MethodCoreSub(float validRatioSub, ref byte a, ref byte r, ref byte g, ref byte b)
@@ -104,7 +103,7 @@ namespace PelsaVan.Drawing
                 var h = 0;
                 int s, v;
                 Colors.ToHsv(this.DefaultColor, ref h, out s, out v);
-                h = h + ToColorValue(ratio * MaxHue, 0, 255);
+                h = h + ToColorValue(ratio * MaxHue, 255, 0);
                 // Here max is below min, so the result is s - 255*ratioSub. For example, s=200 and
                 // ratioSub=0.5 gives 200-127=73. A sub ratio of 0 keeps the default saturation.
                 s = ToColorValue(ratioSub, s - 255, s);

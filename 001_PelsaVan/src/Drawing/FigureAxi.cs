@@ -231,6 +231,15 @@ namespace PelsaVan.Drawing {
 				?? (data as IEnumerable<KeyValuePair<double, float>>)?.Select(pair => new PointF((float)pair.Key, pair.Value))
 				?? (data as IEnumerable<KeyValuePair<double, double>>)?.Select(pair => new PointF((float)pair.Key, (float)pair.Value));
 		}
+		private static IEnumerable<double> ConvertToDouble(IEnumerable data, out Func<double, string> toString) {
+			return ConvertToDouble<double>(data, value => value, value => value, out toString)
+				?? ConvertToDouble<float>(data, value => value, value => (float)value, out toString)
+				?? ConvertToDouble<int>(data, value => value, value => (int)Math.Round(value), out toString)
+				?? ConvertToDouble<long>(data, value => value, value => (long)Math.Round(value), out toString)
+				?? ConvertToDouble<decimal>(data, value => (double)value, value => (decimal)value, out toString)
+				?? ConvertToDouble<DateTime>(data, value => value.ToOADate(), DateTime.FromOADate, out toString)
+				?? ConvertToDouble<TimeSpan>(data, value => value.TotalDays, TimeSpan.FromDays, out toString);
+		}
 		private static IEnumerable<double> ConvertToDouble<T>(IEnumerable data, Func<T, double> selector, Func<double, T> reverse, out Func<double, string> toString) {
 			Checker.ArgumentNotNull(data, 1);
 			Checker.ArgumentNotNull(selector, 1);

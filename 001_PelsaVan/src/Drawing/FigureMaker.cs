@@ -52,9 +52,9 @@ namespace PelsaVan.Drawing
                         {
                             switch (pair.Key)
                             {
-                                case FigureScaleType.X: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.X);
+                                case FigureScaleType.X: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.Y);
                                 case FigureScaleType.LineStartX: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.LineStartY);
-                                case FigureScaleType.LineEndX: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.LineEndX);
+                                case FigureScaleType.LineEndX: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.LineEndY);
                                 case FigureScaleType.PlotSize: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.PlotSubSize);
                             }
                             return (Tuple<IEnumerable, FigureScaleType, FigureScaleType>)null;
@@ -73,7 +73,7 @@ namespace PelsaVan.Drawing
                 // in _plots only, for the plot-record methods.
                 _points = SetPlots(owner, _values, _plots, FigureScaleType.X, FigureScaleType.Y);
                 SetPlots(owner, _values, _plots, FigureScaleType.LineStartX, FigureScaleType.LineStartY);
-                SetPlots(owner, _values, _plots, FigureScaleType.LineEndX, FigureScaleType.LineEndX);
+                SetPlots(owner, _values, _plots, FigureScaleType.LineEndX, FigureScaleType.LineEndY);
                 SetPlots(owner, _values, _plots, FigureScaleType.PlotSize, FigureScaleType.PlotSubSize);
             }
 
@@ -480,7 +480,7 @@ namespace PelsaVan.Drawing
                 var main = this._axis.Value.LineColor;
                 var sub = (types & FigureTypes.UseLineSubColoring) == 0 ? null : this._axis.Value.LineSubColor;
                 if (!done.Contains(main))
-                    DrawLegent(meta, ref bottom, ref right, new ColoringMethod(this._format.PlotColoring.Method), main, sub);
+                    DrawLegent(meta, ref bottom, ref right, new ColoringMethod(this._format.LineColoring.Method), main, sub);
             }
             this.DrawTitle(meta, ref bottom, ref right);
             return meta;

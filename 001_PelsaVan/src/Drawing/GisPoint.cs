@@ -171,10 +171,10 @@ namespace PelsaVan.Drawing
         {
             get
             {
-                // For example, N35.7 E139.7 gives Y = floor(53.55) = 53 and X = 139, so the code
-                // is "53 139". A space is inserted when X is 100 or more.
-                var p = Code(3d / 2, 135, 1, 180);
-                return p.Y + (p.X < 100 ? "" : " ") + p.X;
+                // For example, N35.7 E139.7 gives Y = floor(53.55) = 53 and X = 139 - 100 = 39, so
+                // the code is "5339".
+                var p = Code(3d / 2, 100, 1, 100);
+                return p.Y.ToString("D2") + p.X.ToString("D2");
             }
         }
         /// <summary>

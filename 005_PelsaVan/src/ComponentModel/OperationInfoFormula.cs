@@ -1,10 +1,8 @@
 using PelsaVan;
-using PelsaVan.Computing;
 using PelsaVan.ComponentModel;
 using System;
 using System.Linq.Expressions;
 using PelsaVan.Numerics;
-using PelsaVan.Text;
 
 namespace PelsaVan.ComponentModel
 {

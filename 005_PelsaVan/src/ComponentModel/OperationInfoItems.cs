@@ -1,11 +1,9 @@
 using PelsaVan;
-using PelsaVan.Computing;
 using PelsaVan.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using PelsaVan.Numerics;
-using PelsaVan.Text;
 
 namespace PelsaVan.ComponentModel
 {

@@ -1,5 +1,4 @@
 using PelsaVan;
-using PelsaVan.Computing;
 using PelsaVan.ComponentModel;
 using PelsaVan.Numerics.Spatial;
 using PelsaVan.Text;

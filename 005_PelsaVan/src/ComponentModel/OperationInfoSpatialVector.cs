@@ -1,5 +1,4 @@
 using PelsaVan;
-using PelsaVan.Computing;
 using PelsaVan.ComponentModel;
 using System;
 using PelsaVan.Numerics.Spatial;

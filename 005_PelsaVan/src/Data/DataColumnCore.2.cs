@@ -48,6 +48,9 @@ using PelsaVan.Numerics;
 
             _converter = converter;
             _setter = GetSetter();
+            foreach (var header in HeaderValues) {
+                header.LinkConverter();
+            }
 
 
             // Both must be non-null; a missing setter header means the ValueSetter scheme produced
@@ -73,6 +76,11 @@ using PelsaVan.Numerics;
         /// By default any non-null item is valid; for value types T this is always true.
         /// </summary>
         public virtual bool IsValid(T item, int i) { return item != null; }
+
+        /// <summary>
+        /// Checks a value that belongs to no row, such as one for the whole column.
+        /// </summary>
+        public bool IsValid(T item) { return IsValid(item, -1); }
 
 
         #region Object members

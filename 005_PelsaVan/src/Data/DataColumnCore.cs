@@ -19,64 +19,6 @@ namespace PelsaVan.Data {
 
 
     /// <summary>
-    /// 文字列表現広義行
-
-    /// <para>テーブル構成列から派生した行であるDataValueAdapterCoreから派生した行をすべて含む</para>
-
-    /// </summary>
-
-    /// <seealso cref="DataValueAdapterCore"/>
-
-    sealed public class DataValueAdapter<T> : DataValueAdapterCore {
-        /// <summary>
-        /// The adapter holds no value of its own; every read and write goes through the column at
-        /// the record's IDIndex, so it always reflects the current cell.
-        /// </summary>
-        private readonly DataColumnCore<T> _column;
-        private readonly DataRecordCore _record;
-
-        internal DataValueAdapter(DataColumnCore<T> column, DataRecordCore record) {
-            // Both checks report argument position 1, so a null record is reported with the same
-            // position as a null column.
-            Checker.ArgumentNotNull(column, 1, null);
-            Checker.ArgumentNotNull(record, 1, null);
-
-            _column = column;
-            _record = record;
-        }
-
-        public DataColumnCore<T> ColumnValue { get { return _column; } }
-        public T Value { get { return _column[_record.IDIndex]; } set { _column[_record.IDIndex] = value; } }
-
-        public IValueConverter<string, T> Converter { get { return _column.Converter; } }
-
-        public override string Name { get { return _column.Name; } }
-        /// <summary>
-        /// Text round-trips through the column's converter; setting ValueText parses the string and
-        /// stores the result in the column.
-        /// </summary>
-        public override string ValueText { get { return Converter.FromValue(Value); } set { Value = Converter.ToValue(value); } }
-        public override Type ValueType { get { return _column.ValueType; } }
-
-        public override bool IsEditable { get { return !_column.IsReadOnly; } }
-
-        public override DataColumnCore ColumnCore { get { return _column; } }
-        public override DataRecordCore Record { get { return _record; } }
-
-        /// <summary>
-        /// Copies only between adapters of the same element type T; any other adapter, or null,
-        /// returns false and leaves this cell unchanged.
-        /// </summary>
-        internal override bool SetItemCore(DataValueAdapterCore value) {
-            DataValueAdapter<T> c = value as DataValueAdapter<T>;
-            if (c == null) return false;
-            this.Value = c.Value;
-            return true;
-        }
-    }
-
-
-    /// <summary>
     /// 表の列に関わるデータの入力または実行結果を表示するオブジェクトです。
 
     /// この型は抽象クラスです。通常は、DataColumnCore型を直接使用するのではなく派生型を使います。
@@ -220,7 +162,7 @@ namespace PelsaVan.Data {
             // rebuilding the concatenation for every stored header.
             scheme = scheme.ToArray();
 
-            IEnumerable<KeyValuePair<string, string>> headers = info.GetOtherHeaders();
+            IEnumerable<KeyValuePair<string, string>> headers = info.GetOtherHeaders().ToEmpty();
 
             var result = new DataColumn<T>(table,
                 info.Name,

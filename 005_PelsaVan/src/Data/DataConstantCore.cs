@@ -4,10 +4,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 using System.Runtime.ConstrainedExecution;
 using PelsaVan;
-using PelsaVan.Multimedia;
 using PelsaVan.Collections.Generic;
 using PelsaVan.ComponentModel;
-using PelsaVan.Threading;
 
     /// <summary>
 
@@ -95,6 +93,12 @@ using PelsaVan.Threading;
         public sealed override string ToString() { return Name; }
 
         /// <summary>
+        /// Called by the column once its converter is set, since the headers are built before it.
+        /// </summary>
+        internal virtual void LinkConverter() {
+        }
+
+        /// <summary>
         /// Scheme型を構成する派生型です。
 
         /// 派生型のためにコンストラクタを公開します。
@@ -120,6 +124,13 @@ using PelsaVan.Threading;
                 HeaderName = name;
                 HeaderEditable = editable;
             }
+            /// <summary>
+            /// Every column carries a string label header, so its scheme is always known.
+            /// </summary>
+            static System.Collections.Generic.IEnumerable<Type> GetKnownTypes() {
+                yield return typeof(DataHeaderAdapter<string>.Scheme);
+            }
+
             readonly protected bool HeaderEditable;
             readonly string HeaderName;
             public string Name { get { return HeaderName; } }

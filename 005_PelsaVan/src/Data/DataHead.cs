@@ -10,8 +10,6 @@ namespace PelsaVan.Data
     using System.Numerics;
     using System.Runtime.Serialization;
 
-    using static Checker;
-
     /// <summary>
     /// Define the characteristics of a basic data structure in a one-dimensional data table.
     /// </summary>
@@ -141,7 +139,7 @@ namespace PelsaVan.Data
         /// </returns>
         public static Type ToType(string typeText)
         {
-            ArgumentNotNull(typeText, 1);
+            Checker.ArgumentNotNull(typeText, 1);
 
             var type = ToSpecialType(typeText);
             // Framework names are tried before reflection, so a short name such as "date" never
@@ -180,7 +178,7 @@ namespace PelsaVan.Data
         /// </returns>
         public static DataHead FromHeaders(IDictionary<string, string> headers, int index)
         {
-            ArgumentNotNull(headers, 1);
+            Checker.ArgumentNotNull(headers, 1);
 
             var labelText = headers.ElementAtOrDefault(Keys.Label);
             // A missing or blank label is replaced by a spreadsheet-style column label made from
@@ -328,10 +326,10 @@ namespace PelsaVan.Data
     {
         void CheckState()
         {
-            NotNull(_name, 3);
+            Checker.NotNull(_name, 3);
             // An empty name counts as invalid, just like a null one.
-            ArgumentTrue(_name.Length > 0, 3);
-            NotNull(_type, 3);
+            Checker.ArgumentTrue(_name.Length > 0, 3);
+            Checker.NotNull(_type, 3);
         }
     }
     partial class DataHead

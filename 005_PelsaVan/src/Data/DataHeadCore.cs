@@ -4,8 +4,6 @@ namespace PelsaVan.Data
     using System;
     using System.Collections.Generic;
 
-    using static Checker;
-
     /// <summary>
     /// Define the characteristics of a basic data structure in a one-dimensional data table.
     /// </summary>
@@ -24,6 +22,14 @@ namespace PelsaVan.Data
 
         /// <inheritdoc/>
         public abstract Type ValueType { get; }
+
+        /// <summary>
+        /// Gets the value a new item of this header starts with: the default of the value type.
+        /// </summary>
+        public virtual object InitialValue
+        {
+            get { return ValueType.IsValueType ? Activator.CreateInstance(ValueType) : null; }
+        }
 
         /// <summary>
         /// Gets the specified type information and other header information in the data header.

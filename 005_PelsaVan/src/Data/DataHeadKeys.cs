@@ -3,8 +3,6 @@ using System;
 using PelsaVan.Runtime.Serialization;
 using PelsaVan.ComponentModel;
 using PelsaVan.Text;
-using PelsaVan.Composition;
-using PelsaVan.Composition.ValueConvertion;
 
 namespace PelsaVan.Data
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using PelsaVan.Runtime.Serialization;
-using PelsaVan.CodeModel;
 using PelsaVan.Reflection;
 using PelsaVan.Text;
 

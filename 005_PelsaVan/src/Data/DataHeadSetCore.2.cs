@@ -6,8 +6,6 @@ namespace PelsaVan.Data
     using System.Collections;
     using System.Collections.Generic;
 
-    using static Checker;
-
     /// <summary>
     /// Define a set of families of structural features of a data table.
     /// </summary>
@@ -50,7 +48,7 @@ namespace PelsaVan.Data
         {
             // Only the name and value type of the given header are used for matching; its other
             // header information is ignored.
-            ArgumentNotNull(head, 1);
+            Checker.ArgumentNotNull(head, 1);
 
             var result = MatchOf(head.Name, head.ValueType, options, predicate);
             return result;

@@ -8,7 +8,8 @@ using System.Reflection;
 using PelsaVan.ComponentModel;
 using PelsaVan.ComponentModel.PelsaVanCore;
 using PelsaVan.IO;
-using PelsaVan.IO.RecordSet;
+using static PelsaVan.IO.RecordSet;
+using hb = PelsaVan.Data.ClassMember;
 using PelsaVan.Numerics;
 using PelsaVan.Reflection;
 using PelsaVan.Text;
@@ -437,9 +438,10 @@ namespace PelsaVan.Data
                     builder.Operator(ExpressionType.Equal, args =>
                     {
                         // The generated == treats two nulls as equal and one null as unequal
-                        // before calling Equals, so a null left side never throws.
-                        builder.NextReturns().NextItem(args[0].Name).NextItem(ExpressionType.Equal, true).NextValue(null).NextItem(ExpressionType.Conditional, true)
-                               .NextParenthesis(() => builder.NextItem(args[1].Name).NextItem(ExpressionType.Equal, true).NextValue(null))
+                        // before calling Equals, so a null left side never throws. The null
+                        // checks compare as object, so they do not call this operator again.
+                        builder.NextReturns().NextParenthesis(() => builder.NextItem(typeof(object))).NextItem(args[0].Name).NextItem(ExpressionType.Equal, true).NextValue(null).NextItem(ExpressionType.Conditional, true)
+                               .NextParenthesis(() => builder.NextParenthesis(() => builder.NextItem(typeof(object))).NextItem(args[1].Name).NextItem(ExpressionType.Equal, true).NextValue(null))
                                .NextItem(ExpressionType.Conditional, false)
                                .NextParenthesis(() => builder.NextItem(args[0].Name).NextRef(ref_equals, () => builder.NextItem(args[1].Name)));
                     });

@@ -156,12 +156,16 @@ namespace PelsaVan.Data
         protected DataHeaderAdapterFormat(string name, DataColumnCore<T> column, TValue value, bool editable)
             : base(name, column, value, editable)
         {
+        }
+
+        internal sealed override void LinkConverter()
+        {
             // Format tracking applies only when the column's converter is this formatted
             // converter. Otherwise SetValueFormat is never called.
-            if (column.Converter is StringConverterFormatSerializable<T> converter)
+            if (((DataColumnCore<T>)ColumnCore).Converter is StringConverterFormatSerializable<T> converter)
             {
                 var format = converter.Format;
-                SetValueFormat(format, value);
+                SetValueFormat(format, Value);
 
                 // The captured format is updated after every ValueChanged, including rejected
                 // writes that re-announce the old value.

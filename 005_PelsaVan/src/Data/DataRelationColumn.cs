@@ -20,7 +20,7 @@ namespace PelsaVan.Data
         {
             Checker.ArgumentNotNull(relation, 1);
             Checker.ArgumentNotNull(column, 1);
-            Checker.ReferenceEquals(relation.RelationTable, column.Table);
+            Checker.ArgumentTrue(ReferenceEquals(relation.RelationTable, column.Table), 1);
 
             _relation = relation;
             _column = column;
@@ -76,7 +76,7 @@ namespace PelsaVan.Data
                 : base(column)
             {
                 RelationTable = column.RelationIndexColumn.RelationTable.Name;
-                RelationColumn = column.RelatedBaseColumn.Label.Name;
+                RelationColumn = column.RelatedBaseColumn.Label.Value;
             }
 
             /// <summary>
@@ -92,7 +92,7 @@ namespace PelsaVan.Data
                 var relation = table.Columns.Select(cl => cl as DataRelationIndexColumnCore)
                     .Where().FirstOrDefault(cl => cl.RelationTable.Name == RelationTable);
                 var column = relation.RelationTable.Columns.Select(cl => cl as DataColumnCore<T>)
-                    .Where().FirstOrDefault(cl => cl.Label.Name == RelationColumn);
+                    .Where().FirstOrDefault(cl => cl.Label.Value == RelationColumn);
 
                 var issue_0004 = new DataRelationColumn<T>(relation, column);
                 return issue_0004;

@@ -17,6 +17,22 @@ namespace PelsaVan.Data
         {
         }
 
+        /// <summary>
+        /// Each new row of the table starts with the setter value, -1 unless staged otherwise.
+        /// </summary>
+        protected internal sealed override void AddValue()
+        {
+            while (_indexes.Dim < Table.RecordCount)
+            {
+                _indexes.Add(GetSetter().Value);
+            }
+        }
+
+        protected internal sealed override void RemoveValue(Int32 index)
+        {
+            _indexes.RemoveAt(index);
+        }
+
         protected sealed override Int32 GetItemCore(Int32 i)
         {
             // The list is read through its keyed view, so i is the row position.

@@ -431,6 +431,23 @@ namespace PelsaVan.Data
         }
 
         /// <summary>
+        /// Returns the items except every one equal to <paramref name="item"/>.
+        /// </summary>
+        internal static IEnumerable<T> Except<T>(this IEnumerable<T> items, T item)
+        {
+            return items.Where(each => !EqualityComparer<T>.Default.Equals(each, item));
+        }
+
+        /// <summary>
+        /// Returns the public static field of <paramref name="type"/> that holds a value of the type
+        /// itself, or null when it has none.
+        /// </summary>
+        internal static System.Reflection.FieldInfo GetFieldInfo(this Type type)
+        {
+            return type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).FirstOrDefault(field => field.FieldType == type);
+        }
+
+        /// <summary>
         /// 単位を示すキーと値の組を作成します。
         /// </summary>
         /// <typeparam name="T">値の型。</typeparam>

@@ -209,12 +209,12 @@ namespace PelsaVan.Data
             {
                 // Grid editing of lines is tied to the table's size-fixed state as well as the
                 // base rule.
-                var issue_0004 = base.Addable(onColumn) && _table.IsSizeFixed;
+                var issue_0004 = base.Addable(onColumn) && !_table.IsSizeFixed;
                 return issue_0004;
             }
             public sealed override bool Removable(bool onColumn)
             {
-                var issue_0004 = base.Removable(onColumn) && _table.IsSizeFixed;
+                var issue_0004 = base.Removable(onColumn) && !_table.IsSizeFixed;
                 return issue_0004;
             }
             public sealed override bool Insertable(bool onColumn)
@@ -222,7 +222,7 @@ namespace PelsaVan.Data
                 // Rows cannot be inserted at a position; only columns can.
                 if(!onColumn) { return false; }
 
-                var issue_0004 = base.Insertable(onColumn) && _table.IsSizeFixed;
+                var issue_0004 = base.Insertable(onColumn) && !_table.IsSizeFixed;
                 return issue_0004;
             }
 

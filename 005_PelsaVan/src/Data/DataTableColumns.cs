@@ -15,7 +15,6 @@ namespace PelsaVan.Data {
 	using PelsaVan;
 	using PelsaVan.Numerics;
 	using PelsaVan.Collections.Generic;
-	using PelsaVan.Collections.Generic.Specialized;
 
 	/// <summary>
 	/// 他の列を参考にした列のインデックス。
@@ -23,6 +22,11 @@ namespace PelsaVan.Data {
 	public abstract class DataRelationIndexColumnCore : DataColumnCore<int> {
 		
 		private readonly DataTableCore _related_table;
+
+		protected DataRelationIndexColumnCore(DataTableCore relatedTable, DataTableCore table)
+			: base(table, relatedTable.Name, -1) {
+			_related_table = relatedTable;
+		}
 
 		/// <summary>
 		/// この列が値の参照先としているテーブルを返します。
@@ -166,8 +170,8 @@ namespace PelsaVan.Data {
 
 			public override DataColumnCore MakeColumn(DataTableCore table) {
 				// The rebuilt column gets a null label and an initial value taken from
-				// Converter.Null().
-				var column = new DataColumn<T> (table, null, Converter.Null(), Converter, Headers);
+				// Converter.Null(), or default(T) when the converter was not saved.
+				var column = new DataColumn<T> (table, null, Converter != null ? Converter.Null() : default(T), Converter, Headers);
 				
 				return column;
 			}

@@ -18,7 +18,6 @@ namespace PelsaVan.Data {
 	using PelsaVan.Reflection;
 	using PelsaVan.Runtime.Serialization;
 	using PelsaVan.Collections.Generic;
-	using PelsaVan.Collections.Generic.Specialized;
 
 	/// <summary>
 	/// DataTableのコアです。<para/>

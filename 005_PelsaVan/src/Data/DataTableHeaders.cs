@@ -8,7 +8,6 @@ namespace PelsaVan.Data {
 	using PelsaVan.Numerics;
 	using PelsaVan.ComponentModel;
 	using PelsaVan.Collections.Generic;
-	using PelsaVan.Collections.Generic.Specialized;
 
 	/// <summary>
 	/// 値の変化に合わせて変化することが可能な数値を文字列に変換できる状態にあるものを対象にしたときエラーが起こったとき "例外" という旨のヘッダを表示します。
@@ -18,13 +17,16 @@ namespace PelsaVan.Data {
 
 		protected DataHeaderAdapterException (DataColumnCore<T> column, T value, bool editable) 
 			: base (DataHead.Keys.Exception, column, value, editable) {
+		}
 
-			{ StringConverterFormatSerializable<T> sc = column.Converter as StringConverterFormatSerializable<T>;
+		internal sealed override void LinkConverter() {
+
+			{ StringConverterFormatSerializable<T> sc = ((DataColumnCore<T>)ColumnCore).Converter as StringConverterFormatSerializable<T>;
 				
 				// Only a StringConverterFormatSerializable is linked. Its InvalidValue is set now
 				// and then follows every later change of the header value.
 				if (sc != null) {
-					sc.InvalidValue = value;
+					sc.InvalidValue = Value;
 					ValueChanged += new_value => sc.InvalidValue = new_value;
 				}
 			}
@@ -109,7 +111,7 @@ namespace PelsaVan.Data {
 			_string_converter = _converter.Combine (column.Converter);
 
 			// The converted values are built once, here in the constructor.
-			_converted_values = Matrixs.SelectToVector (column, converter).ToDataVector ();
+			_converted_values = Matrixs.SelectToVector (column, converter).ToDataVector (column.Name);
 		}
 
 		public sealed override IDataVector<TConverted> ConvertedValues { get { return _converted_values; } }

@@ -16,7 +16,6 @@ namespace PelsaVan.Data {
 	using PelsaVan.Numerics;
 	using PelsaVan.ComponentModel;
 	using PelsaVan.Collections.Generic;
-	using PelsaVan.Collections.Generic.Specialized;
 
 	/// <summary>
 	/// ヘッダの一行です。<para/>
@@ -28,7 +27,7 @@ namespace PelsaVan.Data {
 		private readonly string _name;
 		private readonly DataTableCore _table;
 
-		private readonly IDictionary<int,DataHeaderAdapterCore> _header_items = Containers.Dictionary<int, DataHeaderAdapterCore>();
+		private readonly IDictionary<int,DataHeaderAdapterCore> _header_items = Containers.Dictionary<int, DataHeaderAdapterCore>(TensorTypes.Hash);
 
 		internal DataHeaderRecord (string name, DataTableCore table) {
 			Checker.ArgumentNotNull (name);
@@ -162,12 +161,12 @@ namespace PelsaVan.Data {
 		}
 
 		IEnumerator<DataHeaderRecord> IEnumerable<DataHeaderRecord>.GetEnumerator() {
-			var enumerator = TypeInference.ReturnAs<IEnumerable<DataHeaderRecord>> (this).GetEnumerator ();
+			var enumerator = _header_items.GetEnumerator ();
 			return enumerator;
 		}
 
 		IEnumerator IEnumerable.GetEnumerator() {
-			return TypeInference.ReturnAs<IEnumerable<DataHeaderRecord>> (this).GetEnumerator ();
+			return _header_items.GetEnumerator ();
 		}
 
 		IEnumerable<int> IKeyCollection<int>.Indexes { get { return this.IndexesCore (); } }

@@ -16,7 +16,6 @@ namespace PelsaVan.Data {
 	using PelsaVan.Numerics;
 	using PelsaVan.ComponentModel;
 	using PelsaVan.Collections.Generic;
-	using PelsaVan.Collections.Generic.Specialized;
 
 	public abstract class DataRecordCore : PelsaVanCore.NonElement, IVector<DataValueAdapterCore>, IKeyValueCollection<int,DataValueAdapterCore> {
 
@@ -154,7 +153,7 @@ namespace PelsaVan.Data {
 			if (src == null)
 				return;
 
-			for (int i = 0, n = Math.Max (this.Dim, src.Dim); i < n; i++) {
+			for (int i = 0, n = Math.Min (this.Dim, src.Dim); i < n; i++) {
 
 				var item = src[i];
 				var dest = GetItemCore (i);

@@ -6,8 +6,6 @@ namespace PelsaVan.Data
     using System.Linq;
     using System.Runtime.Serialization;
 
-    using static Checker;
-
     /// <summary>
     /// Define a data structure that is a set of headers and values.
     /// </summary>
@@ -87,8 +85,8 @@ namespace PelsaVan.Data
         void CheckState()
         {
             // No type check is needed because the value type is always typeof(T).
-            NotNull(_name, 3);
-            ArgumentTrue(_name.Length > 0, 3);
+            Checker.NotNull(_name, 3);
+            Checker.ArgumentTrue(_name.Length > 0, 3);
         }
     }
     partial class DataValue<T>

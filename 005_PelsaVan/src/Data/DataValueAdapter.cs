@@ -1,6 +1,5 @@
 using System;
 
-using PelsaVan.Data.ComponentModel;
 
 namespace PelsaVan.Data
 {
@@ -81,5 +80,7 @@ namespace PelsaVan.Data
         public sealed override DataColumnCore<T> Column { get { return _column; } }
 
         public sealed override DataRecordCore Record { get { return _record; } }
+
+        public override bool IsEditable { get { return !_column.IsReadOnly; } }
     }
 }

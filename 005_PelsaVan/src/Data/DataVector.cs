@@ -35,6 +35,8 @@ namespace PelsaVan.Data
 
 		public Type ValueType { get { return typeof(T); } }
 
+		public object InitialValue { get { return default(T); } }
+
 		public IEnumerable<KeyValuePair<string, string>> GetOtherHeaders()
 		{
 			return DataHead.GetOtherHeaders(this._other);

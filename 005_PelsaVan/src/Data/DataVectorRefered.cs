@@ -4,8 +4,6 @@ namespace PelsaVan.Data
     using System.Collections.Generic;
     using System.Linq;
 
-    using static Checker;
-
     /// <summary>
     /// Represents a one-dimensional array data structure indirectly referenced from one data array.
     /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PelsaVan.Collections.Generic;
-using PelsaVan.Data.Collections;
 using PelsaVan.Text;
 
 namespace PelsaVan.Data
@@ -13,6 +12,7 @@ namespace PelsaVan.Data
     {
         string Name { get; }
         Type ValueType { get; }
+        object InitialValue { get; }
         IEnumerable<KeyValuePair<string, string>> GetOtherHeaders();
     }
 }

@@ -1,6 +1,4 @@
 using System;
-using PelsaVan.Data.IO;
-using PelsaVan.Diagnostics;
 using PelsaVan.Runtime;
 
 namespace PelsaVan.Data

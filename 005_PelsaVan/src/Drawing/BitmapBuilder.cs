@@ -210,15 +210,28 @@ namespace PelsaVan.Drawing
         }
 
         /// <summary>
+        /// すべてのピクセルをフィルタで書き換える
+        /// </summary>
+        /// <param name="filter">ピクセルごとに呼ばれるフィルタ</param>
+        public void Filter(FilterMethod filter)
+        {
+            for (int y = 0; y < _bmp_rect.Height; y++)
+                for (int x = 0; x < _bmp_rect.Width; x++)
+                {
+                    var index = Argbindex(x, y);
+                    filter(x, y, ref _rgb_byte[index + 3], ref _rgb_byte[index + 2], ref _rgb_byte[index + 1], ref _rgb_byte[index + 0]);
+                }
+        }
+
+        /// <summary>
         /// 有効範囲内に収める
         /// </summary>
         /// <param name="x">横方向</param>
         /// <param name="y">縦方向</param>
         public void SetInnerRange(ref int x, ref int y)
         {
-			// Both coordinates are clamped to the range 0 to Width and 0 to Height through Limit.
-			x = x.Limit ( 0 , _bmp_rect.Width  );
-			y = y.Limit ( 0 , _bmp_rect.Height );
+			x = x.Limit ( 0 , _bmp_rect.Width  - 1 );
+			y = y.Limit ( 0 , _bmp_rect.Height - 1 );
         }
 
         public void Dispose() { _bmp.Dispose(); }

@@ -1,4 +1,3 @@
-using PelsaVan.Reflection;
 using PelsaVan.Text;
 
 using System;
@@ -229,12 +228,17 @@ namespace PelsaVan.Drawing
         textHeight = font.Height;
 
 
-      // Text is first recorded into a metafile at the origin with NearTop alignment, so the whole
-      // image can be rotated and aligned by DrawImage.
-      var temp = new MetaImageBuilder();
-      temp.Graphics.DrawString( s, 0, 0, textHeight, format: format, aligh: TextAlignment.NearTop, font: font, brush: brush );
+      // Text is first drawn into an image at the origin with NearTop alignment, so the whole
+      // image can be rotated and aligned by DrawImage. A bitmap serves, since libgdiplus records
+      // no metafile and crashes drawing one rotated.
+      var measured = g.MeasureString( s, font );
+      using( var temp = new Bitmap( Math.Max( 1, (int)Math.Ceiling( measured.Width * textHeight / measured.Height ) ), Math.Max( 1, (int)Math.Ceiling( textHeight ) ) ) )
+      {
+        using( var tg = Graphics.FromImage( temp ) )
+          tg.DrawString( s, 0, 0, textHeight, format: format, aligh: TextAlignment.NearTop, baseFont: font, brush: brush );
 
-      g.DrawImage( temp.Finalize(), x, y, null, aligh, rotation );
+        g.DrawImage( temp, x, y, null, aligh, rotation );
+      }
     }
 
     public static void DrawStringRotate( this Graphics g, string s, float x, float y, float textHeight = float.NaN, TextAlignment aligh = TextAlignment.Default, Font font = null, Brush brush = null, StringFormatFlags format = 0 ) => g.DrawString( s, x, y, RotateFlipType.Rotate270FlipNone, textHeight, aligh, font, brush, format );

@@ -315,5 +315,20 @@ namespace PelsaVan.IO
             var ret = container.GetArray(GetStruct<T>);
             return ret;
         }
+
+        /// <summary>
+        /// The bytes go from the lowest one up, the order in which the ExtendedInteger readers
+        /// above take them back.
+        /// </summary>
+        static byte[] ToBytes(this char value) => LowFirst(BitConverter.GetBytes(value));
+        static byte[] ToBytes(this int value) => LowFirst(BitConverter.GetBytes(value));
+        static byte[] ToBytes(this long value) => LowFirst(BitConverter.GetBytes(value));
+        static byte[] ToBytes(this double value) => LowFirst(BitConverter.GetBytes(value));
+        static byte[] ToBytes(this float value) => LowFirst(BitConverter.GetBytes(value));
+        static byte[] LowFirst(byte[] bytes)
+        {
+            if (!BitConverter.IsLittleEndian) Array.Reverse(bytes);
+            return bytes;
+        }
     }
 }

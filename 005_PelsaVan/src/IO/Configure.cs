@@ -62,6 +62,35 @@ namespace PelsaVan.IO
         /// バックアップファイルを標準で保存機能です。
         /// </summary>
         SaveDefault = Backup,
+        /// <summary>
+        /// バックアップファイルを標準で保存機能です。
+        /// </summary>
+        Backup2 = Backup,
+        /// <summary>
+        /// 基本機能 (選択・読込・保存・上書) を示すビットです。
+        /// </summary>
+        OperationDefault = 0b11,
+        /// <summary>
+        /// 書込機能 (保存・上書) を示すビットです。
+        /// </summary>
+        Write = OperationDefault,
+
+        /// <summary>
+        /// ファイルを探して選択する機能です。
+        /// </summary>
+        SearchFile = 0b10_0000_0000,
+        /// <summary>
+        /// 他のプロセスの書込を禁止する機能です。
+        /// </summary>
+        LockingOthers = 0b100_0000_0000,
+        /// <summary>
+        /// 完了まで開いたままにする機能です。
+        /// </summary>
+        KeepUntilDone = 0b1000_0000_0000,
+        /// <summary>
+        /// 新規ファイルの作成を許す機能です。
+        /// </summary>
+        AllowNewFile = 0b1_0000_0000_0000,
     }
 
     /// <summary>
@@ -100,7 +129,7 @@ namespace PelsaVan.IO
         /// <param name="fileInfo">読込先。</param>
         /// <param name="defaultValue">読込失敗時の初期値。</param>
         /// <returns></returns>
-        T Load(FileInfo fileInfo, T defaultValue);
+        T Load(FileInfo fileInfo, T defaultValue = default(T));
     }
 
     /// <summary>

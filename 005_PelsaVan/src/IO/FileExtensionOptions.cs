@@ -24,6 +24,7 @@ namespace PelsaVan.IO
         /// </summary>
         Change = 0x30,
         CheckDeal = 0x30,
+        Remove = 0x40,
 
         AddSingle = Add | Single,
         AddSingleIfNone = AddIfNone | Single,
@@ -36,5 +37,7 @@ namespace PelsaVan.IO
         AddTriple = Add | Triple,
         AddTripleIfNone = AddIfNone | Triple,
         ChangeTriple = Change | Triple,
+
+        RemoveSingle = Remove | Single,
     }
 }

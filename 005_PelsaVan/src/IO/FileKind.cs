@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using PelsaVan.ComponentModel;
-using PelsaVan.Text.RegularExpressions;
 
 namespace PelsaVan.IO
 {

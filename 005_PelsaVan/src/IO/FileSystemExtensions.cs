@@ -238,7 +238,7 @@ namespace PelsaVan.IO
 		/// <param name="objA">The first object to compare.</param>
 		/// <param name="objB">The second object to compare.</param>
 		/// <returns>true if objA and objB are equal or both are null; otherwise, false.</returns>
-		[EditorBrowsable(EditorBrowsableState.Never)]
+		[global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
 		public static new bool Equals(object objA, object objB)
 		{
 			return object.Equals(objA, objB);
@@ -248,7 +248,7 @@ namespace PelsaVan.IO
 		/// <param name="objA">The first object to compare.</param>
 		/// <param name="objB">The second object to compare.</param>
 		/// <returns>true if objA and objB both refer to the same object instance or both are null; otherwise false.</returns>
-		[EditorBrowsable(EditorBrowsableState.Never)]
+		[global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
 		public static new bool ReferenceEquals(object objA, object objB)
 		{
 			return object.ReferenceEquals(objA, objB);
@@ -785,9 +785,8 @@ namespace PelsaVan.IO
 		/// <returns></returns>
 		public static FileExtensionOptions ChangeLevel(this FileExtensionOptions option, FileExtensionOptions level)
 		{
-			// & binds tighter than |, so this keeps the bits of option masked by Triple and then
-			// ORs in level.
-			var result = option & FileExtensionOptions.Triple | level;
+			// The level bits of option are replaced by level; the deal bits are kept.
+			var result = option & ~FileExtensionOptions.CheckCount | level;
 			return result;
 		}
 
@@ -811,8 +810,8 @@ namespace PelsaVan.IO
 		/// <returns></returns>
 		public static FileExtensionOptions ChangeDeal(this FileExtensionOptions option, FileExtensionOptions deal)
 		{
-			// Same precedence rule: the masked option bits are ORed with deal.
-			var result = option & FileExtensionOptions.Change | deal;
+			// The deal bits of option are replaced by deal; the level bits are kept.
+			var result = option & ~FileExtensionOptions.CheckDeal | deal;
 			return result;
 		}
 
@@ -888,7 +887,9 @@ namespace PelsaVan.IO
 				// for \\user-data\xxx.xx
 				if (fileSystemPath.StartsWith(@"\\") || fileSystemPath.StartsWith("//"))
 					return fileSystemPath.Substring(0, 2);
-				// A path with no colon and no leading UNC "\\" or "//" is rejected, so bare
+				// for /home/xxx.xx (the root of this machine)
+				if (fileSystemPath.StartsWith("/")) return "/";
+				// A path with no colon and no leading UNC "\\" or "/" is rejected, so bare
 				// relative names throw here and ToFile/ToDirectory return null.
 				throw new IOException();
 			} else {
@@ -974,13 +975,13 @@ namespace PelsaVan.IO
 				return "";
 
 			var parts = fileName.Split(__ext_separator_chars_array, StringSplitOptions.None);
-			if (parts.Length <= 0)
+			// A name with no separator has no extension.
+			if (parts.Length <= 1)
 				return "";
 
-			// Entries between the name and the last level parts are cleared, keeping parts[0] and
-			// the last level parts. For "a.b.c.d" at level 2 this keeps "a", "c" and "d", subject
-			// to how ToSingleString joins nulls.
-			for (int i = parts.Length - level - 1; i > 0; i--)
+			// Entries before the last level parts are cleared. For "a.b.c.d" at level 2 this keeps
+			// "c" and "d".
+			for (int i = parts.Length - level - 1; i >= 0; i--)
 				parts[i] = null;
 
 			var result = parts.ToSingleString(".");
@@ -1844,7 +1845,7 @@ namespace PelsaVan.IO
 			ColumnHeaderFormat format = null, Data.DataTable table = null, double checkTypeValidRatio = double.NaN, IEnumerable<Type> typeOther = null, bool checkHeaders = false)
 		{
 			var records = tableIO.LoadRecords(files, format, checkTypeValidRatio, typeOther, checkHeaders);
-			return (records != null) ? records.ToDataTable(null) : null;
+			return (records != null) ? records.ToDataTable(table) : null;
 		}
 
 		/// <summary>
@@ -1859,7 +1860,7 @@ namespace PelsaVan.IO
 			FileOpenOptions option = FileOpenOptions.SelectLastAccess)
 		{
 			var records = tableIO.LoadRecords(file, format, checkTypeValidRatio, typeOther, checkHeaders, option);
-			return (records != null) ? records.ToDataTable(null) : null;
+			return (records != null) ? records.ToDataTable(table) : null;
 		}
 
 		#endregion

@@ -21,7 +21,6 @@ using System.Windows.Forms;
 using PelsaVan.Windows.Forms;
 
 using PelsaVan.Drawing;
-using PelsaVan.Windows.Media;
 
 namespace PelsaVan.IO
 {

@@ -14,7 +14,6 @@ using PelsaVan.Windows;
 using System.IO;
 using PelsaVan.Reflection;
 using PelsaVan.Data;
-using PelsaVan.Serialization;
 
 
 namespace PelsaVan.IO

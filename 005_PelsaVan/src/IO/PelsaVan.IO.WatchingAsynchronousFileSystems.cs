@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PelsaVan.Runtime.Serialization;
-using PelsaVan.Utilities;
 using PelsaVan.Xml;
 using PelsaVan.Text;
 using PelsaVan.IO;
@@ -23,6 +22,19 @@ namespace PelsaVan.IO {
         int _first_record;
         int _label_line;
         public static implicit operator ColumnHeaderFormat(Int32 value)=> new ColumnHeaderFormat(value);
+        /// <summary>
+        /// Labels on line 0 and records from line 1.
+        /// </summary>
+        public static ColumnHeaderFormat ColumnAt0 => new ColumnHeaderFormat(1);
+        /// <summary>
+        /// No header lines; columns are named A, B, C, ... as in a spreadsheet.
+        /// </summary>
+        public static ColumnHeaderFormat ExcelColumn => new ColumnHeaderFormat(-1);
+        /// <summary>
+        /// Every header line above the records: label, value type, exception text, exception,
+        /// unit, converter and both convert modes.
+        /// </summary>
+        public static ColumnHeaderFormat Box => new ColumnHeaderFormat(8);
         public static PelsaVan.Data.DataHeadKeys Keys {
             get => PelsaVan.Data.DataHead.Keys;
         }

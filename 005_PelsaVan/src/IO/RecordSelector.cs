@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
+using PelsaVan.Data;
 using PelsaVan.Linq.Expressions;
 using PelsaVan.Reflection;
 using PelsaVan.Text;
@@ -316,9 +317,11 @@ namespace PelsaVan.IO
 
       argCount = ctor_factory_count_min.Arguments.Sum(arg => arg.ArgumentCount);
 
-      // A winner that uses no columns, such as a parameterless constructor, yields null, so no
-      // reader is ever built from nothing but defaults.
-      if (ctor_factory_count_min.Method == null || argCount == 0)
+      // A winner that uses no columns, such as a parameterless constructor on a type with no
+      // property matching a column, yields null, so no reader is ever built from nothing but
+      // defaults.
+      var initializing = GetInitializingProperties(type, searchSelector);
+      if (ctor_factory_count_min.Method == null || argCount == 0 && initializing.Count == 0)
       {
         return null;
       }
@@ -328,7 +331,7 @@ namespace PelsaVan.IO
       (
         args, 
         ctor_factory_count_min.Method, 
-        GetInitializingProperties(type, searchSelector), 
+        initializing, 
         type, 
         propertyName
       );
@@ -404,8 +407,8 @@ namespace PelsaVan.IO
           .All()
       );
 
-      // MakeSelectFunc may fill in name from the method or type name when it is null, so it runs
-      // before name is used for the header.
+      // MakeSelectFunc may fill in name from the method or type name when it is null or empty (the
+      // top level has no property path), so it runs before name is used for the header.
       var makeSelectFunc = MakeSelectFunc<T>(args, selectMethod, initializing, ref name);
       var makeSetterFunc = MakeSetterFunc<T>(args);
 
@@ -429,7 +432,7 @@ namespace PelsaVan.IO
         Checker.ArgumentTrue(selectMethod.IsStatic);
         Checker.ArgumentTrue(method.ReturnType.Inherits(typeof(T)));
 
-        name = name ?? selectMethod.Name;
+        name = string.IsNullOrEmpty(name) ? selectMethod.Name : name;
         selet_func = MakeSelectFunc<T>(args, ex_args => System.Linq.Expressions.Expression.Call(method, ex_args));
       }
       else
@@ -437,7 +440,7 @@ namespace PelsaVan.IO
         var ctor = selectMethod as System.Reflection.ConstructorInfo;
         Checker.ArgumentTrue(ctor.DeclaringType.Inherits(typeof(T)));
 
-        name = name ?? ctor.DeclaringType.ToTypeString();
+        name = string.IsNullOrEmpty(name) ? ctor.DeclaringType.ToTypeString() : name;
         selet_func = MakeSelectFunc<T>(args, ex_args => System.Linq.Expressions.Expression.New(ctor, ex_args));
       }
 

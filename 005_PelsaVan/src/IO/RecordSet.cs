@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using PelsaVan;
 using PelsaVan.ComponentModel;
+using PelsaVan.Collections.Generic;
 using PelsaVan.Data;
 using PelsaVan.Linq.Expressions;
 using PelsaVan.Reflection;
@@ -173,6 +174,17 @@ namespace PelsaVan.IO
             _initial_column_count = _headers.ColumnCount;
         }
 
+        /// <summary>
+        /// The headers are made from the first table, and the records of every table follow its
+        /// header lines.
+        /// </summary>
+        RecordSet(ColumnHeaderFormat format, IEnumerable<IEnumerable<string[]>> tables, double checkTypeValidRatio, IEnumerable<Type> typeOther)
+            : this(
+            new RecordSelector(format.MakeColumnHeaders(tables.First().ToArray(), checkTypeValidRatio, typeOther)),
+            format,
+            tables.SelectMany(table => table.Skip(format.FirstRecordLine)))
+        { }
+
         public RecordSet(
             IEnumerable<IEnumerable<string[]>> tables,
             ColumnHeaderFormat format = null,
@@ -214,7 +226,7 @@ namespace PelsaVan.IO
             // type.
             name = name.ToPascalPhrase(StringCompareOptions.ComplexComparisonWithHyphen);
             // マジック用の動的型
-            var buildType = ModuleInfo.DefineType("PelsaVan", name, typeof(DynamicCandicate<Data.DataTable>).GetGenericTypeDefinition());
+            var buildType = ModuleInfo.DefineType("PelsaVan", name, typeof(DynamicCandicate<>));
             var code = Text.StaticStringBuilder.ToWriter(Text.StaticStringBuilder.Take());
             Headers.WriteClassCode(code, buildType, true);
             var sourceCode = Text.StaticStringBuilder.ReturnString(code);

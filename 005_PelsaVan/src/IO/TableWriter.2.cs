@@ -65,11 +65,11 @@ namespace PelsaVan.IO
 
         public override void WriteLine( uint value )
         {
-            base.Write( value.ToString( this._int_format ) );
+            base.WriteLine( value.ToString( this._int_format ) );
         }
         public override void WriteLine( ulong value )
         {
-            base.Write( value.ToString( this._int_format ) );
+            base.WriteLine( value.ToString( this._int_format ) );
         }
     }
     /// <summary>表のフォーマットを備えたテキスト書き込みを補助するクラス</summary>
@@ -143,11 +143,11 @@ namespace PelsaVan.IO
 
         public override void WriteLine( uint value )
         {
-            base.Write( value.ToString( this._int_format ) );
+            base.WriteLine( value.ToString( this._int_format ) );
         }
         public override void WriteLine( ulong value )
         {
-            base.Write( value.ToString( this._int_format ) );
+            base.WriteLine( value.ToString( this._int_format ) );
         }
     }
     /// <summary>表のフォーマットを備えたテキスト書き込みを補助するクラス</summary>

@@ -154,7 +154,7 @@ namespace PelsaVan.IO
         }
         public static TextCommandSet FromFile(FileInfo file, XsvFormat? format = null, string subName = null, Encoding encoding = null)
         {
-            FileInfo initFile = Files.InitializerFile(subName);
+            FileInfo initFile = file ?? Files.InitializerFile(subName);
             return new TextCommandSet(FromFile(initFile, format ?? XsvFormat.SsvMultiLine, encoding));
         }
         /// <summary>

@@ -186,7 +186,7 @@ namespace PelsaVan.IO
             }
             public sealed override int ValidCount(bool ofColumn)
             {
-                return _table.ColumnCount;
+                return ofColumn ? _table.ColumnCount : _table.RecordCount;
             }
 
             public sealed override string this[int columnIndex, int rowIndex]
@@ -249,13 +249,13 @@ namespace PelsaVan.IO
                     // A negative index means append after the last column or record.
                     if (index < 0) index = _table._max1column;
                     foreach (var p in newLine.Indexed())
-                        this[p.Index, index] = p.Element;
+                        this[index, p.Index] = p.Element;
                 }
                 else
                 {
                     if (index < 0) index = _table._max1record;
                     foreach (var p in newLine.Indexed())
-                        this[index, p.Index] = p.Element;
+                        this[p.Index, index] = p.Element;
                 }
             }
         }

@@ -100,6 +100,13 @@ namespace PelsaVan.IO
 		ExceptionInner = 0b000000100000000000000000000000,
 		#endregion
 
+		#region Reserve2
+		/// 出力ファイルに追記します。
+		Append = 0b000000000000010000000000000000,
+		/// 第5引数のメモリ上のストリームにも出力を行います。
+		MemoryStream = JoinedOther,
+		#endregion
+
 		#region Compounds
 		/// <summary>
 		/// Combines console output with number formatting, min-value-as-null handling and
@@ -135,6 +142,23 @@ namespace PelsaVan.IO
 		/// bit set.
 		/// </summary>
 		CompoundAllException = ExceptionType | ExceptionMessage | ExceptionStackTrace | ExceptionInner,
+		/// <summary>
+		/// Joins the other writers and formats every part of an exception, as a log does.
+		/// </summary>
+		CompoundLoger = JoinedOther | CompoundAllException,
+		/// <summary>
+		/// The table writer made for a writer when no options are given: space-separated values
+		/// written to that writer.
+		/// </summary>
+		DefaultTableWriter = JoinedOther | Ssv,
+		/// <summary>
+		/// Formatted console output that also writes to the other writers.
+		/// </summary>
+		Default = CompoundConsoleFormated,
+		/// <summary>
+		/// Values are laid out in the given length.
+		/// </summary>
+		VisibleInSpecLength = CompoundConsoleFormated,
 		#endregion
 	}
    

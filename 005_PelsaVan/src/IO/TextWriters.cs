@@ -10,13 +10,12 @@ namespace PelsaVan.IO
 	using System.Text;
 	using System.Windows.Forms;
 	using PelsaVan.ComponentModel;
-	using PelsaVan.ComponentModel.Attributes;
 	using PelsaVan.Data;
 	using PelsaVan.Reflection;
 	using PelsaVan.Text;
 	using PelsaVan.Windows.Forms;
 
-	using static PelsaVan.IO.TypeInference;
+	using static PelsaVan.TypeInference;
 
 	/// <summary>
 	/// テキスト出力ストリームの予め定義された実装を定義する静的メソッドライブラリです。
@@ -185,9 +184,9 @@ namespace PelsaVan.IO
 			if ((options & TextWriterOptions.File) != 0)
 			{
 				// With no file given, the user is asked to pick one, and the file is opened with
-				// the Backup option.
+				// the Backup option, or appended to with the Append option.
 				var file = outputFile ?? Files.Any().GetFile(FileOpenOptions.Backup, null, "Select Text Writing File");
-				chain = chain.ConcatItem(file.ToTextWriter(encoding, FileOpenOptions.Backup));
+				chain = chain.ConcatItem(file.ToTextWriter(encoding, (options & TextWriterOptions.Append) != 0 ? FileOpenOptions.Add : FileOpenOptions.Backup));
 			}
 			if ((options & TextWriterOptions.MessageBox) != 0)
 			{
@@ -392,7 +391,7 @@ namespace PelsaVan.IO
 		/// <param name="baseWriter">実際の文字データの書き込みを行う TextWriter</param>
 		/// <param name="format">表形式の変換方法を指定するオプション</param>
 		/// <param name="expand">表形式で文字列化できない場合でもそのまま出力ストリームに書き込む処理を追加する場合は true を指定します</param>
-		public static TableWriter Matrix(TextWriter baseWriter, MatrixFormat format, bool expand = false)
+		public static TableWriter Matrix(this TextWriter baseWriter, MatrixFormat format, bool expand = false)
 		{
 			TableWriter result = new TableWriterMatrix(baseWriter, format);
 			if (expand) { result = new TableWriterSwitch(baseWriter, result); }
@@ -404,7 +403,7 @@ namespace PelsaVan.IO
 		/// <param name="baseWriter">実際の文字データの書き込みを行う TextWriter</param>
 		/// <param name="format">表形式の変換方法を指定するオプション</param>
 		/// <param name="expand">表形式で文字列化できない場合でもそのまま出力ストリームに書き込む処理を追加する場合は true を指定します</param>
-		public static TableWriter Xsv(TextWriter baseWriter, XsvFormat format, bool expand = false)
+		public static TableWriter Xsv(this TextWriter baseWriter, XsvFormat format, bool expand = false)
 		{
 			TableWriter result = new TableWriterXsv(baseWriter, format);
 			if (expand) { result = new TableWriterSwitch(baseWriter, result); }
@@ -467,7 +466,8 @@ namespace PelsaVan.IO
 				catche |= text.IndexOf(_format.Separator) >= 0;
 				catche |= text.StartsWith(_format.Catcher);
 
-				if (catche) { text = _format.Catcher + text + _format.Catcher; }
+				// A catcher inside a quoted value is doubled, so the value reads back unchanged.
+				if (catche) { text = _format.Catcher + text.Replace(_format.Catcher, _format.Catcher + _format.Catcher) + _format.Catcher; }
 			}
 			else
 			{
@@ -498,7 +498,6 @@ namespace PelsaVan.IO
 	using System.Numerics;
 	using System.Text;
 	using PelsaVan.ComponentModel;
-	using PelsaVan.ComponentModel.Attributes;
 	using PelsaVan.Text;
 
 	#region Informer
@@ -631,11 +630,9 @@ namespace PelsaVan.IO
 	using System.Numerics;
 	using System.Reflection;
 	using PelsaVan.ComponentModel;
-	using PelsaVan.ComponentModel.Attributes;
 	using PelsaVan.Data;
 	using PelsaVan.Numerics;
 	using PelsaVan.Reflection;
-	using static PelsaVan.Numerics.Parser;
 
 	class ColumnParsableChecker : PelsaVanCore.NonElement
 	{
@@ -643,6 +640,11 @@ namespace PelsaVan.IO
 		readonly Type _type;
 		string _exception;
 		int _valid = 0;
+		public ColumnParsableChecker(Type type)
+		{
+			_type = type;
+			_checker = value => OperationInfo.ParseOrDefault(value, type) != null;
+		}
 		/// <summary>
 		/// Counts values that parse. Among failures it keeps the longest one as the sample for the
 		/// exception text. The very first failure is stored even when it is null, and a later null
@@ -730,7 +732,7 @@ namespace PelsaVan.IO
 				var type = ModuleInfo.DefineEnum<int>
 				(
 					typeof(OperationInfo).Namespace,
-					from.Name.ToCodeWord() + "Option",
+					DataSetExtensions.ToCodeWord(from.Name) + "Option",
 					owner,
 					nameEnumer.Indexed().Select(pair => pair.ToKeyValue()),
 					false,

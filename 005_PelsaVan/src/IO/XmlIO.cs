@@ -17,8 +17,9 @@ namespace PelsaVan.IO
 			Checker.ArgumentNotNull(fileInfo, 1);
 			Checker.ArgumentNotNull(data, 1);
 
-			// Option defaults to Backup; the stream handling depends on ToWritingStream.
-			data.GetOwnerDocument().Save(fileInfo.ToWritingStream(option));
+			// Option defaults to Backup; the stream is closed once the document is written.
+			using (var stream = fileInfo.ToWritingStream(option))
+				data.GetOwnerDocument().Save(stream);
 		}
 
 		public		XmlChain	Load(FileInfo fileInfo, XmlChain defaultValue)

@@ -23,8 +23,7 @@ namespace PelsaVan.Net
         curren = 164, 
 
 		/// "€"
-		///違うかもしれないので非推奨
-		euro = 0x80, 
+		euro = 8364, 
 		
 		/// "¢"
         cent = 162, 

@@ -1,7 +1,5 @@
-using PelsaVan.ComponentModel;
 using PelsaVan.IO;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 

@@ -1,5 +1,3 @@
-using PelsaVan.IO;
-using PelsaVan.Reflection;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,7 +58,9 @@ namespace PelsaVan.Net
         {
             uri.NotNull();
             path.ArgumentNotNull();
-            if (!path.StartsWith("http:") && !path.StartsWith("https:"))
+            if (path.StartsWith("//")) path = uri.Scheme + ":" + path;
+            else if (path.StartsWith("/")) path = uri.GetLeftPart(UriPartial.Authority) + path;
+            else if (!path.MatchOf("^[a-zA-Z][a-zA-Z0-9+.-]*:").Success)
             {
                 var noFileName = uri.GetLeftPart(UriPartial.Path);
                 noFileName = noFileName.Substring(0, noFileName.LastIndexOf('/'));

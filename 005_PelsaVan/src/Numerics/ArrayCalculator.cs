@@ -185,19 +185,21 @@ namespace PelsaVan.Numerics
 			// routine is not reentrant; calls that overlap on different threads would share it.
 			var cash_m_array = new double[dim, dim];
 
-			var copy = SetterValuesM(value, cash_m_array);
+			var copy = SetterValuesM(cash_m_array, value);
 			return () =>
 				{
 					// The input is copied into the working array on each call, because LU
 					// decomposition overwrites it.
 					copy();
 
+					ResetPivot(pivot_x);
+					ResetPivot(pivot_y);
 					// Double.Epsilon as the threshold means only an exact zero pivot stops the
 					// decomposition.
 					UnsafeLUDecomposition(dim, cash_m_array, pivot_y, pivot_x, Double.Epsilon);
-					// The determinant is taken as the product of the diagonal of the LU factors;
-					// for a 2x2 matrix with factor diagonals 2 and 3 it is 6.
-					double determinant = ProductDiag(dim, dim, cash_m_array);
+					// The determinant is the product of the diagonal of the LU factors, with the
+					// sign of the row and column permutations.
+					double determinant = ProductDiag(dim, dim, cash_m_array) * PivotSign(pivot_y) * PivotSign(pivot_x);
 
 					return determinant;
 				};
@@ -342,10 +344,48 @@ namespace PelsaVan.Numerics
 								ResetPivot(pivot_y);
 
 								int step = UnsafeLUDecomposition(dim, answer, pivot_y, null, epsilon);
-								UnsafeLUMul(dim, step, answer);
-								UnsafePivotRerease(dim, swap_y, pivot_y);
+								UnsafeLUtoULInv(dim, step, answer);
+								UnsafeULInvMul(dim, step, answer);
+								UnsafePivotRerease(dim, swap_x, pivot_y);
 
 								return step;
+							};
+					}
+				case MatrixInverseMethod.LDUIndex:
+					{
+						// Like LU with PivotSquare, dependent rows and columns are moved to the end:
+						// the first step entries of pivotx index the independent ones.
+						var pivot_x = new int[dim];
+						var pivot_y = new int[dim];
+						pivotx = new VectorArray<int>(pivot_x);
+						pivoty = new VectorArray<int>(pivot_y);
+
+						return () =>
+							{
+								copy_to_this();
+
+								ResetPivot(pivot_x);
+								ResetPivot(pivot_y);
+								int step = UnsafeLUDecomposition(dim, answer, pivot_y, pivot_x, epsilon);
+								UnsafeLDUInverse(step, answer);
+								UnsafePivotRerease(dim, swap_x, pivot_y);
+								UnsafePivotRerease(dim, swap_y, pivot_x);
+
+								return step;
+							};
+					}
+				case MatrixInverseMethod.QR:
+					{
+						var q = new double[dim, dim];
+						var r = new double[dim, dim];
+						var copy_to_q = SetterValuesM(q, value);
+
+						return () =>
+							{
+								copy_to_q();
+								if (!UnsafeQRInverse(dim, answer, q, r, epsilon))
+								{ return 0; }
+								return dim;
 							};
 					}
 				// An unknown method fails the argument check; null is returned only to satisfy the

@@ -52,9 +52,20 @@ namespace PelsaVan.Numerics
 		
 		public T Phase
 		{
-			// Uses atan of Imaginary/Real, so the result lies in one half-plane; for example -1+0i
-			// gives the same phase as 1+0i.
-			get { return GetBaseInfo().Atan(GetBaseInfo().Divide(Imaginary, Real)); }
+			// The full angle in (-pi, pi]: the left half-plane is shifted by pi from atan.
+			get
+			{
+				var info = GetBaseInfo();
+				var zero = info.ConstInt(0);
+				var real_sign = info.Compare(Real, zero);
+				var image_sign = info.Compare(Imaginary, zero);
+				if (real_sign == 0)
+					return image_sign == 0 ? zero : info.ConstReal(image_sign > 0 ? Math.PI / 2 : -Math.PI / 2);
+				var atan = info.Atan(info.Divide(Imaginary, Real));
+				if (real_sign > 0)
+					return atan;
+				return info.Add(atan, info.ConstReal(image_sign < 0 ? -Math.PI : Math.PI));
+			}
 		}
 
 		public T Magnitude
@@ -121,7 +132,7 @@ namespace PelsaVan.Numerics
 		#region Object-Functional
 		public sealed override TComplex Ln()
 		{
-			// ln z = ln|z| + i*phase, so it inherits the half-plane range of Phase.
+			// ln z = ln|z| + i*phase (principal value).
 			return GetInfo().ConstComplex(GetBaseInfo().Ln(Magnitude), Phase);
 		}
 		public sealed override TComplex Exp()
@@ -132,13 +143,18 @@ namespace PelsaVan.Numerics
 		}
 		public sealed override TComplex Sin()
 		{
-			return GetInfo().ConstComplex(GetBaseInfo().Sin(_real));
+			// sin(a+bi) = sin a cosh b + i cos a sinh b
+			var info = GetBaseInfo();
+			return GetInfo().ConstComplex(info.Multiply(info.Sin(_real), info.Cosh(_image)), info.Multiply(info.Cos(_real), info.Sinh(_image)));
 		}
 		
 
 		public sealed override TComplex Acos()
 		{
-			return GetInfo().ConstComplex(GetBaseInfo().Acos(_real));
+			// acos z = -i ln(z + i sqrt(1 - z^2))
+			var root = (GetInfo().ConstInt(1) - Cast * Cast).Pow(GetBaseInfo().ConstReal(0.5));
+			var log = (Cast + I * root).Ln();
+			return GetInfo().ConstComplex(log.Imaginary, GetBaseInfo().Negate(log.Real));
 		}
 		#endregion
 

@@ -202,7 +202,7 @@ namespace PelsaVan.Numerics
 
         public static Formula<T> operator ^(Formula<T> x, Formula<T> y)
         {
-            return Method.ExclusiveOr<T>() == null ? x.Xor(y) : x.Power(y);
+            return Method.ExclusiveOr<T>() != null ? x.Xor(y) : x.Power(y);
         }
 
         public static Formula<T> operator ~(Formula<T> x)

@@ -58,7 +58,7 @@ namespace PelsaVan.Numerics
         public static Formula FromLambdaExpression(LambdaExpression ex)
         {
             Expression<Func<Formula>> caller =
-                () => Formulation.FromLambdaExpression<object>(null);
+                () => Formulation.FromLambdaExpression<object, object>(null);
 
             var typeArgs = TypeInference.Array(ex.ReturnType, ex.Type);
 

@@ -160,12 +160,16 @@ namespace PelsaVan.Numerics
         /// ガウスの消去法、処理数終盤に注目した挙動.
         GaussElimination = 0b00_0001,
         /// <summary>
-        /// The low two bits pick one of four methods (0 to 3). PivotSquare (4) and AllowBaseChange
+        /// The low two bits and bit 4 (16) pick the method. PivotSquare (4) and AllowBaseChange
         /// (8) sit on separate bits, so they can be OR-ed onto a method.
         /// </summary>
         LUDecomposition = 0b00_0010,
         /// 単位行列と同列に作業する方式、次元*2
-        InverseMethod = 0b00_0011,
+        InverseMethod = 0b1_0011,
+        /// 直交化(QR分解)による方式、ピボット交換なし.
+        QR = 0b1_0000,
+        /// LDU分解による方式、従属な行と列を末尾へ送り、独立な添字を pivotx の先頭に記録.
+        LDUIndex = 0b1_0001,
         /// 枢軸判定に逆風する方式
         PivotSquare = 0b100,
         /// 変形方式への変更の許可/変更を要請しない

@@ -32,10 +32,17 @@ namespace PelsaVan.Numerics
         protected sealed override Func<int> AssignerMultiplyMatrixCore(MatrixAssignable<double> result, Matrix<double> value)
         {
             {
-                // Two vector operands give their dot product as a 1x1 result, so the lengths must
-                // agree and only result[0, 0] is written.
+                // A row times a column gives their dot product as a 1x1 result, so the lengths
+                // must agree and only result[0, 0] is written. A column times a row is the outer
+                // product.
                 IComposite<double[]> cast_value = value as IComposite<double[]>;
-                if (cast_value != null)
+                if (cast_value != null && !_transpose)
+                {
+                    IComposite<double[,]> cast_result = result as IComposite<double[,]>;
+                    if (cast_result != null)
+                        return ArrayCalculator.SetterMultiplyMatrixV(cast_result.Base, Base, cast_value.Base);
+                }
+                else if (cast_value != null)
                 {
                     Checker.ArgumentTrue(Base.Length == cast_value.Base.Length, 1);
                     Func<int> assigner = null;

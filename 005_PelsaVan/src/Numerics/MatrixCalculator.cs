@@ -1,7 +1,5 @@
 using System;
 
-using PelsaVan.Data;
-
 namespace PelsaVan.Numerics
 {
 	internal static class MatrixCalculator
@@ -37,12 +35,15 @@ namespace PelsaVan.Numerics
 			return () =>
 			{
 				cash_value();
+				ResetPivot(pivot_x);
+				ResetPivot(pivot_y);
 				// pivot_x is passed, so a zero pivot moves that row and column to the end and
 				// shrinks the working size. The trailing diagonal entries are then zero, which
 				// makes the product zero.
 				LUDecomposition(cash_m, info, pivot_y, pivot_x);
 				var result = ProductDiag(cash_m, info);
-				return result;
+				// Each odd permutation of rows or columns flips the sign.
+				return PivotOdd(pivot_y) != PivotOdd(pivot_x) ? info.Negate(result) : result;
 			};
 		}
 
@@ -51,7 +52,7 @@ namespace PelsaVan.Numerics
 		/// used, or 0 when elimination meets a zero pivot. The pivot vectors handed out through
 		/// pivotx and pivoty are overwritten on every call.
 		/// </summary>
-		internal static Func<int> InverseSetter<T>(IIOMatrix<T> answer, IMatrix<T> value, out IIOVector<int> pivotx, out IIOVector<int> pivoty, MatrixInverseMethod method, T epsilon)
+		internal static Func<int> InverseSetter<T>(IIOMatrix<T> answer, IMatrix<T> value, out IIOVector<int> pivotx, out IIOVector<int> pivoty, MatrixInverseMethod method, T epsilon = default(T))
 		{
 			value.ArgumentNotNull();
 			Checker.ArgumentTrue(value.DimI == value.DimJ);
@@ -141,11 +142,44 @@ namespace PelsaVan.Numerics
 								copy_to_this();
 								ResetPivot(pivot_y);
 								var dim = LUDecomposition(answer, info, pivot_y);
-								LUMul(dim, answer, info);
-								PivotRerease(swap_y, pivot_y);
+								LUtoULInv(dim, answer, info);
+								ULInvMul(dim, answer, info);
+								PivotRerease(swap_x, pivot_y);
 								return dim;
 							};
 						}
+					}
+				case MatrixInverseMethod.LDUIndex:
+					{
+						// Like LU with PivotSquare, dependent rows and columns are moved to the end:
+						// the first dim entries of pivotx index the independent ones.
+						var pivot_1 = Matrixs.NewVector<int>(answer.DimI);
+						var pivot_2 = Matrixs.NewVector<int>(answer.DimJ);
+						pivot_x = pivot_1; pivotx = pivot_1;
+						pivot_y = pivot_2; pivoty = pivot_2;
+						return () =>
+						{
+							copy_to_this();
+							ResetPivot(pivot_x);
+							ResetPivot(pivot_y);
+							var dim = LUDecomposition(answer, info, pivot_y, pivot_x);
+							LDUInverse(dim, answer, info);
+							PivotRerease(swap_x, pivot_y);
+							PivotRerease(swap_y, pivot_x);
+							return dim;
+						};
+					}
+				case MatrixInverseMethod.QR:
+					{
+						var q = Matrixs.NewMatrix<T>(answer.DimI, answer.DimJ);
+						var r = Matrixs.NewMatrix<T>(answer.DimI, answer.DimJ);
+						return () =>
+						{
+							AssignValues(q, value);
+							if (!QRInverse(answer, q, r, info))
+								return 0;
+							return answer.DimI;
+						};
 					}
 				default:
 					// Any value outside the known InverseMethod bits fails here. The return is
@@ -289,14 +323,14 @@ namespace PelsaVan.Numerics
 					var temp = inverse[i, k];
 					inverse[i, k] = zero;
 					for (var j = 0; j < inverse.DimJ; j++)
-						inverse[i, j] = neg(add(inverse[i, j], mul(inverse[k, j], temp)));
+						inverse[i, j] = add(inverse[i, j], neg(mul(inverse[k, j], temp)));
 				}
 
 				for (var i = k + 1; i < inverse.DimI; i++) {
 					var temp = inverse[i, k];
 					inverse[i, k] = zero;
 					for (var j = 0; j < inverse.DimJ; j++)
-						inverse[i, j] = neg(add(inverse[i, j], mul(inverse[k, j], temp)));
+						inverse[i, j] = add(inverse[i, j], neg(mul(inverse[k, j], temp)));
 				}
 			}
 
@@ -336,8 +370,8 @@ namespace PelsaVan.Numerics
 				for (var i = k + 1; i < matrix.DimI; i++) {
 					var tern_zero = div(matrix[i, k], matrix[k, k]);
 					for (var j = 0; j < matrix.DimJ; j++) {
-						inverse[i, j] = neg(add(inverse[i, j], mul(inverse[k, j], tern_zero)));
-						matrix[i, j] = neg(add(matrix[i, j], mul(matrix[k, j], tern_zero)));
+						inverse[i, j] = add(inverse[i, j], neg(mul(inverse[k, j], tern_zero)));
+						matrix[i, j] = add(matrix[i, j], neg(mul(matrix[k, j], tern_zero)));
 					}
 				}
 			}
@@ -348,7 +382,7 @@ namespace PelsaVan.Numerics
 				for (var j = 0; j < matrix.DimJ; j++) {
 					inverse[k, j] = div(inverse[k, j], matrix[k, k]);
 					for (var i = k - 1; i >= 0; i--)
-						inverse[i, j] = neg(add(inverse[i, j], mul(matrix[i, k], inverse[k, j])));
+						inverse[i, j] = add(inverse[i, j], neg(mul(matrix[i, k], inverse[k, j])));
 				}
 			}
 			return true;
@@ -371,13 +405,13 @@ namespace PelsaVan.Numerics
 				// the pivot is searched for.
 				for (i = 0; i <= k; i++)
 					for (j = 0; j < i; j++)
-						LU[i, k] = neg(add(LU[i, k], mul(LU[i, j], LU[j, k])));
+						LU[i, k] = add(LU[i, k], neg(mul(LU[i, j], LU[j, k])));
 
 				var sp_i = k;
 				var sp_value = mul(LU[k, k], LU[k, k]);
 				for (i = k + 1; i < dim; i++) {
 					for (j = 0; j < k; j++)
-						LU[i, k] = neg(add(LU[i, k], mul(LU[i, j], LU[j, k])));
+						LU[i, k] = add(LU[i, k], neg(mul(LU[i, j], LU[j, k])));
 
 					if (info.Compare(sp_value, mul(LU[i, k], LU[i, k])) < 0) {
 						sp_value = mul(LU[i, k], LU[i, k]);
@@ -497,6 +531,141 @@ namespace PelsaVan.Numerics
 						LU[i, k] = add(LU[i, k], mul(LU[i, j], LU[j, k]));
 				}
 			}
+		}
+
+		/// <summary>
+		/// Splits the LU factors into L, D and U (unit diagonals on L and U) and writes
+		/// U^-1 D^-1 L^-1 in place.
+		/// </summary>
+		internal static void LDUInverse<T>(int dim, IIOMatrix<T> LU, OperationInfo<T> info)
+		{
+			var add = info.Add;
+			var mul = info.Multiply;
+			var div = info.Divide;
+			var neg = info.Negate;
+			var one = info.ConstInt(1);
+			for (var i = 0; i < dim; i++)
+				for (var j = i + 1; j < dim; j++)
+					LU[i, j] = div(LU[i, j], LU[i, i]);
+
+			for (var i = 0; i < dim; i++) {
+				for (var j = 0; j < i; j++) {
+					LU[i, j] = neg(LU[i, j]);
+					for (var k = 0; k < j; k++)
+						LU[i, k] = add(LU[i, k], mul(LU[j, k], LU[i, j]));
+				}
+			}
+
+			for (var i = dim - 1; i >= 0; i--) {
+				for (var j = dim - 1; j > i; j--) {
+					var sum = neg(LU[i, j]);
+					for (var k = i + 1; k < j; k++)
+						sum = add(sum, neg(mul(LU[i, k], LU[k, j])));
+					LU[i, j] = sum;
+				}
+			}
+
+			// Row i of the result needs only row i of U^-1 and the rows of L^-1 from i down, so
+			// each row is built aside and then written back.
+			var row = new T[dim];
+			for (var i = 0; i < dim; i++) {
+				for (var j = 0; j < dim; j++) {
+					var sum = info.ConstInt(0);
+					for (var k = Math.Max(i, j); k < dim; k++)
+						sum = add(sum, mul(div(k == i ? one : LU[i, k], LU[k, k]), k == j ? one : LU[k, j]));
+					row[j] = sum;
+				}
+				for (var j = 0; j < dim; j++)
+					LU[i, j] = row[j];
+			}
+		}
+
+		/// <summary>
+		/// Gram-Schmidt without normalisation: A = Q R with orthogonal columns in Q and a unit
+		/// upper R, so A^-1 = R^-1 (Q^T Q)^-1 Q^T. Returns false when the columns are dependent.
+		/// </summary>
+		internal static bool QRInverse<T>(IIOMatrix<T> answer, IIOMatrix<T> q, IIOMatrix<T> r, OperationInfo<T> info)
+		{
+			var add = info.Add;
+			var mul = info.Multiply;
+			var div = info.Divide;
+			var neg = info.Negate;
+			var dim = answer.DimI;
+			var norm = new T[dim];
+			for (var k = 0; k < dim; k++) {
+				var n = info.ConstInt(0);
+				for (var i = 0; i < dim; i++)
+					n = add(n, mul(q[i, k], q[i, k]));
+				if (info.IsSameValue(n, 0))
+					return false;
+				norm[k] = n;
+				for (var j = k + 1; j < dim; j++) {
+					var d = info.ConstInt(0);
+					for (var i = 0; i < dim; i++)
+						d = add(d, mul(q[i, k], q[i, j]));
+					d = div(d, n);
+					r[k, j] = d;
+					for (var i = 0; i < dim; i++)
+						q[i, j] = add(q[i, j], neg(mul(d, q[i, k])));
+				}
+			}
+
+			for (var i = dim - 1; i >= 0; i--) {
+				for (var j = dim - 1; j > i; j--) {
+					var sum = neg(r[i, j]);
+					for (var k = i + 1; k < j; k++)
+						sum = add(sum, neg(mul(r[i, k], r[k, j])));
+					r[i, j] = sum;
+				}
+			}
+
+			for (var i = 0; i < dim; i++) {
+				for (var j = 0; j < dim; j++) {
+					var sum = div(q[j, i], norm[i]);
+					for (var k = i + 1; k < dim; k++)
+						sum = add(sum, mul(r[i, k], div(q[j, k], norm[k])));
+					answer[i, j] = sum;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Whether the permutation held in pivot is odd.
+		/// </summary>
+		static bool PivotOdd(IVector<int> pivot)
+		{
+			var odd = false;
+			var visited = new bool[pivot.Dim];
+			for (var i = 0; i < pivot.Dim; i++) {
+				for (var k = pivot[i]; !visited[i] && k != i; k = pivot[k]) {
+					odd = !odd;
+					visited[k] = true;
+				}
+				visited[i] = true;
+			}
+			return odd;
+		}
+
+		internal static void AssignCalc<T>(IMatrixSetter<T> answer, IMatrix<T> a, Func<T, T> calc)
+		{
+			for (var i = 0; i < answer.DimI; i++)
+				for (var j = 0; j < answer.DimJ; j++)
+					answer[i, j] = calc(a[i, j]);
+		}
+
+		internal static void AssignCalc<T>(IMatrixSetter<T> answer, IMatrix<T> a, IMatrix<T> b, Func<T, T, T> calc)
+		{
+			for (var i = 0; i < answer.DimI; i++)
+				for (var j = 0; j < answer.DimJ; j++)
+					answer[i, j] = calc(a[i, j], b[i, j]);
+		}
+
+		internal static void AssignCalc<T>(IMatrixSetter<T> answer, IMatrix<T> a, IMatrix<T> b, IMatrix<T> c, Func<T, T, T, T> calc)
+		{
+			for (var i = 0; i < answer.DimI; i++)
+				for (var j = 0; j < answer.DimJ; j++)
+					answer[i, j] = calc(a[i, j], b[i, j], c[i, j]);
 		}
 
 		internal static T ProductDiag<T>(IMatrix<T> matrix, OperationInfo<T> info)

@@ -262,6 +262,14 @@ namespace PelsaVan.Numerics
         internal static int Dim<T>(this T[] array) { return array.Length; }
         internal static int DimI<T>(this T[,] array) { return array.GetLength(0); }
         internal static int DimJ<T>(this T[,] array) { return array.GetLength(1); }
+        internal static Func<TKey, TValue> Getter<TKey, TValue>(this IKeyValueCollection<TKey, TValue> collection)
+        {
+            return key => collection[key];
+        }
+        internal static Action<TKey, TValue> Setter<TKey, TValue>(this IKeyValueSetter<TKey, TValue> collection)
+        {
+            return (key, value) => collection[key] = value;
+        }
         #endregion
 
         #region Swap
@@ -272,6 +280,12 @@ namespace PelsaVan.Numerics
             var swap = matrix[ai, aj];
             matrix[ai, aj] = matrix[bi, bj];
             matrix[bi, bj] = swap;
+        }
+        public static void Swap<T>(this IIOVector<T> vector, int a, int b)
+        {
+            var swap = vector[a];
+            vector[a] = vector[b];
+            vector[b] = swap;
         }
         #endregion
     }

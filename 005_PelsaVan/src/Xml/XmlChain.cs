@@ -7,7 +7,6 @@ using System.Text;
 using System.Xml;
 using PelsaVan.ComponentModel.PelsaVanCore;
 using PelsaVan.IO;
-using PelsaVan.Text;
 
 namespace PelsaVan.Xml
 {
@@ -146,7 +145,7 @@ namespace PelsaVan.Xml
 		{
 			var opt = FileOpenOptions.Backup;
 			file = file ?? Files.Xml("Xml File").GetFile(opt);
-			GetOwnerDocument().Save(file.ToWritingStream(opt));
+			using (var stream = file.ToWritingStream(opt)) GetOwnerDocument().Save(stream);
 		}
 
 		public void Write(TextWriter writer)

@@ -9,8 +9,10 @@ namespace PelsaVan.Xml
 	internal class XmlChainCash : XmlChain
 	{
 		private readonly XmlNode _owner;
+		/// <summary> The end of the element, which a reader reports after the element's content. </summary>
+		private readonly bool _end;
 
-		internal XmlChainCash(XmlNode owner) { _owner = owner; }
+		internal XmlChainCash(XmlNode owner, bool end = false) { _owner = owner; _end = end; }
 
 		/// <summary>
 		/// A document is its own owner; other nodes use their OwnerDocument.
@@ -21,44 +23,59 @@ namespace PelsaVan.Xml
 
 		public sealed override IEnumerable<XmlChain> GetChildNodes()
 		{
-			// Each child is wrapped anew every time it is enumerated.
-			var nodes = Enumerable.Range(0, _owner.ChildNodes.Count).Select(i => (XmlChain)_owner.ChildNodes[i]);
+			if (_end) yield break;
 
-			return nodes;
+			// As from a reader: every descendant in document order, each element with content
+			// closed by its end. Each node is wrapped anew every time it is enumerated.
+			foreach (var child in _owner.Children())
+			{
+				XmlChain chain = child;
+				yield return chain;
+
+				foreach (var sub in chain.GetChildNodes()) yield return sub;
+
+				var element = child as XmlElement;
+				if (element != null && !element.IsEmpty) yield return new XmlChainCash(child, true);
+			}
 		}
 
 		public sealed override ReadOnlyCollection<XmlChain> Parents
 		{
 			// Skip(1) drops the first node ParentNodes returns, so that only ancestors are
-			// counted.
-			get { return _owner.ParentNodes().Skip(1).Select(node => (XmlChain)node).ToArray().ToReadOnlyCollection(); }
+			// counted; the document is left out, as a reader has no node for it.
+			get { return _owner.ParentNodes().Skip(1).TakeWhile(node => !(node is XmlDocument)).Select(node => (XmlChain)node).ToArray().ToReadOnlyCollection(); }
 		}
 
 		public sealed override ReadOnlyCollection<XmlChain> Attributes
 		{
 			get
 			{
+				if (_end || _owner.Attributes == null) return __null_list;
+
 				return Enumerable.Range(0, _owner.Attributes.Count)
 					.Select(i => (XmlChain)_owner.Attributes[i])
 					.ToArray().ToReadOnlyCollection();
 			}
 		}
 
-		public sealed override string LocalName { get { return _owner.LocalName; } }
+		/// <summary>
+		/// Names such as #text and #comment are empty, as a reader reports them.
+		/// </summary>
+		public sealed override string LocalName { get { return _owner.LocalName.StartsWith("#") ? "" : _owner.LocalName; } }
 
-		public sealed override string Name { get { return _owner.Name; } }
+		public sealed override string Name { get { return _owner.Name.StartsWith("#") ? "" : _owner.Name; } }
 
 		public sealed override string NamespaceURI { get { return _owner.NamespaceURI; } }
 
 		public sealed override string Prefix { get { return _owner.Prefix; } }
 
-		public sealed override string Value { get { return _owner.Value; } }
+		public sealed override string Value { get { return _end ? null : _owner.Value; } }
 
 		/// <summary>
-		/// DOM values are always reported as strings.
+		/// DOM values are reported as strings; a node without a value has no value type.
 		/// </summary>
-		public sealed override Type ValueType { get { return typeof(string); } }
+		public sealed override Type ValueType { get { return this.Value == null ? null : typeof(string); } }
 
-		public sealed override XmlNodeType NodeType { get { return _owner.NodeType; } }
+		public sealed override XmlNodeType NodeType { get { return _end ? XmlNodeType.EndElement : _owner.NodeType; } }
 	}
 }

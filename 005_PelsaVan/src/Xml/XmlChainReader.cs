@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using PelsaVan.Reflection;
 using PelsaVan.IO;
 using System.Xml;
-using PelsaVan.Text;
 
 namespace PelsaVan.Xml
 {
@@ -177,8 +175,8 @@ namespace PelsaVan.Xml
 				// current one; otherwise the file is scanned again from the start.
 				if (_reader != null && _reader.SetChildren(this)) return _child_nodes;
 
-				var check = this.Parents.ConcatItem(this);
-				var child_nodes = _owner.GetChildNodes().Where(node => node.Parents.SequenceEqual(check));
+				var check = this.Parents.ConcatInFirst(this).ToArray();
+				var child_nodes = _owner.GetChildNodes().Where(node => node.Parents.Skip(node.Parents.Count - check.Length).SequenceEqual(check));
 
 				return child_nodes;
 			}
@@ -203,17 +201,18 @@ namespace PelsaVan.Xml
 					{
 						while (reader.MoveNext())
 						{
-							// A node whose children were read ahead is yielded again after them.
-							yield return reader._cash;
-
-							if (reader._cash._child_nodes != null)
+							for (var cash = reader._cash; !object.ReferenceEquals(cash, null); cash = reader._cash)
 							{
-								foreach (var child in reader._cash._child_nodes)
+								yield return cash;
+
+								if (cash._child_nodes == null) break;
+
+								// Children read ahead while cash was out come next, then the node the
+								// read-ahead stopped on.
+								foreach (var child in cash._child_nodes)
 								{
 									yield return child;
 								}
-
-								yield return reader._cash;
 							}
 						}
 					}

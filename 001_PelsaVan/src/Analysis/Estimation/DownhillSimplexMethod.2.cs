@@ -1,8 +1,6 @@
-using PelsaVan.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PelsaVan.Arrays;
 using PelsaVan.IO;
 using PelsaVan.Text;
 using PelsaVan.Numerics;
@@ -249,6 +247,40 @@ namespace PelsaVan.Analysis.Estimation
 		}
 
 		/// <summary>
+		/// 頂点 s の値のうち indexes の位置を valueMaker の値に替えた配列を返します。indexes が null なら全ての位置を替えます。
+		/// accept が配列を認めない場合は null を返します。
+		/// </summary>
+		private static T[] GetValues<T>(this DownhillSimplexMethod<T> estimator, int s, int[] indexes, Func<int, int, T> valueMaker, Predicate<T[]> accept)
+		{
+			var vertex = estimator[s];
+			var array = Enumerable.Range(0, vertex.Dim)
+				.Select(i => indexes == null || indexes.Contains(i) ? valueMaker(s, i) : vertex[i])
+				.ToArray();
+
+			return accept == null || accept(array) ? array : null;
+		}
+
+		/// <summary>
+		/// 指定した引数での関数のヘッセ行列を返します。関数の引数は元に戻します。
+		/// </summary>
+		private static T[,] HessianMatrix<T>(this DownhillSimplexMethod<T> estimator, T[] parameters)
+		{
+			var function = estimator.Cash.Function;
+			var original = function.AsEnumerable().Select(param => param.Value).ToArray();
+			var hessian = function.NewMatrix();
+
+			function.Assign(parameters.ToVectorCopy());
+			function.MakeHessianMatrix(hessian, estimator.EpsilonForGradientMul, estimator.EpsilonForGradientAdd);
+			function.Assign(original.ToVectorCopy());
+
+			var result = new T[function.Dim, function.Dim];
+			for (int i = 0; i < function.Dim; i++)
+				for (int j = 0; j < function.Dim; j++)
+					result[i, j] = hessian[i, j];
+			return result;
+		}
+
+		/// <summary>
 		/// 推定開始時の初期化をするためのデリゲートを生成します。
 		/// </summary>
 		/// <param name="estimator">初期値を作りたい開放型の<see cref="DownhillSimplexMethod{T}"/>を指定します。</param>
@@ -266,7 +298,8 @@ namespace PelsaVan.Analysis.Estimation
 
 			return (prm, s) => {
 				T[] array = estimator.GetValues<T>(
-					where == null ? null : Enumerable.Range(0, prm.Length).Where(i => where(s, i)).ToArray(),
+					s,
+					where == null ? null : Enumerable.Range(0, prm.Dim).Where(i => where(s, i)).ToArray(),
 					valueMaker,
 					checkHessian ? m => {
 						T[,] hessianMatrix = estimator.HessianMatrix(m);

@@ -129,6 +129,14 @@ namespace PelsaVan.Analysis.Estimation
     }
 
     /// <summary>
+    /// 行列の判定に使用する許容誤差εを取得します
+    /// </summary>
+    public T Epshilon
+    {
+        get { return OperationInfo.ConstReal<T>(DownhillSimplexMethod.__calc_epshilon); }
+    }
+
+    /// <summary>
     /// 計算の回数を取得又は設定します
     /// </summary>
     public int CalculationCount
@@ -248,8 +256,7 @@ namespace PelsaVan.Analysis.Estimation
 
         Checker.ArgumentNotNull(function, 1, null);
 
-        // The dimension is also the vertex count, because the simplex holds Dim vectors, not
-        // Dim+1. The centroid divides by this value.
+        // The simplex holds Dim+1 vertices. The centroid of all but the worst divides by Dim.
         _x_n = OperationInfo.ConstInt<T>(function.Dim);
 
         _new = new DownhillSimplexVector<T>(function);
@@ -260,7 +267,7 @@ namespace PelsaVan.Analysis.Estimation
         _cost_zero = _new.Cost;
 
         _mirror = new DownhillSimplexVector<T>(function);
-        _simplex_list = Enumerable.Range(0, function.Dim)
+        _simplex_list = Enumerable.Range(0, function.Dim + 1)
                                    .Select((_) => new DownhillSimplexVector<T>(function))
                                    .ToArray();
         _result = new DownhillSimplexResult<T>(this, function);
@@ -411,9 +418,9 @@ namespace PelsaVan.Analysis.Estimation
     /// <returns>常に false</returns>
     public bool UpdateResult()
     {
-        // Index of the worst vertex after sorting. The shrink test below also reads i_l - 1, so at
-        // least two parameters are needed.
+        // Index of the worst vertex after sorting; i_l - 1 is the second worst.
         int i_l = _simplex_list.Length - 1;
+        int dim = _mirror.Parameters.Dim;
 
         for (int i = 0; i < _calculation_count; i++)
         {
@@ -423,22 +430,21 @@ namespace PelsaVan.Analysis.Estimation
                 ;
 
 
-            for (int k = 0; k < _simplex_list.Length; k++)
+            for (int k = 0; k < dim; k++)
             {
                 _mirror.Parameters[k] = _zero;
             }
-            for (int k = 0; k < _simplex_list.Length; k++)
+            for (int k = 0; k < i_l; k++)
             {
-                for (int j = 0; j < _simplex_list.Length; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     _mirror.Parameters[j] = _add(_mirror.Parameters[j], 
                                                  _simplex_list[k].Parameters[j]);
                 }
             }
-            // Reflection of the worst vertex: 2*mean(all vertices) - worst. For example, with a
-            // mean of 3 and worst at 5, the mirror point is 1. The mean includes the worst vertex
-            // itself.
-            for (int j = 0; j < _simplex_list.Length; j++)
+            // Reflection of the worst vertex: 2*mean(other vertices) - worst. For example, with a
+            // mean of 3 and worst at 5, the mirror point is 1.
+            for (int j = 0; j < dim; j++)
             {
                 _mirror.Parameters[j] = _sub(
                                             _mul(
@@ -453,7 +459,7 @@ namespace PelsaVan.Analysis.Estimation
             // toward the mirror point: 0.4*mirror + 0.6*worst.
             if (_t_comparer.Compare(_mirror.Cost, _simplex_list[i_l].Cost) >= 0)
             {
-                for (int k = 0; k < _simplex_list.Length; k++)
+                for (int k = 0; k < dim; k++)
                 {
                     _new.Parameters[k] = _add(
                                            _mul(_lambda_1, _mirror.Parameters[k]),
@@ -466,7 +472,7 @@ namespace PelsaVan.Analysis.Estimation
             else
             {
                 // Otherwise it tries expansion: 2*mirror - worst with the defaults.
-                for (int k = 0; k < _simplex_list.Length; k++)
+                for (int k = 0; k < dim; k++)
                 {
                     _new.Parameters[k] = _add(
                                            _mul(_lambda_2, _mirror.Parameters[k]),
@@ -492,7 +498,7 @@ namespace PelsaVan.Analysis.Estimation
             {
                 for (int k = 1; k < _simplex_list.Length; k++)
                 {
-                    for (int j = 0; j < _simplex_list.Length; j++)
+                    for (int j = 0; j < dim; j++)
                     {
                         _simplex_list[k].Parameters[j] = _div( 
                                                             _add(_simplex_list[k].Parameters[j],

@@ -1,9 +1,7 @@
 using System;
 using PelsaVan.ComponentModel;
-using PelsaVan.ComponentModel.Reflection;
 using PelsaVan.IO;
 using PelsaVan.Data;
-using PelsaVan.IO.Serialization;
 using PelsaVan.Numerics;
 
 namespace PelsaVan.Analysis.Estimation
@@ -73,8 +71,9 @@ namespace PelsaVan.Analysis.Estimation
         public override sealed T StandardError(int i, bool quick = false)
         {
             HessianUpdate(quick);
-            // Returns the negated diagonal entry of the inverse Hessian.
-            var answer = OperationInfo.Func<T>.Negate(_std_inv[i, i]);
+            // The cost is a negative log-likelihood, so the inverse Hessian is the covariance and
+            // the standard error is the root of its diagonal entry.
+            var answer = OperationInfo.Func<T>.Sqrt(_std_inv[i, i]);
             return answer;
         }
 
@@ -90,7 +89,7 @@ namespace PelsaVan.Analysis.Estimation
             // directly instead of building the whole matrix.
             if (!HessianUpdate(quick))
             {
-                T tmp = _simplex.Function.MakeHessianValue(index, _simplex.Cost, _owner.EpsilonForGradientMul, _owner.EpsilonForGradientAdd);
+                T tmp = _simplex.Function.MakeHessianValue(index, _owner.EpsilonForGradientMul, _owner.EpsilonForGradientAdd, _simplex.Cost);
                 return tmp;
             }
 

@@ -1,11 +1,9 @@
 using PelsaVan.ComponentModel;
-using PelsaVan.ComponentModel.Reflection;
 using PelsaVan.IO;
 using PelsaVan.Data;
-using PelsaVan.IO.Serialization;
 using PelsaVan.Numerics;
 
-using Checker = PelsaVan.ComponentModel.PelsaVanCore.Checker;
+using Checker = PelsaVan.Checker;
 
 namespace PelsaVan.Analysis.Estimation
 {

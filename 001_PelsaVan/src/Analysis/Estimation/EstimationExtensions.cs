@@ -653,7 +653,6 @@ namespace PelsaVan.Analysis.Estimation
         /// <param name="info"> A MethodInfo, which have to be written. </param>
         private static void Write<T>(this IMinimizationResult<T> result, TableWriter tableWriter, NumberFormat format, MethodInfo info)
         {
-            tableWriter.Write(info.Name);
             object value = null;
             if (info.IsStatic)
             {
@@ -917,15 +916,16 @@ namespace PelsaVan.Analysis.Estimation
 
                 T paramP = Add(param, eps);
                 T paramM = Subtract(param, eps);
-                // From here on eps holds twice the step, so the divisor below is (2*eps) squared.
-                eps = Add(eps, eps);
 
-                // At this point only parameter i is shifted.
+                // At this point only parameter i is shifted. The second difference is divided by
+                // the step squared.
                 function[i].Value = paramP;
                 T PP = function.Calculate();
                 function[i].Value = paramM;
                 T PM = function.Calculate();
                 hessian[i, i] = Divide(Subtract(Add(PP, PM), Add(currentCost, currentCost)), Multiply(eps, eps));
+                // From here on eps holds twice the step, for the off-diagonal divisor.
+                eps = Add(eps, eps);
                 
                 // For each other j, all four corner costs are evaluated, so every off-diagonal
                 // pair is computed twice, once as [i,j] and once as [j,i].
@@ -1001,8 +1001,6 @@ namespace PelsaVan.Analysis.Estimation
                 {
                     T paramP = Add(param, eps);
                     T paramM = Subtract(param, eps);
-                    // As in MakeHessianMatrix, eps is doubled before squaring.
-                    eps = Add(eps, eps);
 
                     function[i].Value = paramP;
                     T PP = function.Calculate();

@@ -304,6 +304,8 @@ namespace PelsaVan.Analysis.Estimation
 					int gm_i = ((_calcurating_phase - CountIntervals) / _method.MaxCount) % CountIntervals;
 					T middle = __mul(__add(this[gm_i - 1], this[gm_i + 1]), __div2);
 					_is_convex = !__grater_than(this[gm_i], middle);
+					// The golden search covers one interval centred on the convex sample.
+					this._method.InitialValue = __add(MakeParameter(gm_i), __mul(Interval, OperationInfo.ConstReal<T>(-0.5)));
 					this._method.InitializeParameter();
 					return _is_convex;
 				}
@@ -338,8 +340,9 @@ namespace PelsaVan.Analysis.Estimation
 					{
 						_method.UpdateStep();
 					}
-					// Keeps the better of the grid minimum and the inner search minimum.
-					if (__grater_than(MinimizeCost, _method.MinimizeCost))
+					// Keeps the better of the grid minimum and the inner search minimum. The inner
+					// cost stays invalid until its first narrowing, and Compare puts NaN lowest.
+					if (OperationInfo<T>.Info.IsValid(_method.MinimizeCost) && __grater_than(MinimizeCost, _method.MinimizeCost))
 					{
 						SetMinimumValue(_method.MinimizeCost, _method.Function.Parameter.Value);
 					}

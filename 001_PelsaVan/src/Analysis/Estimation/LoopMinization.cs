@@ -33,8 +33,7 @@ namespace PelsaVan.Analysis.Estimation
             }
             set
             {
-                // The check runs against the count held before the new value is assigned.
-                Checker.ArgumentTrue(this._max_count >= 0);
+                Checker.ArgumentTrue(value >= 0);
                 this._max_count = value;
             }
         }

@@ -85,14 +85,17 @@ namespace PelsaVan.Analysis.Estimation
         void WriteInformation(IO.TableWriter tableWriter);
     }
 
+    [Flags]
     public enum ParameterUsage : int
     {
         None = 0,
         Dummy = 1,
         Coefficient = 2,
-        CoefficientWithError = 3,
-        CoefficientErrorValue = 4,
-        PhaseIndexDelay = 5,
+        CoefficientWithError = 4,
+        CoefficientErrorValue = 8,
+        PhaseIndexDelay = 16,
+        ValueErrorOption = CoefficientWithError | CoefficientErrorValue,
+        Any = Dummy | Coefficient | ValueErrorOption | PhaseIndexDelay,
     }
 
     public interface IModelParameter : IEquatable<IModelParameter>

@@ -96,6 +96,21 @@ namespace PelsaVan.Analysis.Estimation
         protected ModelData(ModelData<T> copy) : this(copy.Candicates().ToArray(), copy.Scheme, copy.NonSchemeHeads, copy.Base, int.MaxValue) { }
 
         /// <summary>ModelData クラスのインスタンスを初期化します。<paramref name="nonScheme"/> は参照されません。</summary>
+        /// <param name="candicates">評価データとして使用するデータ ベクトルの列挙。</param>
+        /// <param name="scheme">モデルのスキーマ。</param>
+        /// <param name="nonScheme">スキーマで設定されていないアイテムのヘッドの列挙。</param>
+        /// <param name="initialValues">パラメータの値の初期値を設定する列挙。</param>
+        /// <param name="dataCount">データの大長さ。</param>
+        protected ModelData(IEnumerable<IDataVector> candicates, ModelScheme scheme, IEnumerable<IDataHead> nonScheme, IEnumerable<T> initialValues, int dataCount)
+            : this(ValueMaker(candicates), scheme, scheme, null, nonScheme, dataCount, initialValues) { }
+
+        private static Func<IDataHead, ParameterUsage, ModelData<T>, ModelValueCashed> ValueMaker(IEnumerable<IDataVector> candicates)
+        {
+            var set = candicates.ToDataHeadSet();
+            return (head, usage, self) => ModelValueCashed.MakeDataValue(head, set, self.AsParameters(), usage);
+        }
+
+        /// <summary>ModelData クラスのインスタンスを初期化します。<paramref name="nonScheme"/> は参照されません。</summary>
         /// <param name="nonScheme">スキーマで設定されていないアイテムのヘッドの列挙。</param>
         /// <param name="scheme">モデルのスキーマ。</param>
         /// <param name="parameters">初期化に使用するパラメータの IModelParameterValue 列。</param>
@@ -109,7 +124,7 @@ namespace PelsaVan.Analysis.Estimation
             _non_scheme = (nonScheme ?? nonScheme.ToEmpty()).Where().Select(head => head.ToDataHead()).ToDataHeadSet();
             // This flattens the scheme together with all its nested sub-models, so heads from
             // every level are cached.
-            var models = scheme.Cash().Repeat().SelectAll(sub => sub.SubModels);
+            var models = scheme.Cash().Repeat(1).SelectAll(sub => sub.SubModels);
             // Heads used as coefficient targets, heads used directly by each sub-model and
             // non-scheme heads are all wrapped. Duplicates are merged by Distinct, so each data
             // column is cached once.
@@ -216,7 +231,7 @@ namespace PelsaVan.Analysis.Estimation
         /// <summary>
         /// These are field initialisers, so they are ready before any constructor body runs.
         /// </summary>
-        protected readonly T zero = Analysis.OperationInfo.Zero<T>();
+        protected readonly T zero = PelsaVan.OperationInfo.Zero<T>();
         protected readonly Func<T, T, T> add = OperationInfo.Func<T>.Add;
         protected readonly Func<T, T, T> mul = OperationInfo.Func<T>.Multiply;
 

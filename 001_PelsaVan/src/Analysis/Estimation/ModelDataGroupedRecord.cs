@@ -5,10 +5,9 @@ using System.Collections.Generic;
 using PelsaVan.Data;
 using PelsaVan.IO;
 using PelsaVan.Reflection;
-using PelsaVan.IO.Serialization;
 using PelsaVan.Numerics;
 
-using Checker = PelsaVan.ComponentModel.PelsaVanCore.Checker;
+using Checker = PelsaVan.Checker;
 
 namespace PelsaVan.Analysis.Estimation
 {
@@ -28,6 +27,20 @@ namespace PelsaVan.Analysis.Estimation
         /// 各グループの要素数を表すベクトルを取得します。
         /// </summary>
         public ReadOnlyCollection<int> IDCounts { get { return _id_counts; } }
+
+        /// <summary>
+        /// ModelDataGroupedRecord クラスのインスタンスを初期化します。記録は <paramref name="id"/> の値が等しく連続する範囲ごとにまとめられます。
+        /// </summary>
+        protected ModelDataGroupedRecord(IEnumerable<IDataVector> candicates, ModelScheme scheme, IDataVector id, IEnumerable<IDataHead> nonScheme = null, IEnumerable<T> initialValues = null)
+            : base(candicates, scheme, nonScheme, initialValues, int.MaxValue)
+        {
+            Checker.ArgumentNotNull(id);
+
+            _id = id;
+            var type = id.GetType().GetInterfaces().First(face => face.IsGenericType && face.GetGenericTypeDefinition() == typeof(IDataVector<>)).GetGenericArguments()[0];
+            System.Linq.Expressions.Expression<Func<ReadOnlyCollection<int>>> call = () => IDCountsCore<object>(null, 0);
+            _id_counts = call.InvokeStaticMethod(type, id, DataCount);
+        }
 
         /// <summary>
         /// Splits the first length records into runs of equal ID and returns the size of each run,

@@ -1,7 +1,7 @@
 using PelsaVan.Numerics;
 using PelsaVan.Data;
 
-using Checker = PelsaVan.ComponentModel.PelsaVanCore.Checker;
+using Checker = PelsaVan.Checker;
 
 namespace PelsaVan.Analysis.Estimation
 {

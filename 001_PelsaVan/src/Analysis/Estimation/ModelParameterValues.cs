@@ -254,6 +254,20 @@ namespace PelsaVan.Analysis.Estimation
         {
         }
 
+        private ModelParameterValuesArray(T[] array, System.Collections.ObjectModel.ReadOnlyCollection<ModelParameter> arrayParameters, IEnumerable<IModelParameterValue<T>> refferedParameters, IEnumerable<T> initialValues)
+            : base(arrayParameters.Select((param, i) => param.ToValue(array, i)).Concat(refferedParameters))
+        {
+            _array = array;
+            if (initialValues != null)
+            {
+                int i = 0;
+                foreach (var value in initialValues.Take(array.Length))
+                {
+                    array[i++] = value;
+                }
+            }
+        }
+
         /// <summary>
         /// This exposes the backing array itself, so writes through it change this vector.
         /// </summary>

@@ -8,6 +8,7 @@ using PelsaVan.ComponentModel.PelsaVanCore;
 using System.Runtime.Serialization;
 using PelsaVan.ComponentModel;
 using PelsaVan.Collections.Generic;
+using PelsaVan.Data;
 using PelsaVan.Numerics;
 
 #endregion

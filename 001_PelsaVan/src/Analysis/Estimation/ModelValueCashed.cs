@@ -60,8 +60,10 @@ namespace PelsaVan.Analysis.Estimation
             }
 
             protected static readonly Func<T, bool> __is_valid = TypeInference<T>.IsValid;
-            protected static readonly T __zero = TypeInference<T>.Factory.Zero();
-            protected static readonly T __one = TypeInference<T>.Factory.One();
+            // Read only by the error usages, so a value type with no arithmetic (text, flags) still
+            // caches.
+            protected static T __zero { get { return TypeInference<T>.Factory.Zero(); } }
+            protected static T __one { get { return TypeInference<T>.Factory.One(); } }
 
             private T _value = default(T);
             private readonly string _name;
@@ -196,6 +198,19 @@ namespace PelsaVan.Analysis.Estimation
             return result;
         }
 
+        private static ModelValueCashed MakeDataValue(string name, IDataVector data, IModelParameterValue<double> delay, ParameterUsage usage)
+        {
+            Checker.ArgumentNotNull(data, 1);
+
+            // Only a double column can be delayed. Other columns are cached by their own value type.
+            var doubles = data as IDataVector<double>;
+            if (doubles != null) return MakeDataValue(name, doubles, delay, usage);
+
+            var type = data.GetType().GetInterfaces().First(face => face.IsGenericType && face.GetGenericTypeDefinition() == typeof(IDataVector<>)).GetGenericArguments()[0];
+            System.Linq.Expressions.Expression<Func<ModelValueCashed>> call = () => MakeDataValue<object>(null, null, usage);
+            return PelsaVan.Reflection.ModuleInfo.InvokeStaticMethod(call, type, name, data, usage);
+        }
+
         public static ModelValueCashed MakeDataValue(IDataHead head, DataHeadSet<IDataVector> candicates, IEnumerable<IModelParameter> parameterValues = null, ParameterUsage usage = ParameterUsage.None)
         {
             parameterValues = parameterValues ?? parameterValues.ToEmpty();
@@ -250,7 +265,7 @@ namespace PelsaVan.Analysis.Estimation
                 }
             }
 
-            var result = cashValues.MatchOf(head, TypeMatchingOptions.Case | TypeMatchingOptions.Type, value => value.Usage == usage);
+            var result = cashValues.MatchOf(head, TypeMatchingOptions.UpCastable | TypeMatchingOptions.DownCastable, value => value.Usage == usage);
 
             return result;
         }
@@ -270,16 +285,17 @@ namespace PelsaVan.Analysis.Estimation
                 // The sign of the delay is ignored, so the shift always reads earlier rows.
                 var delay_abs = Math.Abs(this._delay.Value);
                 var index2 = index - groupStart - (int)Math.Floor(delay_abs);
-                // Clamped within the group to 0..groupCount-2, so index2 + 1 stays inside the
+                // Clamped within the group to 1..groupCount-1, so index2 - 1 stays inside the
                 // group.
-                index2 = Math.Min(groupCount - 2, index2.LimitMin(0));
+                index2 = Math.Min(groupCount - 1, index2.LimitMin(1));
                 index2 += groupStart;
 
                 // The fractional weight is derived from the clamped index. For example, index 10,
-                // groupStart 0 and delay 2.3 give index2 8 and weight 0.3, so Value = 0.3 * D[8] +
-                // 0.7 * D[9]. After clamping, the weight can fall outside 0..1.
+                // groupStart 0 and delay 2.3 give index2 8 and weight 0.3, so Value = 0.3 * D[7] +
+                // 0.7 * D[8], the value at position 7.7. After clamping, the weight can fall
+                // outside 0..1.
                 delay_abs -= index - index2;
-                this.Value = delay_abs * Data[index2] + (1 - delay_abs) * Data[index2 + 1];
+                this.Value = delay_abs * Data[index2 - 1] + (1 - delay_abs) * Data[index2];
             }
         }
 
@@ -298,11 +314,11 @@ namespace PelsaVan.Analysis.Estimation
                 // Same interpolation as the vector version, but reading the backing array.
                 var delay_abs = Math.Abs(this._delay.Value);
                 var index2 = index - groupStart - (int)Math.Floor(delay_abs);
-                index2 = Math.Min(groupCount - 2, index2.LimitMin(0));
+                index2 = Math.Min(groupCount - 1, index2.LimitMin(1));
                 index2 += groupStart;
 
                 delay_abs -= index - index2;
-                this.Value = delay_abs * this.Base[index2] + (1 - delay_abs) * this.Base[index2 + 1];
+                this.Value = delay_abs * this.Base[index2 - 1] + (1 - delay_abs) * this.Base[index2];
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using PelsaVan;
-using PelsaVan.CommandLine;
 using PelsaVan.ComponentModel;
 using PelsaVan.Data;
 using PelsaVan.Numerics;
@@ -461,16 +460,11 @@ namespace PelsaVan.Analysis.Estimation
                 }
                 else
                 {
-                    // The VIF regresses this explanatory column on the remaining ones and returns
-                    // 1/(1 - R²). For example, R² 0.8 gives 5. A failed or rank-deficient fit
-                    // yields NaN.
-                    var option = new MultipleRegression(_owner._values.Cash(index));
-                    if (!option.UpdateResult())
-                    {
-                        return double.NaN;
-                    }
-                    var value = option.Result.CostRatio();
-                    return 1 / (1 - value);
+                    // The VIF is the diagonal of the inverse correlation matrix of the explanatory
+                    // columns, which equals 1/(1 - R²) of regressing this column on the remaining
+                    // ones. For example, R² 0.8 gives 5. A failed fit leaves zeros and yields NaN.
+                    var value = _owner._normalized_inverse[index, index];
+                    return value > 0 ? value : double.NaN;
                 }
             }
 

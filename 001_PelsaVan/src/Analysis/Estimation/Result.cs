@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PelsaVan.Collections.Generic;
+using PelsaVan.Data;
 using PelsaVan.ComponentModel;
 using PelsaVan.ComponentModel.PelsaVanCore;
 using PelsaVan.Numerics;

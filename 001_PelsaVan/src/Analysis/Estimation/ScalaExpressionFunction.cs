@@ -79,9 +79,7 @@ namespace PelsaVan.Analysis.Estimation
         public int ConditionDim { get { return 0; } }
         public IEnumerable<IMinimizationResult<T>> SubordinateResults { get { return Enumerable.Empty<IMinimizationResult<T>>(); } }
         public T Calculate() {
-            for (int i = 0; i < this._args.Length; i++) { this._args[i] = this[i]; }
-            // DynamicInvoke boxes the arguments and throws if a parameter value does not convert
-            // to the lambda's argument type.
+            for (int i = 0; i < this._args.Length; i++) { this._args[i] = this[i].Value; }
             var value = (T)this._func.DynamicInvoke(this._args);
             return value;
         }

@@ -8,7 +8,7 @@ namespace PelsaVan.Analysis.Estimation
 {
 	/// <summary>一度積分されたスカラー関数です。</summary>
 	/// <typeparam name="T">数値の型。</typeparam>
-	internal class ScalaIntegratedFunction<T> : PelsaVan.ComponentModel.PelsaVanCore.ElementValue<IModelParameter>, IScalaFunction<T>
+	internal class ScalaIntegratedFunction<T> : PelsaVan.ComponentModel.PelsaVanCore.ElementValue<IModelParameter>, IScalaFunction<T>, IModelParameterValue<T>
 	{
 		#region fields
 

@@ -57,6 +57,32 @@ namespace PelsaVan.Analysis.Estimation
         {
         }
 
+        /// <summary>
+        /// 選択肢ごとに、名前が選択肢のラベルで終わる <typeparamref name="T"/> 型のデータを係数の対象とするパラメータと、
+        /// 同じく名前が選択肢のラベルで終わる bool 型の選択可能性のデータを組み立てます。
+        /// 選択肢のラベルが与えられない場合は、結果のデータの値の種類を選択肢とします。
+        /// </summary>
+        private SelectionModel(string name, DataHeadSet<IDataHead> data, IDataHead result, string[] selectables)
+            : this(name, data, result, selectables.Length > 0 || !(result is IDataVector<string>) ? selectables : ((IDataVector<string>)result).Where().Distinct().ToArray(), true)
+        {
+        }
+
+        private SelectionModel(string name, DataHeadSet<IDataHead> data, IDataHead result, string[] selectables, bool _)
+            : base(name ?? "{ " + string.Join(", ", selectables) + " }",
+                   Pairs<T>(data, selectables).Select(ToModelParameterCore),
+                   null,
+                   Pairs<bool>(data, selectables).Select(pair => pair.Value).ConcatItem(result))
+        {
+            _params = Pairs<T>(data, selectables).Select(ToParamTupleCore).ToArray().ToReadOnlyCollection();
+            _selectable = Pairs<bool>(data, selectables).Select(ToSelectableTupleCore).ToArray().ToReadOnlyCollection();
+            _result = UsingDataHeads.MatchOf(result).ToDataHead();
+        }
+
+        private static IEnumerable<KeyValuePair<string, IDataHead>> Pairs<S>(IEnumerable<IDataHead> data, string[] selectables)
+        {
+            return selectables.SelectMany(key => GetVector<S>(key, data).Select(head => head.WithKey(key)));
+        }
+
         private static IEnumerable<IDataHead> GetVector<S>(string key, IEnumerable<IDataHead> data)
         {
             // Selects data heads of value type S whose name ends with the key. Null entries are

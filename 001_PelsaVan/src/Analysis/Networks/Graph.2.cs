@@ -27,6 +27,41 @@ namespace PelsaVan.Analysis.Networks
 
                 _network = network;
                 _cost = costSelector;
+
+                foreach (var origin in network.Nodes) { Search(origin); }
+            }
+
+            /// <summary>
+            /// Dijkstra search from one origin along the links from start to goal. Every node
+            /// reached gets its total cost, the first link of its path and the last one.
+            /// </summary>
+            void Search(Node origin)
+            {
+                var settled = new HashSet<Node>();
+                var costs = new Dictionary<Node, double> { { origin, 0 } };
+                _total_cost[new OriginAndDestination(origin, origin)] = 0;
+
+                while (true)
+                {
+                    var open = costs.Where(pair => !settled.Contains(pair.Key)).ToArray();
+                    if (open.Length == 0) { break; }
+                    var current = open.Aggregate((a, b) => b.Value < a.Value ? b : a);
+                    settled.Add(current.Key);
+
+                    foreach (var link in current.Key.StartLinks)
+                    {
+                        var goal = link.GoalNode;
+                        var cost = current.Value + _cost(link.Value);
+                        double known;
+                        if (settled.Contains(goal) || (costs.TryGetValue(goal, out known) && known <= cost)) { continue; }
+
+                        costs[goal] = cost;
+                        var od = new OriginAndDestination(origin, goal);
+                        _total_cost[od] = cost;
+                        _first[od] = current.Key.Equals(origin) ? link : _first[new OriginAndDestination(origin, current.Key)];
+                        _last[od] = link;
+                    }
+                }
             }
 
             readonly Network _network;

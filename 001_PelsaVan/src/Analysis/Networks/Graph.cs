@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Linq;
 using PelsaVan.Drawing;
-using PelsaVan.Reflection.Internals;
-using PelsaVan.Misc.Internals;
-using PelsaVan.Reflection.Internals.Emitters;
-using PelsaVan.Reflection.Internals.Reflections;
 using PelsaVan.Numerics;
 
 namespace PelsaVan.Analysis.Networks
@@ -307,14 +304,31 @@ namespace PelsaVan.Analysis.Networks
     public static partial class Graph
     {
         /// <summary>
-        /// Receives the positioned nodes and the links between them. It returns the default
-        /// MetaImageBuilder.
+        /// Draws each link as a line from its start node to its goal node, then each node as a
+        /// circle with its name, at the given points.
         /// </summary>
         static MetaImageBuilder DrawGraphCore<TNodeData, TLinkData>(
             IDictionary<Graph<TNodeData, TLinkData>.Node, PointF> nodePoints,
             IList<Graph<TNodeData, TLinkData>.Link> links)
         {
-            return default(MetaImageBuilder);
+            const float radius = 4;
+            var builder = new MetaImageBuilder();
+            var g = builder.Graphics;
+            if (g == null) { return builder; }
+
+            foreach (var link in links)
+            {
+                var start = nodePoints[link.StartNode];
+                var goal = nodePoints[link.GoalNode];
+                g.DrawLine(start.X, start.Y, goal.X, goal.Y, 1f, Color.Black, LineCap.ArrowAnchor);
+            }
+            foreach (var pair in nodePoints)
+            {
+                g.FillEllipse(Brushes.White, pair.Value.X - radius, pair.Value.Y - radius, 2 * radius, 2 * radius);
+                g.DrawEllipse(Pens.Black, pair.Value.X - radius, pair.Value.Y - radius, 2 * radius, 2 * radius);
+                g.DrawString(pair.Key.Name, pair.Value.X + radius, pair.Value.Y + radius);
+            }
+            return builder;
         }
 
         /// <summary>

@@ -2,8 +2,6 @@ using System;
 
 namespace PelsaVan.Collections.Generic
 {
-    using PelsaVan.Text;
-
     [Flags]
     public enum AccessTypes
     {
@@ -11,9 +9,13 @@ namespace PelsaVan.Collections.Generic
         /// Zero means neither read nor write; Editable is CanRead | CanWrite.
         /// </summary>
         OutOfRange = 0,
+        Empty = 0,
+        NoAccess = 0,
         CanRead = 1,
         CanWrite = 2,
 
         Editable = 3,
+        Regular = CanRead,
+        Writable = CanWrite,
     }
 }

@@ -8,7 +8,6 @@ namespace PelsaVan.Collections.Generic
 	using System.IO;
 	using System.Linq;
 	using PelsaVan;
-	using PelsaVan.ComponentModel;
 	using PelsaVan.Data;
 	using PelsaVan.IO;
 	using PelsaVan.Numerics;
@@ -64,7 +63,7 @@ namespace PelsaVan.Collections.Generic
 		/// <param name="capacity">最初に作る容量。</param>
 		/// <returns>新しい <see cref="IDictionary{TKey,TValue}"/> オブジェクト。</returns>
 		/// <exception cref="ArgumentException">引数が範囲外。</exception>
-		public static IDictionary<TKey, T> Dictionary<TKey, T>(TensorTypes indexMode, IComparer<TKey> comparer = null, IEqualityComparer<TKey> equalityComparer = null, IDictionary<TKey, T> copy = null, int capacity = -1)
+		public static IDictionary<TKey, T> Dictionary<TKey, T>(TensorTypes indexMode = TensorTypes.None, IComparer<TKey> comparer = null, IEqualityComparer<TKey> equalityComparer = null, IDictionary<TKey, T> copy = null, int capacity = -1)
 		{
 			// The key comparer falls back in order: the argument, the comparer of a copied
 			// SortedList or SortedDictionary, then one converted from the equality comparer; it
@@ -79,18 +78,14 @@ namespace PelsaVan.Collections.Generic
 				copy.Cash().IfIs<Dictionary<TKey, T>, IEqualityComparer<TKey>>(dict => dict.Comparer) ??
 				comparer.Cash().IfNotNull(ValueConvertingExtensions.ToEquality);
 			var factory = TypeInference<T>.Factory;
-			// Only the index-mode part of the flags picks the backing type; an unlisted mode
-			// reaches the argument check below, which throws.
+			// Only the index-mode part of the flags picks the backing type; no index mode gives a
+			// hash dictionary.
 			switch (indexMode.IndexMode())
 			{
 				case TensorTypes.Ordered: return factory.SortedList(comparer, copy, capacity);
 				case TensorTypes.Sorted: return factory.SortedDictionary(comparer, copy, capacity);
-				case TensorTypes.Hash: return factory.Dictionary(equalityComparer, copy, capacity);
+				default: return factory.Dictionary(equalityComparer, copy, capacity);
 			}
-			// Reached only for an index mode with no matching case; the check always fails, so the
-			// null return is never used.
-			Checker.ArgumentTrue(false);
-			return null;
 		}
 		#endregion
 		#region static ISet<T> Set<T>(TensorTypes = TensorTypes.Ordered, IComparer<T> = null, IEqualityComparer<T> = null, IEnumerable<T> = null)

@@ -1,4 +1,3 @@
-using PelsaVan.ComponentModel;
 using PelsaVan.Data;
 using PelsaVan.Numerics;
 using PelsaVan.Reflection;
@@ -608,14 +607,14 @@ namespace PelsaVan.Collections.Generic
                 // エラーが出てしまった場合は、Please Retry
                 try
                 {
-                    // Retries by restarting the enumeration and skipping as many items as are
-                    // already buffered. False if the restarted sequence is shorter or fails again,
-                    // which ends reading.
+                    // Retries by restarting the enumeration, skipping as many items as are already
+                    // buffered and moving to the next one. False if the restarted sequence is
+                    // shorter or fails again, which ends reading.
                     _emunor = _items.GetEnumerator();
                     for (int i = 0; i < _list.Count; i++)
                         if (!_emunor.MoveNext())
                             return false;
-                    return true;
+                    return _emunor.MoveNext();
                 }
                 catch (Exception err)
                 { Checker.Inform(err); }

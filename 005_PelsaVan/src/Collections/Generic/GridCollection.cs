@@ -1,4 +1,3 @@
-using PelsaVan.ComponentModel;
 using PelsaVan.Text;
 using PelsaVan.Windows.Forms;
 
@@ -114,7 +113,7 @@ namespace PelsaVan.Collections.Generic
         {
             return Indexes(asColumns)
                 .Select(r => Indexes(!asColumns)
-                    .Select(c => GetItem(c, r, asColumns)));
+                    .Select(c => GetItem(r, c, asColumns)));
         }
         public IEnumerable<IEnumerable<T>> Rows()
         { return Items(false); }

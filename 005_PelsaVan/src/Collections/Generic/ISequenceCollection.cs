@@ -1,4 +1,3 @@
-using PelsaVan.Collections;
 using PelsaVan.ComponentModel;
 
 namespace PelsaVan.Collections.Generic

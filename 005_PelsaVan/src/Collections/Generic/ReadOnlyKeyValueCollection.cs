@@ -2,6 +2,7 @@ namespace PelsaVan.Collections.Generic
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 	using PelsaVan.ComponentModel;
 	using PelsaVan.Numerics;
 

@@ -1,6 +1,5 @@
 using PelsaVan.ComponentModel;
 using PelsaVan.ComponentModel.PelsaVanCore;
-using PelsaVan.Linq;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

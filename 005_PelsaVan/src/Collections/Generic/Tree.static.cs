@@ -1,4 +1,3 @@
-using PelsaVan.ComponentModel;
 using PelsaVan.Data;
 using System;
 using System.Collections.Generic;
@@ -24,7 +23,7 @@ namespace PelsaVan.Collections.Generic {
             var dict_data = data.ZipKey(vec => vec.Name).ToDictionary();
             // Every vector name and every member name starts with a null slot, so the factory can
             // index dict_tree without a missing-key check.
-            var dict_tree = data.SelectMany(vec => vec.ConcatInFirst(vec.Name)).ZipValue<string, Tree<string>>(_ => null).ToDictionary();
+            var dict_tree = data.SelectMany(vec => vec.ConcatInFirst(vec.Name)).Distinct().ZipValue<string, Tree<string>>(_ => null).ToDictionary();
             Func<string, Tree<string>> factory = null;
             factory = name => {
                 if (dict_tree[name] != null) return dict_tree[name];

@@ -1,5 +1,4 @@
 using System;
-using PelsaVan;
 using PelsaVan.ComponentModel;
 using System.Linq;
 using System.Collections.Generic;

@@ -3,9 +3,7 @@ namespace PelsaVan.Collections.Generic
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using PelsaVan.ComponentModel;
 	using PelsaVan.Numerics;
-	using PelsaVan.Properties;
 	using Enumerable = System.Linq.Enumerable;
 
 	/// <summary>ディクショナリを包み、キーと値のシーケンスコレクションとして公開する。</summary>

@@ -3,7 +3,6 @@ namespace PelsaVan.Collections.Generic
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using PelsaVan.ComponentModel;
 	using PelsaVan.Numerics;
 
 	/// <summary>ディクショナリを包み、サイズ固定のキーと値のコレクションとして公開する。</summary>

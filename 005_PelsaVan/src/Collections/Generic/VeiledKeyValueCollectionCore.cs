@@ -4,14 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using PelsaVan;
 using PelsaVan.ComponentModel;
-using PelsaVan.Reflection;
 
 namespace PelsaVan.Collections.Generic
 {
     /// <summary>提供Dictionary风格集合的通用实现。</summary>
     [Serializable]
     internal abstract class VeiledKeyValueCollectionCore<TKey, TValue>
-        : PelsaVanCore.NonElement, IKeyValueCollection<TKey, TValue>
+        : PelsaVanCore.NonElement, IIOKeyValueCollection<TKey, TValue>, IEnumerable<KeyValuePair<TKey, TValue>>, ISyncCollection
     {
         /// <summary>由派生类提供键的枚举。</summary>
         protected abstract IEnumerable<TKey> KeysEnumImpl();
@@ -407,7 +406,7 @@ namespace PelsaVan.Collections.Generic
 
         public virtual bool Contains(TValue item)
         {
-            var result = this.AsEnumerable().Contains(item);
+            var result = this.AsEnumerable<TValue>().Contains(item);
             return result;
         }
 

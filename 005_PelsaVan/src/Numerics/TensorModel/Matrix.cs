@@ -217,6 +217,13 @@ namespace PelsaVan.Numerics.TensorModel
 			return answer.Update(action, this, b, c);
 		}
 
+		protected sealed override TMatrix ConstValues(Func<int, int, T> values)
+		{
+			var answer = NewIJ();
+			answer.AssignValues(values);
+			return answer;
+		}
+
 		protected virtual Func<int> CalculateCore(TMatrix answer, Func<T, T> calc)
 		{
 			return () =>

@@ -2,8 +2,6 @@ using System;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
-using PelsaVan.ComponentModel;
-using PelsaVan.Reflection;
 
 namespace PelsaVan.Runtime.Serialization
 {

@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using PelsaVan.Linq.Expressions;
 using System.Runtime.Serialization;
 using PelsaVan.Reflection;
-using PelsaVan.IO;
 
 namespace PelsaVan.Runtime.Serialization
 {

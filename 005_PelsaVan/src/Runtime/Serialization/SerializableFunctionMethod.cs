@@ -1,8 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
-using PelsaVan.Reflection;
-using PelsaVan.ComponentModel;
 
 namespace PelsaVan.Runtime.Serialization
 {

@@ -46,7 +46,7 @@ namespace PelsaVan.Runtime.Serialization
 				var file = Files.InitializerFile(typeof(T).Name);
 
 				var data = file.Exists
-					? Files.SerialXml<T>("Serialized Object Xml File").Load(file)
+					? Files.SerialXml<T>("Serialized Object Xml File").Load(file, default(T))
 					: default(T);
 
 				// A missing file, or a load that yields null, leaves a new T with its field

@@ -15,8 +15,6 @@ namespace PelsaVan.Windows.Forms
     using global::PelsaVan.Drawing;
     using global::PelsaVan.ComponentModel;
     using global::PelsaVan.ComponentModel.PelsaVanCore;
-    using global::PelsaVan.Windows.Forms.Properties;
-    using static global::PelsaVan.Windows.Forms.IniFileIO;
         /// <summary>
         /// A serializable snapshot of a control's name, colours and font, and of its named children
         /// recursively. It is saved as XML.

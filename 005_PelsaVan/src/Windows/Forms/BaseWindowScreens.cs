@@ -14,8 +14,6 @@ namespace PelsaVan.Windows.Forms
     using global::PelsaVan.Drawing;
     using global::PelsaVan.ComponentModel;
     using global::PelsaVan.ComponentModel.PelsaVanCore;
-    using global::PelsaVan.Windows.Forms.Properties;
-    using static global::PelsaVan.Windows.Forms.IniFileIO;
 
         /// <summary>
         /// Treats all screens together as one read-only on-screen area. Setting the title, position

@@ -564,7 +564,7 @@ namespace PelsaVan.Windows.Forms
         /// <param name="e">イベント情報</param>
         private void _numericUpDown_r_ValueChanged(object sender, EventArgs e)
         {
-            RefreshColor(r: OperationInfoConverter.ToInt(_numericUpDown_r.Value));
+            RefreshColor(r: OperationInfoConverter.ToInt(_numericUpDown_r.Value) ^ _color_mode_cmy);
         }
 
         /// <summary>
@@ -574,7 +574,7 @@ namespace PelsaVan.Windows.Forms
         /// <param name="e">イベント情報</param>
         private void _numericUpDown_g_ValueChanged(object sender, EventArgs e)
         {
-            RefreshColor(g: OperationInfoConverter.ToInt(_numericUpDown_g.Value));
+            RefreshColor(g: OperationInfoConverter.ToInt(_numericUpDown_g.Value) ^ _color_mode_cmy);
         }
 
         /// <summary>
@@ -584,7 +584,7 @@ namespace PelsaVan.Windows.Forms
         /// <param name="e">イベント情報</param>
         private void _numericUpDown_b_ValueChanged(object sender, EventArgs e)
         {
-            RefreshColor(b: OperationInfoConverter.ToInt(_numericUpDown_b.Value));
+            RefreshColor(b: OperationInfoConverter.ToInt(_numericUpDown_b.Value) ^ _color_mode_cmy);
         }
 
         /// <summary>

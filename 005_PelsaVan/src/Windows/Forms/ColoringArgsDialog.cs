@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Forms;
 using PelsaVan.IO;
 using PelsaVan.Text;
-using PelsaVan.Text.Tags;
 
 namespace PelsaVan.Windows.Forms
 {

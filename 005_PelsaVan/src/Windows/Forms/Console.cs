@@ -55,7 +55,7 @@ namespace PelsaVan.Windows.Forms
         /// <summary>
         /// The lowest bit of HorizonalLv. A level n is n times this value, held in the second byte.
         /// </summary>
-        HorizonalLv1 = 0b1_0000_0000_0000,
+        HorizonalLv1 = 0b1_0000_0000,
 
         HorizonalLv = 0b1111_1111_0000_0000,
         /// <summary>

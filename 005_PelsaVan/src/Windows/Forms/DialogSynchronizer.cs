@@ -11,7 +11,6 @@ namespace PelsaVan.Windows.Forms
     using global::System.Collections;
 
     using global::PelsaVan.ComponentModel.PelsaVanCore;
-    using global::PelsaVan.Windows.Forms.Properties;
 
         /// <summary>
         /// Runs a delegate that returns a dialog result in the background, and lets the caller wait
@@ -23,15 +22,17 @@ namespace PelsaVan.Windows.Forms
             DialogResult _answer;
             Func<DialogResult> _func;
 
+            internal DialogSynchronizer(CommonDialog dialog, IWin32Window owner, ADialogSyncCallback callBack)
+                : this(dialog, () => dialog.ShowDialog(owner), callBack) { }
             protected DialogSynchronizer(object form,Func<DialogResult> func, ADialogSyncCallback callBack)
             {
                 Checker.ArgumentNotNull(form,1);
                 _result = null;
-                _func = func;
                 _answer = DialogResult.None;
+                // The delegate keeps its own result in _answer, so the callback, which runs once
+                // it has completed, passes the dialog's result.
+                _func = () => _answer = func();
 
-                // The callback passes _answer as it stands when the delegate completes. _answer is
-                // only set by CloseWeit.
                 AsyncCallback asyncCallback = null;
                 if (callBack == null)
                 {

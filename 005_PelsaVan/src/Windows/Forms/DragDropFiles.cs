@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using PelsaVan.IO;
 
 namespace PelsaVan.Windows.Forms
 {
@@ -80,9 +81,9 @@ namespace PelsaVan.Windows.Forms
                     DragDropEffects work = e.AllowedEffect;
                     // The later checks win, so the effect prefers Move, then Copy, then Link among
                     // the effects the source allows.
-                    if ((work & DragDropEffects.Link) != 0) { work = DragDropEffects.Link; }
-                    if ((work & DragDropEffects.Copy) != 0) { work = DragDropEffects.Copy; }
-                    if ((work & DragDropEffects.Move) != 0) { work = DragDropEffects.Move; }
+                    if ((e.AllowedEffect & DragDropEffects.Link) != 0) { work = DragDropEffects.Link; }
+                    if ((e.AllowedEffect & DragDropEffects.Copy) != 0) { work = DragDropEffects.Copy; }
+                    if ((e.AllowedEffect & DragDropEffects.Move) != 0) { work = DragDropEffects.Move; }
                     e.Effect = work;
                 }
                 else

@@ -101,7 +101,7 @@ namespace PelsaVan.Windows.Forms
         }
         protected override string ItemName { get { return "File"; } }
 
-        internal FileBrowserForm(IFileKind defalutFilter, IEnumerable<IFileKind> filters, bool multiSelectable)
+        internal FileBrowserForm(IFileKind defalutFilter, IEnumerable<IFileKind> filters = null, bool multiSelect = false)
         {
             Checker.ArgumentNotNull(defalutFilter, 1);
 
@@ -111,7 +111,7 @@ namespace PelsaVan.Windows.Forms
 
             InitializeComponent();
 
-            _listView_file.MultiSelect = multiSelectable;
+            _listView_file.MultiSelect = multiSelect;
 
             _tree_view = new FolderTreeView(null);
             _tree_view.TabIndex = 1;

@@ -90,6 +90,12 @@ namespace PelsaVan.Windows.Forms
         internal FileStreamEditorCashed(IFileIO<string> fileIO, FileInfo file, string newLine)
             : this (fileIO, file, newLine, fileIO.Load(file, "")) { }
 
+        private FileStreamEditorCashed(IFileIO<string> fileIO, FileInfo file, string newLine, string text)
+            : base(fileIO, file, newLine)
+        {
+            _text = text;
+        }
+
         protected sealed override string CashedText
         {
             get

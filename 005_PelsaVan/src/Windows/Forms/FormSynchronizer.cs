@@ -11,11 +11,16 @@ namespace PelsaVan.Windows.Forms
     using global::System.Collections;
 
     using global::PelsaVan.ComponentModel.PelsaVanCore;
-    using global::PelsaVan.Windows.Forms.Properties;
 
         internal class FormSynchronizer : DialogSynchronizer, IWindowSynchronizer
         {
             readonly Form _form;
+
+            internal FormSynchronizer(Form form, ADialogSyncCallback callBack = null, IWin32Window owner = null, bool random = false, Rectangle? bounds = null)
+                : base(form, () => form.ShowDialogLocated(owner, random, bounds), callBack)
+            {
+                _form = form;
+            }
 
             /// <summary>
             /// Runs the action on the form's thread. It does nothing while the form is hidden.

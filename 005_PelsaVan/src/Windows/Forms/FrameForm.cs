@@ -4,8 +4,6 @@ using System.Drawing;
 using PelsaVan.Drawing;
 
 using System.Collections.Generic;
-using PelsaVan.Drawing.Native32;
-using PelsaVan.Windows.Forms.Native32;
 
 
 namespace PelsaVan.Windows.Forms

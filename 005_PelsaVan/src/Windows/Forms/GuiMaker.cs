@@ -4,7 +4,6 @@ using System.Linq;
 using PelsaVan;
 using PelsaVan.IO;
 using PelsaVan.Collections.Generic;
-using PelsaVan.Diagnostics;
 using PelsaVan.Reflection;
 using PelsaVan.Text;
 using PelsaVan.Windows;
@@ -484,15 +483,15 @@ namespace PelsaVan.Windows.Forms
 			Action<T1> setter = null;
 			if (prop.PropertyType == typeof(T1))
 			{
-				getter = prop.GetGetMethod().ToDelegate<Func<T1>>();
-				setter = prop.GetSetMethod().ToDelegate<Action<T1>>();
+				getter = prop.GetGetMethod().ToDelegate<Func<T1>>(control);
+				setter = prop.GetSetMethod().ToDelegate<Action<T1>>(control);
 			}
 			else
 			{
 				// A converter is required only when the property type differs from T1.
 				Checker.ArgumentNotNull(converter, 1);
-				var s_getter = prop.GetGetMethod().ToDelegate<Func<T2>>();
-				var s_setter = prop.GetSetMethod().ToDelegate<Action<T2>>();
+				var s_getter = prop.GetGetMethod().ToDelegate<Func<T2>>(control);
+				var s_setter = prop.GetSetMethod().ToDelegate<Action<T2>>(control);
 				getter = () => converter.Convert(s_getter());
 				setter = ss => s_setter(converter.Convert(ss));
 			}

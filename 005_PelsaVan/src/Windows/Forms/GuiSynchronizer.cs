@@ -15,8 +15,6 @@ namespace PelsaVan.Windows.Forms
     using global::PelsaVan.Drawing;
     using global::PelsaVan.ComponentModel;
     using global::PelsaVan.ComponentModel.PelsaVanCore;
-    using global::PelsaVan.Windows.Forms.Properties;
-    using static global::PelsaVan.Windows.Forms.IniFileIO;
 
         /// <summary>
         /// Extension methods that show forms and dialogs at a chosen place or in the background.
@@ -117,7 +115,7 @@ namespace PelsaVan.Windows.Forms
             /// <summary>
             /// defaultItem serves both as the initial selection and as the result on cancel.
             /// </summary>
-            public static T ShowDialogSelect<T>(this ISelectionWindow<T> windowForm,T defaultItem = default(T), IWin32Window owner = null,string title=null,bool random=false,Rectangle? bounds=null) { ShowDialogSelectOrDefault(windowForm, defaultItem,defaultItem, owner,title,random,bounds);return windowForm.Item; }
+            public static T ShowDialogSelect<T>(this ISelectionWindow<T> windowForm,T defaultItem = default(T), IWin32Window owner = null,string title=null,bool random=false,Rectangle? bounds=null) { return ShowDialogSelectOrDefault(windowForm, defaultItem,defaultItem, owner,title,random,bounds); }
             public static T ShowDialogSelectOrDefault<T>(this ISelectionWindow<T> windowForm, T initialItem = default(T), T defaultResultItem = default(T), IWin32Window owner = null,string title=null, bool random=false, Rectangle? bounds=null)
             {
                 Checker.ArgumentNotNull(windowForm);
@@ -161,6 +159,12 @@ namespace PelsaVan.Windows.Forms
         {
 
             private readonly ISelectionWindow<T> _window;
+
+            internal FormSynchronizer(ISelectionWindow<T> window, ADialogSyncCallback callBack = null, IWin32Window owner = null, bool random = false, Rectangle? bounds = null)
+                : base((Form)window, callBack, owner, random, bounds)
+            {
+                _window = window;
+            }
 
             public T Item { get { return _window.Item; } set { Invoke(() => _window.Item = value); } }
             public DialogResult DialogResult => _window.DialogResult;

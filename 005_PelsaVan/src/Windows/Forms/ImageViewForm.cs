@@ -93,8 +93,8 @@ namespace PelsaVan.Windows.Forms
 
             // Every image format binder plus the meta-image binder; each only offers saving when
             // its data is present.
-            _binders = Files.ImagesIO().ConcatItem().Select(io => io.Bind(SetImage, () => DataImage, option: () => DataImage != null)).ConcatInFirst(
-                Files.MetaImage().Bind(SetImage, () => _meta, option: () => _meta != null));
+            _binders = Files.ImagesIO().ConcatItem().Select(io => io.Bind(SetImage, () => DataImage, canSave: () => DataImage != null)).ConcatInFirst(
+                Files.MetaImage().Bind(SetImage, () => _meta, canSave: () => _meta != null));
 
             // _label is null when text is null, so clickClose needs a caption.
             if (clickClose)

@@ -37,8 +37,9 @@ namespace PelsaVan.Windows.Forms
 					var menu = new MatrixGridMenuSet(pageInfo, expand);
 
 					// If Open fails and arg is not null, arg is treated as the grid data itself; a
-					// null arg leaves the grid as built.
-					if (!menu.Open(arg) && (arg != null)) {
+					// null arg, or a file request that found no file, leaves the grid as built.
+					var marker = arg as string;
+					if (!menu.Open(arg) && (arg != null) && marker != MenuSetCore.ExpectFileOpen && marker != MenuSetCore.ExpectLastFileOpen) {
 						menu.Content.Items = Collections.Generic.Containers.ToGridCollection(arg, expand);
 					}
 
@@ -108,16 +109,18 @@ namespace PelsaVan.Windows.Forms
 		[ContextStripItem(3, 0), MenuStripItem(67, 16, -1, -1, Shortcut = Keys.Control | Keys.V)]
 		virtual public void Paste()
 		{
-			if (!Clipboard.ContainsText()) {
+			var tvf = GetDefaultFileType<ITextValueIO>();
+			// The same format Copy writes, so a csv copy can be pasted back.
+			var format = tvf.Extensions.Contains("csv") ? TextDataFormat.CommaSeparatedValue : TextDataFormat.Text;
+
+			if (!Clipboard.ContainsText(format)) {
 				return;
 			}
-
-			var tvf = GetDefaultFileType<ITextValueIO>();
 
 			string text = null;
 
 			try {
-				text = Clipboard.GetText(tvf.Extensions.Contains("csv") ? TextDataFormat.CommaSeparatedValue : TextDataFormat.Text);
+				text = Clipboard.GetText(format);
 			}
 			catch (Exception ex) {
 				Console.WriteLine(ex.Message);

@@ -82,15 +82,15 @@ namespace PelsaVan.Windows.Forms{
 
             //通常セル
             const int cont_n = 64;
-            _style0.ForeColor = Drawings.MakeContrast(_style1.BackColor, _style1.ForeColor, cont_n);
-            _style0.SelectionForeColor = Drawings.MakeContrast(_style1.SelectionForeColor, _style1.SelectionForeColor, cont_n);
+            _style0.ForeColor = Drawings.MakeContrast(_style0.BackColor, _style0.ForeColor, cont_n);
+            _style0.SelectionForeColor = Drawings.MakeContrast(_style0.SelectionBackColor, _style0.SelectionForeColor, cont_n);
             _style1.ForeColor = Drawings.MakeContrast(_style1.BackColor, _style1.ForeColor, cont_n);
-            _style1.SelectionForeColor = Drawings.MakeContrast(_style1.SelectionForeColor, _style1.SelectionForeColor, cont_n);
+            _style1.SelectionForeColor = Drawings.MakeContrast(_style1.SelectionBackColor, _style1.SelectionForeColor, cont_n);
 
             //ReadOnlyセル
             const int cont_r = 192;
             _style_readonly.ForeColor = Drawings.MakeContrast(_style_readonly.BackColor, _style_readonly.ForeColor, cont_r);
-            _style_readonly.SelectionForeColor = Drawings.MakeContrast(_style_readonly.SelectionForeColor, _style_readonly.SelectionForeColor, cont_r, cont_n);
+            _style_readonly.SelectionForeColor = Drawings.MakeContrast(_style_readonly.SelectionBackColor, _style_readonly.SelectionForeColor, cont_r, cont_n);
 
             //#####################
         }
@@ -203,13 +203,13 @@ namespace PelsaVan.Windows.Forms{
 
         ///<summary>一切設定をクリアせず、値をもとに表示を制御し直します。</summary>
         void RestartWithoutClear(){
-            //列の追加
-            for(int index_add_head = 0, addCont = (Items.ValidColumnCount.LimitMax(10)).LimitMin(1);index_add_head < addCont;index_add_head++){
+            //列の追加 (the first grid column is the Index column, so one more than the data columns)
+            for(int index_add_head = 0, addCont = (Items.ValidColumnCount.LimitMax(10)).LimitMin(1) + 1;index_add_head < addCont;index_add_head++){
                 this.AddColumn(null, false);
             }
 
             //行の追加
-            this.OnIndexOffsetChanged();
+            this.ViewSizeChanged(viewCore, EventArgs.Empty);
         }
 
         /// <summary>
@@ -389,20 +389,20 @@ namespace PelsaVan.Windows.Forms{
                 var y = 0;
                 var h = this.ValidRowCount;
                 var x = 1;
-                // In full-column mode the rows cover every valid row, and in full-row mode the
-                // columns start after the label column.
-                var w = viewCore.ColumnCount;//Index列を1番目として扱う。
+                // In full-column mode the rows cover every valid row from data row 0, and in
+                // full-row mode the columns start after the label column.
+                var w = viewCore.ColumnCount - 1;//Index列を1番目として扱う。
                 if(viewCore.SelectionMode != DataGridViewSelectionMode.FullColumnSelect){
-                    y = cells.Min(cell => cell.RowIndex);
-                    h = cells.Max(cell => cell.RowIndex) - y + 1;
+                    // The current offset turns grid rows into data rows.
+                    y = cells.Min(cell => cell.RowIndex) + _index_offset.Value;
+                    h = cells.Max(cell => cell.RowIndex) + _index_offset.Value - y + 1;
                 }
                 if(viewCore.SelectionMode != DataGridViewSelectionMode.FullRowSelect){
                     x = cells.Min(cell => cell.ColumnIndex);
                     w = cells.Max(cell => cell.ColumnIndex) - x + 1;
                 }
-                // With column 0 being labels, x - 1 gives the data column; the current offset
-                // turns grid rows into data rows.
-                return new Rectangle(x - 1, y + _index_offset.Value, w, h);//col, rowともにデータグリッドビューとは1ずれている
+                // With column 0 being labels, x - 1 gives the data column.
+                return new Rectangle(x - 1, y, w, h);//col, rowともにデータグリッドビューとは1ずれている
             }
         }
 
@@ -573,6 +573,8 @@ namespace PelsaVan.Windows.Forms{
         }
 
         void ViewSizeChanged(object sender, EventArgs e){
+            // Rows need a column; before Items gives the first one there is nothing to lay out.
+            if(viewCore.ColumnCount == 0) return;
         	var rowCount = viewCore.RowCount;
 
             // The row count that fits is taken before OnIndexOffsetChanged clamps the offset;

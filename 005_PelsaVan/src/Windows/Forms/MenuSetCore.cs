@@ -9,16 +9,7 @@ using PelsaVan;
 using PelsaVan.ComponentModel.PelsaVanCore;
 using PelsaVan.IO;
 using PelsaVan.Reflection;
-using PelsaVan.Windows.WPF;
-using PelsaVan.Windows.WPF.Forms;
-using PelsaVan.Windows.Forms.Forms;
-using PelsaVan.Windows.Forms.Expansions;
-using PelsaVan.Windows.Forms.Forms.DataGridView;
 using System.Windows.Forms;
-using PelsaVan.Windows.Forms.Forms.TextEditor;
-using PelsaVan.Windows.Forms.Expansions.Wave;
-using System.Windows.Ink;
-using PelsaVan.Windows.WPF.Extension.Ink;
 using System.Drawing.Imaging;
 
 namespace PelsaVan.Windows.Forms

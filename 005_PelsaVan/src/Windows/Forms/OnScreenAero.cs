@@ -13,7 +13,6 @@ namespace PelsaVan.Windows.Forms
     using global::PelsaVan.Drawing;
     using global::PelsaVan.ComponentModel;
     using global::PelsaVan.ComponentModel.PelsaVanCore;
-    using global::PelsaVan.Windows.Forms.Properties;
 
     /// <summary>
     /// Adds edge snapping. At the top or bottom edge, the window only sets IsMaximized. At the left

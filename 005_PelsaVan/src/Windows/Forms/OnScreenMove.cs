@@ -13,7 +13,6 @@ namespace PelsaVan.Windows.Forms
     using global::PelsaVan.Drawing;
     using global::PelsaVan.ComponentModel;
     using global::PelsaVan.ComponentModel.PelsaVanCore;
-    using global::PelsaVan.Windows.Forms.Properties;
 
         /// <summary>
         /// Drags an on-screen object by adding the cursor movement between mouse events.

@@ -50,9 +50,8 @@ namespace PelsaVan.Windows.Forms {
             return image;
         }
         public static void CenterLocation(this Form form, Point location) {
-            // Adds half the form's size to the location, so the form's top-left lands right and
-            // below the given point.
-            form.Location = location + new Size(form.Size.Width / 2, form.Size.Height / 2);
+            // Half the form's size is taken off, so the form's centre lands on the given point.
+            form.Location = location - new Size(form.Size.Width / 2, form.Size.Height / 2);
         }
         public static Point OnScreenPoint(this Control control) {
             // A hidden control has no on-screen rectangle, so its Location relative to its parent

@@ -49,10 +49,10 @@ namespace PelsaVan.Windows.Forms
             this.button_cancel.Visible = true;
             this.button_cancel.Click += (_, __) => form.Close();
             form.CancelButton = button_cancel;
-            Size size;
             // With the designer sizes this is 120*2+100+100 = 440 wide and 30*4 = 120 high.
-            size.Width = button_r_all.Width * 2 + button_r_next.Width + button_r_first.Width;
-            size.Height = button_r_all.Height * 4;
+            var size = new System.Drawing.Size(
+                button_r_all.Width * 2 + button_r_next.Width + button_r_first.Width,
+                button_r_all.Height * 4);
             form.MinimumSize = size;
             // The size and option state are applied when the form is shown, so they override any
             // size set earlier. Each option is set true and then false, leaving both hidden.

@@ -164,7 +164,8 @@ namespace PelsaVan.Windows.Forms
                 return null;
 
             item.Name = text;
-            if (item.Text.Length == 0)
+            // Mono leaves the Text of a new item null where .NET gives "".
+            if (string.IsNullOrEmpty(item.Text))
                 item.Text = "&" + text.TrimStart('_').TrimStart();
             item.TextAlign = ContentAlignment.MiddleLeft;
             item.RightToLeft = RightToLeft.No;

@@ -481,9 +481,8 @@ namespace PelsaVan.Windows.Forms
 			}
 			private void Correct(bool forOut, ref string text, ref IndexRange selection)
 			{
-				// This path reads text.Length, so a null text with an invalid selection throws
-				// here.
-				var s2 = selection.IsValid ? selection : IndexRange.FromLength(text.Length);
+				// A null text keeps the current text, so there is no length to take.
+				var s2 = selection.IsValid ? selection : IndexRange.FromLength(text == null ? 0 : text.Length);
 				if (CorrectSelection(forOut, text, ref s2))
 				{
 					if (text != null) { CorrectText(forOut ? _correct_index_out : _correct_index_in, ref text, true); }

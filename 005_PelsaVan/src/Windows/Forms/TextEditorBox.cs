@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using PelsaVan.Text;
-using System.Windows;
 using PelsaVan.ComponentModel;
 
 namespace PelsaVan.Windows.Forms

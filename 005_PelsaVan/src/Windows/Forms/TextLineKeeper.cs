@@ -93,10 +93,10 @@ namespace PelsaVan.Windows.Forms
                             i++;
                         } while (dif > 0);
                         // Forward mode drops leading lines instead; if the counted breaks reach
-                        // the end, null is returned.
+                        // the end, null is returned. i is already past the last dropped '\n'.
                         if (i == text.Length)
                             return null;
-                        text = text.Substring(i + 1);
+                        text = text.Substring(i);
                     }
                     return text;
                 }

@@ -72,13 +72,13 @@ namespace PelsaVan.Windows.Forms
             var editor = MacroEditor;
             if (editor == null) { return; }
             var builder = StaticStringBuilder.ToBuilder(editor.Text);
-            foreach (var c in changedText.Ranges)
+            foreach (var c in changedText.Ranges.OrderBy(c => c.InResult.Start))
             {
                 // Each changed range turns into one line such as text = text.Replace(new
-                // StringRange(3, 2), "ab"); that uses the range's start and length in the original
-                // text.
-                builder.Append(ValiableOfText).Append(" = ").Append(ValiableOfText).Append(".Replace(new StringRange(")
-                    .Append(_literalizer.Literalize(c.InOrigin.Start)).Append(", ").Append(_literalizer.Literalize(c.InOrigin.Length)).Append("), ")
+                // IndexRange(3, 2), "ab");. The lines run one after another, so each starts where
+                // the range lies after the earlier ones were replaced.
+                builder.Append(ValiableOfText).Append(" = ").Append(ValiableOfText).Append(".Replace(new IndexRange(")
+                    .Append(_literalizer.Literalize(c.InResult.Start)).Append(", ").Append(_literalizer.Literalize(c.InOrigin.Length)).Append("), ")
                     .Append(_literalizer.Literalize(c.TextInResult))
                     .Append(");")
                     .Append(editor.NewLine);
@@ -162,12 +162,12 @@ namespace PelsaVan.Windows.Forms
             WriteReplaceMacroArgs(builder, search);
             builder.Append(",");
             WriteReplaceMacroArgs(builder, edit, code);
-            // The default range means the whole text, so no StringRange argument is written.
+            // The default range means the whole text, so no IndexRange argument is written.
             if (range != default(IndexRange))
             {
                 builder.Append(",")
                     .AppendLine()
-                    .Append(Indent).Append("new StringRange(").Append(_literalizer.Literalize(range.Start)).Append(", ").Append(_literalizer.Literalize(range.Length));
+                    .Append(Indent).Append("new IndexRange(").Append(_literalizer.Literalize(range.Start)).Append(", ").Append(_literalizer.Literalize(range.Length)).Append(")");
             }
             else
             {

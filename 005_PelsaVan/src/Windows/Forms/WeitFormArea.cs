@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Windows.Interop;
 using PelsaVan.ComponentModel;
 using PelsaVan.Text;
 using SD = System.Drawing;

@@ -122,7 +122,7 @@ namespace PelsaVan.Windows.Forms
         /// <param name="index">番号。</param>
         /// <param name="name">名称。</param>
         public StatusStripItemAttribute(int index, string name)
-            : base(index, StripPlace.Status, null, null) { }
+            : base(index, StripPlace.Status, null, null) { Text = name; }
     }
 
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property, Inherited = true)]
@@ -141,6 +141,11 @@ namespace PelsaVan.Windows.Forms
         /// </summary>
         public ToolStripItemAttribute(int placeIndex, int baseIndex1 = -1, int baseIndex2 = -1, int baseIndex3 = -1)
             : base(placeIndex, StripPlace.ToolBottom, null, TypeInference.Array(new[] { baseIndex1, baseIndex2, baseIndex3 })) { }
+        /// <summary>
+        /// The first base level carries a name; the other two are index-only.
+        /// </summary>
+        public ToolStripItemAttribute(int placeIndex, int baseIndex1, string baseName1, int baseIndex2 = -1, int baseIndex3 = -1)
+            : base(placeIndex, StripPlace.ToolBottom, TypeInference.Cash(new StripIndex(baseIndex1, baseName1)).Repeat(1), TypeInference.Array(new[] { baseIndex2, baseIndex3 })) { }
 
         /// <summary> プロパティ <see cref="StripItemAttribute.BaseStrip"/> の説明。 </summary>
         public new StripPlace BaseStrip { get { return base.BaseStrip; } set { base.BaseStrip = value; } }
@@ -173,6 +178,11 @@ namespace PelsaVan.Windows.Forms
         /// </summary>
         public MenuStripItemAttribute(int placeIndex, int baseIndex1 = -1, int baseIndex2 = -1, int baseIndex3 = -1)
             : base(placeIndex, StripPlace.Menu, null, TypeInference.Array(new[] { baseIndex1, baseIndex2, baseIndex3 })) { }
+        /// <summary>
+        /// The first base level carries a name; the other two are index-only.
+        /// </summary>
+        public MenuStripItemAttribute(int placeIndex, int baseIndex1, string baseName1, int baseIndex2 = -1, int baseIndex3 = -1)
+            : base(placeIndex, StripPlace.Menu, TypeInference.Cash(new StripIndex(baseIndex1, baseName1)).Repeat(1), TypeInference.Array(new[] { baseIndex2, baseIndex3 })) { }
 
         /// <summary> プロパティ <see cref="StripItemAttribute.Shortcut"/> の説明。 </summary>
         public new Keys Shortcut { get { return base.Shortcut; } set { base.Shortcut = value; } }

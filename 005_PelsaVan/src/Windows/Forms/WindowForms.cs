@@ -11,7 +11,6 @@ using PelsaVan;
 using PelsaVan.ComponentModel;
 using PelsaVan.Drawing;
 using PelsaVan.IO;
-using PelsaVan.Math;
 using PelsaVan.Reflection;
 using PelsaVan.Text;
 
@@ -66,7 +65,7 @@ namespace PelsaVan.Windows.Forms {
         public static IOnScreen Cursor {
             get { return __cursor; }
         }
-        public static IPanel WindowArea(Form form) {
+        public static IPanel WindowArea(this Form form) {
             Checker.ArgumentNotNull(form);
             return new BasePanelFormArea(form);
         }

@@ -1,0 +1,7 @@
+namespace PelsaVan.ComponentModel
+{
+	public interface IAssignable<in T>
+	{
+		void Assign(T value);
+	}
+}

@@ -1,0 +1,8 @@
+namespace PelsaVan.ComponentModel
+{
+	public interface ISyncCollection
+	{
+		bool IsSynchronized { get; }
+		object SyncRoot { get; }
+	}
+}

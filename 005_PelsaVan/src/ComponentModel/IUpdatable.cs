@@ -1,0 +1,7 @@
+namespace PelsaVan.ComponentModel
+{
+	public interface IUpdatable
+	{
+		int Update(bool deep);
+	}
+}

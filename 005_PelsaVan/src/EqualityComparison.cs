@@ -1,0 +1,4 @@
+namespace PelsaVan
+{
+	public delegate bool EqualityComparison<in T>(T x, T y);
+}

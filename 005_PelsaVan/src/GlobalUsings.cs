@@ -1,0 +1,1 @@
+global using PelsaVanCore = global::PelsaVan.ComponentModel.PelsaVanCore;

@@ -1,0 +1,7 @@
+namespace PelsaVan
+{
+	public interface IIOValue<T>
+	{
+		T Value { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+using PelsaVan.ComponentModel;
+
+namespace PelsaVan
+{
+	public interface IVector<out T> : IKeyValueCollection<int, T>
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using PelsaVan.ComponentModel;
+
+namespace PelsaVan
+{
+	public interface IVectorSetter<in T> : IKeyValueSetter<int, T>
+	{
+	}
+}

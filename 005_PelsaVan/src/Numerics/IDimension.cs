@@ -1,0 +1,8 @@
+namespace PelsaVan.Numerics
+{
+	public interface IDimension
+	{
+		int Dim { get; }
+		TensorTypes Type { get; }
+	}
+}

@@ -1,0 +1,4 @@
+namespace PelsaVan
+{
+	public delegate bool Predicate();
+}
