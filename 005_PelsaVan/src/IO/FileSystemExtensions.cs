@@ -887,8 +887,9 @@ namespace PelsaVan.IO
 				// for \\user-data\xxx.xx
 				if (fileSystemPath.StartsWith(@"\\") || fileSystemPath.StartsWith("//"))
 					return fileSystemPath.Substring(0, 2);
-				// for /home/xxx.xx (the root of this machine)
-				if (fileSystemPath.StartsWith("/")) return "/";
+				// for /home/xxx.xx (the root of this machine, as "/./" so that the separator a
+				// directory gets after it does not make "//", a UNC path)
+				if (fileSystemPath.StartsWith("/")) return "/./";
 				// A path with no colon and no leading UNC "\\" or "/" is rejected, so bare
 				// relative names throw here and ToFile/ToDirectory return null.
 				throw new IOException();

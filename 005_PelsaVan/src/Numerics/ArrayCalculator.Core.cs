@@ -415,14 +415,7 @@ namespace PelsaVan.Numerics
 					{ lu[i, k] += lu[j, k] * lu[i, j]; }
 				}
 			// 単位上三角Uの逆行列(下の行から)。
-			for (int i = step - 1; i >= 0; --i)
-				for (int j = step - 1; j > i; --j)
-				{
-					double sum = -lu[i, j];
-					for (int k = i + 1; k < j; ++k)
-					{ sum -= lu[i, k] * lu[k, j]; }
-					lu[i, j] = sum;
-				}
+			UnsafeUnitUpperInverse(step, lu);
 			// 上から1行ずつ、U^-1[i,k]・(1/d_k)・L^-1[k,j] (k >= max(i, j))。
 			for (int i = 0; i < step; ++i)
 			{
@@ -436,6 +429,21 @@ namespace PelsaVan.Numerics
 				for (int j = 0; j < step; ++j)
 				{ lu[i, j] = row[j]; }
 			}
+		}
+
+		/// <summary>
+		/// 単位上三角行列 (対角は1とみなす) の対角より上を、その逆行列の値に置き換えます (下の行から)。
+		/// </summary>
+		private static void UnsafeUnitUpperInverse(int dim, double[,] u)
+		{
+			for (int i = dim - 1; i >= 0; --i)
+				for (int j = dim - 1; j > i; --j)
+				{
+					double sum = -u[i, j];
+					for (int k = i + 1; k < j; ++k)
+					{ sum -= u[i, k] * u[k, j]; }
+					u[i, j] = sum;
+				}
 		}
 
 		/// <summary>
@@ -465,14 +473,7 @@ namespace PelsaVan.Numerics
 				}
 			}
 			// Rの逆行列(単位上三角)。
-			for (int i = dim - 1; i >= 0; --i)
-				for (int j = dim - 1; j > i; --j)
-				{
-					double sum = -r[i, j];
-					for (int k = i + 1; k < j; ++k)
-					{ sum -= r[i, k] * r[k, j]; }
-					r[i, j] = sum;
-				}
+			UnsafeUnitUpperInverse(dim, r);
 			for (int i = 0; i < dim; ++i)
 				for (int j = 0; j < dim; ++j)
 				{

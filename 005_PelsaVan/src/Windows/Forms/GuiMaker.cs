@@ -556,7 +556,7 @@ namespace PelsaVan.Windows.Forms
 		public static GridCollectionCore<string> ShowOnDialog(this IEnumerable items, IWin32Window owner = null, bool expand = true)
 		{
 			var form = WindowForms.MatrixGridView(items, expand);
-			var core = form.CurrentControl() as MatrixGridView;
+			var core = (form.CurrentControl() as TabPageMenu)?.Control as MatrixGridView;
 			// Items are taken before the modal call and return the grid's collection after the
 			// dialog closes. The result is null if the current control is not a grid.
 			var result = core == null ? null : core.Items;
