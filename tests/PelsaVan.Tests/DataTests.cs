@@ -4,13 +4,17 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Windows.Forms;
 using PelsaVan.Data;
 using PelsaVan.IO;
 using PelsaVan.Reflection;
+using PelsaVan.Windows.Forms;
 using Xunit;
 
 namespace PelsaVan.Tests
 {
+	// Show opens a form, so these tests share the forms tests' collection and never run beside them.
+	[Collection("Forms")]
 	public class DataTests
 	{
 		[LabelIndexes]
@@ -347,6 +351,31 @@ namespace PelsaVan.Tests
 			Assert.False(grid.Addable(false));
 		}
 
+		[Fact]
+		public void TableShowsInTheGridWindow()
+		{
+			var table = NamesTable();
+			string[] cells = null;
+			var timer = new Timer { Interval = 100 };
+			timer.Tick += (_, __) =>
+			{
+				var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "TabForm" && f.Visible);
+				if (form == null) return;
+				timer.Stop();
+				try
+				{
+					var view = form.Controls().OfType<DataGridView>().Single();
+					// The grid's first column holds the row labels; the table's column follows it.
+					cells = new[] { view[1, 0].Value as string, view[1, 1].Value as string };
+				}
+				finally { form.Close(); }
+			};
+			timer.Start();
+			table.Show();
+			timer.Dispose();
+			Assert.Equal(new[] { "x", "y" }, cells);
+		}
+
 		// Job 12
 		[Fact]
 		public void ColumnsByNameThroughDynamic()
@@ -441,13 +470,15 @@ namespace PelsaVan.Tests
 		[Fact]
 		public void RecordModeClassesToObjects()
 		{
-			var records = new RecordSet(new[] { new[] { "Name", "Count" }, new[] { "a", "1" } }, new ColumnHeaderFormat(1));
+			var records = new RecordSet(new[] { new[] { "Name", "unit price" }, new[] { "a", "1.5" }, new[] { "b", "2" } }, new ColumnHeaderFormat(1));
 			var code = new StringWriter();
 			records.Headers.WriteClassCode(code, "Row", true);
 			Assert.Contains("class Row", code.ToString());
 			Assert.Contains("RecordSet.Record Record", code.ToString());
-			// ToObjects compiles the record class at once; it throws when that fails.
-			records.ToObjects("Row");
+			// The label "unit price" becomes the property UnitPrice.
+			var rows = records.ToObjects("Priced").Cast<dynamic>().ToArray();
+			Assert.Equal(new[] { "a", "b" }, rows.Select(r => (string)r.Name));
+			Assert.Equal(new[] { "1.5", "2" }, rows.Select(r => (string)r.UnitPrice));
 		}
 
 		// Job 15

@@ -201,6 +201,44 @@ namespace PelsaVan.Tests
 		}
 
 		[Fact]
+		public void TextEditorPageReplacesAndReplaysARecordedMacro()
+		{
+			var window = WindowForms.TextEditor("a1 a2");
+			string replaced = null, replayed = null;
+			WhenShown(window, () =>
+			{
+				for (int i = 0; i < 50 && !All<ColoringTextBox>(window).Any(); i++) Pump();
+				var box = All<ColoringTextBox>(window).Single();
+				var items = window.StripItems().ToArray();
+				Func<string, ToolStripItem> item = text => items.First(i => i.Text.Replace("&", "") == text);
+				// Replace All in the page's dialog replaces every match while the edit is recorded.
+				item("Record Macro").PerformClick();
+				item("Replace").PerformClick();
+				Pump();
+				var dialog = Application.OpenForms.OfType<StringReplaceBox.EditDialog>().First(f => f.Visible);
+				dialog.ReplaceBox.SearchBox.SetArguments(StringSearchArgs.FromPattern("a", StringSearchOptions.None));
+				dialog.ReplaceBox.EditBox.SetArguments(StringEditArgs.FromPattern("b", StringEditOptions.None));
+				box.SelectAll();
+				Find<Button>(dialog, "button_r_all").PerformClick();
+				Pump();
+				replaced = box.Text;
+				item("Record Macro").PerformClick();
+				dialog.Close();
+				// Played on other text, the recorded macro makes the same replacement.
+				box.Text = "a3";
+				Pump();
+				item("Play Macro").PerformClick();
+				Pump();
+				replayed = box.Text;
+				while (item("Undo").Enabled) { item("Undo").PerformClick(); }
+				window.Close();
+			});
+			window.ShowDialog();
+			Assert.Equal("b1 b2", replaced);
+			Assert.Equal("b3", replayed);
+		}
+
+		[Fact]
 		public void UndoAndRedoKeepTheSaveCheckPoint()
 		{
 			var history = new TextHistory();
@@ -342,6 +380,44 @@ namespace PelsaVan.Tests
 		}
 
 		[Fact]
+		public void ProgressIsShownAndCancelledFromItsWindow()
+		{
+			var progress = GuiSynchronizer.ProgressControl();
+			progress.StepLength = 4;
+			progress.Start("job");
+			var form = WaitForType("ProgressForm");
+			progress.Step = 1;
+			var sub = progress.SubProgress(2);
+			sub.Start("part");
+			sub.Step = 50;
+			// Cancel shows the last values: step 1 of 4 plus half of a 2-step part.
+			form.Invoke((Action)(() => Find<Button>(form, "button_cancel").PerformClick()));
+			var shown = (Tuple<string, int, int>)form.Invoke((Func<Tuple<string, int, int>>)(() =>
+			{
+				var bar = Find<ProgressBar>(form, "progressBar0");
+				return Tuple.Create(Find<Label>(form, "label0").Text, bar.Value, bar.Maximum);
+			}));
+			Assert.Contains("2 / 4", shown.Item1);
+			Assert.Equal(100, shown.Item2);
+			Assert.Equal(200, shown.Item3);
+			Assert.Throws<OperationCanceledException>(() => progress.Step = 2);
+			// The window then closes itself after its close interval.
+			for (int i = 0; i < 200 && Application.OpenForms.Cast<Form>().Contains(form); i++) Thread.Sleep(100);
+			Assert.DoesNotContain(form, Application.OpenForms.Cast<Form>());
+		}
+
+		private static Form WaitForType(string typeName)
+		{
+			for (int i = 0; i < 100; i++)
+			{
+				var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName && f.Visible);
+				if (form != null) return form;
+				Thread.Sleep(100);
+			}
+			throw new TimeoutException(typeName);
+		}
+
+		[Fact]
 		public void DroppedFilesAreReceivedByTheChildren()
 		{
 			var panel = new DropPanel();
@@ -394,6 +470,26 @@ namespace PelsaVan.Tests
 			});
 			var file = files.ShowDialogSelectOrDefault(new FileInfo(Path.Combine(dir.FullName, "one.txt")));
 			Assert.Equal("two.txt", file.Name);
+		}
+
+		[Fact]
+		public void SaveLoadAndGetFileAskForTheFile()
+		{
+			var dir = TempDir();
+			var io = Files.Text(Encoding.UTF8).Base;
+			Action pick = () => WhenOpened("FileBrowserForm", form =>
+			{
+				All<TextBox>(form).Single(t => !t.ReadOnly).Text = "saved.txt";
+				form.AcceptButton.PerformClick();
+			});
+			pick();
+			var saved = io.Save("hello", new FileInfo(Path.Combine(dir, "first.txt")));
+			Assert.Equal("hello", File.ReadAllText(saved.FullName));
+			// Without an existing file, Load asks for one.
+			pick();
+			Assert.Equal("hello", io.Load(null, new FileInfo(Path.Combine(dir, "missing.txt")), FileOpenOptions.Select));
+			pick();
+			Assert.Equal(saved.FullName, io.GetFile(FileOpenOptions.Select, saved).FullName);
 		}
 
 		[Fact]
