@@ -151,14 +151,25 @@ namespace PelsaVan.Tests
 		[Fact]
 		public void GridCollectionReadsRowsAndColumns()
 		{
-			var grid = new GridCollection<string>(new[] { new[] { "a", "b" }, new[] { "c", "d" } }, true, false);
-			Assert.Equal("b", grid[1, 0]);
-			Assert.Equal(1, grid.ValidRowCount);
-			Assert.Equal("c", grid[0, 1]);
+			var grid = new GridCollection<string>(new[] { new List<string> { "a", "b" }, new List<string> { "c", "d" } }, true, false);
+			Assert.Equal(2, grid.ValidColumnCount);
 			Assert.Equal(2, grid.ValidRowCount);
 			Assert.Equal(new[] { new[] { "a", "b" }, new[] { "c", "d" } }, grid.Rows().Select(row => row.ToArray()));
+			Assert.Equal("b", grid[1, 0]);
+			Assert.Equal("c", grid[0, 1]);
 			Assert.Equal(new[] { new[] { "a", "c" }, new[] { "b", "d" } }, grid.Columns().Select(column => column.ToArray()));
 			Assert.Throws<InvalidOperationException>(() => grid.AddRow(new[] { "e", "f" }));
+		}
+
+		[Fact]
+		public void GridCollectionOverArraysIsEditable()
+		{
+			var grid = new GridCollection<string>(new[] { new[] { "a", "b" }, new[] { "c", "d" } }, true, true);
+			Assert.Equal(AccessTypes.Editable, grid.Access(1, 1));
+			grid[1, 1] = "x";
+			grid.AddRow(new[] { "e", "f" });
+			grid.InsertColumn(0, new[] { "0", "1", "2" });
+			Assert.Equal(new[] { new[] { "0", "a", "b" }, new[] { "1", "c", "x" }, new[] { "2", "e", "f" } }, grid.Rows().Select(row => row.ToArray()));
 		}
 
 		[Fact]

@@ -344,6 +344,8 @@ namespace PelsaVan.Tests
 		{
 			var table = NamesTable();
 			var grid = table.ToGridCollection();
+			Assert.Equal(1, grid.ValidColumnCount);
+			Assert.Equal(2, grid.ValidRowCount);
 			Assert.Equal("x", grid[0, 0]);
 			Assert.Equal("y", grid[0, 1]);
 			Assert.True(grid.Addable(false));

@@ -207,7 +207,7 @@ namespace PelsaVan.Tests
         [Fact]
         public void GridPageShowsAMatrix()
         {
-            var form = WindowForms.MatrixGridView(new[] { new[] { "a", "b" } });
+            var form = WindowForms.MatrixGridView(new[,] { { "a", "b" }, { "c", "d" } });
             form.Show();
             Application.DoEvents();
             try
@@ -215,9 +215,13 @@ namespace PelsaVan.Tests
                 var grid = All(form).OfType<MatrixGridView>().Single();
                 var view = All(grid).OfType<DataGridView>().Single();
                 Assert.Equal("a", view[1, 0].Value);
-                Assert.Equal("b", grid.Items[1, 0]);
-                Assert.Equal("A", view.Columns[1].HeaderText);
+                Assert.Equal("d", view[2, 1].Value);
+                Assert.Equal("B", view.Columns[2].HeaderText);
                 Assert.Equal("Matrix" + form.CurrentControl().TabIndex, ((TabPage)form.CurrentControl().Parent).Text);
+                // Every row of a longer table can be scrolled to.
+                grid.Items = PelsaVan.Collections.Generic.Containers.ToGridCollection(Enumerable.Range(0, 30).Select(i => new[] { i.ToString(), "x", "y" }).ToArray(), true);
+                grid.IndexOffset = 100;
+                Assert.Contains("29", Enumerable.Range(0, view.RowCount).Select(r => view[1, r].Value));
             }
             finally
             {
@@ -279,6 +283,23 @@ namespace PelsaVan.Tests
                 view.ClearSelection();
                 view[1, 1].Selected = true;
                 Assert.Equal(new Rectangle(0, 1, 1, 1), v.SelectionIndexRange);
+            }
+        }
+
+        [Fact]
+        public void GridControlShowsAFixedSizeGrid()
+        {
+            using (var form = new Form() { Size = new Size(400, 300) })
+            {
+                var v = new MatrixGridView() { Dock = DockStyle.Fill };
+                form.Controls.Add(v);
+                form.Show();
+                v.Items = PelsaVan.Collections.Generic.Containers.ToGridCollection(new[] { new[] { "1", "2" } }, false);
+                Application.DoEvents();
+                var view = All(v).OfType<DataGridView>().Single();
+                Assert.Equal("2", view[2, 0].Value);
+                Assert.Equal("", view[2, 1].Value);
+                Assert.Equal(1, v.Items.ValidRowCount);
             }
         }
 
@@ -412,8 +433,8 @@ namespace PelsaVan.Tests
                 var grid = All(form).OfType<MatrixGridView>().Single();
                 Assert.Equal("d", grid.Items[1, 1]);
                 var copy = new FileInfo(Path.Combine(dir, "u.csv"));
-                File.WriteAllText(copy.FullName, "");
                 Assert.True(menu.Save(copy));
+                Assert.True(File.Exists(copy.FullName));
                 Assert.Equal("u.csv", menu.CurrentFile.Name);
                 Assert.Equal("u.csv", form.CurrentControl().Parent.Text);
                 Assert.False(menu.OpenFile(Path.Combine(dir, "none.csv")));
@@ -422,6 +443,48 @@ namespace PelsaVan.Tests
             {
                 form.Close();
                 Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void GridPageSavesTheFileItOpenedWithAnAddedRow()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "wb" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(file, "a,b\r\nc,d\r\n");
+            TabForm form;
+            var menu = GridPage(out form);
+            form.Show();
+            try
+            {
+                Assert.True(menu.OpenFile(file, true));
+                Application.DoEvents();
+                All(form).OfType<MatrixGridView>().Single().AddRow(new[] { "e", "f" });
+                Assert.True(menu.Save(new FileInfo(file)));
+                Assert.Equal(new[] { "a,b", "c,d", "e,f" }, File.ReadAllLines(file));
+            }
+            finally
+            {
+                form.Close();
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void GridPageReadsATsvFileAsTsv()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "wb" + Guid.NewGuid().ToString("N") + ".tsv");
+            File.WriteAllText(file, "a\tb\r\nc\td\r\n");
+            TabForm form;
+            var menu = GridPage(out form);
+            try
+            {
+                Assert.True(menu.OpenFile(file, true));
+                Assert.Equal("d", All(form).OfType<MatrixGridView>().Single().Items[1, 1]);
+            }
+            finally
+            {
+                form.Close();
+                File.Delete(file);
             }
         }
 

@@ -130,6 +130,7 @@ namespace PelsaVan.Collections.Generic
 			.Case<GridCollectionCore<string>>(TypeInference.ReturnAs)
 			.Case<DataTableCore>(table => table.ToGridCollection())
 			.Case<TextTableCore>(table => table.ToGridCollection(expand))
+			.Case<string[,]>(cast => new GridCollection<string>(cast.GetValues(), true, expand))
 			.Case<IEnumerable<string>>(cast => new GridCollection<string>(cast.Cash().Repeat(1), false, expand))
 			.Case<IEnumerable<IEnumerable<string>>>(cast => new GridCollection<string>(cast, true, expand))
 			.Case<IEnumerable<IEnumerable>>(cast => new GridCollection<string>(cast.Select(Casting), true, expand))

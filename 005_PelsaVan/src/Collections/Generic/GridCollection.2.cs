@@ -35,7 +35,9 @@ namespace PelsaVan.Collections.Generic
             // Without expand both the outer and the inner lists are size-fixed, so writes out of
             // range throw instead of growing the grid.
             if (!expand) mode |= Numerics.TensorTypes.SizeFixed;
-            this._grid = grid.Select(items => items.ToExpandingList(this.MakeValue, mode)).ToExpandingList(i => this.MakeList(i), mode);
+            // Each source line is read into a list of its own once (an ExpandingList, such as a
+            // table's column, is kept), so the counts hold every line and item from the start.
+            this._grid = grid.Select(items => (items as ExpandingList<T> ?? (IList<T>)items.ToList()).ToExpandingList(this.MakeValue, mode)).ToList().ToExpandingList(i => this.MakeList(i), mode);
         }
 
         /// <summary>构造派生自<see cref="IDimension2{T}"/>的表格型数据结构。</summary>
@@ -106,17 +108,17 @@ namespace PelsaVan.Collections.Generic
             if (this._rows)
             {
                 result = this._grid.Access(rowIndex);
-                // An Empty result for the outer line counts as out of range; otherwise the outer
-                // and inner access flags are intersected.
-                if (result == AccessTypes.Empty)
-                    return AccessTypes.OutOfRange;
+                // An outer line that can't be read yet is not made here, so probing leaves the
+                // grid's size as it is; otherwise the outer and inner access flags are intersected.
+                if ((result & AccessTypes.CanRead) == 0)
+                    return result;
                 return result & this._grid[rowIndex].Access(columnIndex);
             }
             else
             {
                 var step = this._grid.Access(columnIndex);
-                if (step == AccessTypes.Empty)
-                    return AccessTypes.OutOfRange;
+                if ((step & AccessTypes.CanRead) == 0)
+                    return step;
                 return step & this._grid[columnIndex].Access(rowIndex);
             }
         }
@@ -132,7 +134,7 @@ namespace PelsaVan.Collections.Generic
             if (!(this._rows ^ ofColumn))
                 return _grid.Take(_grid.ValidCount).Select(row => row.Data)
                     .Where(head => head != null).FirstOrDefault();
-            return _grid[index].Data;
+            return index < _grid.ValidCount ? _grid[index].Data : null;
         }
 
         /// <summary>表格型数据结构以某种结构数据预分配自由延展而不“制造”空值的，对象返回的行列的总识别范围所需的值。</summary>
@@ -146,7 +148,7 @@ namespace PelsaVan.Collections.Generic
         /// <summary>表格型数据结构以某种结构数据分配内部数据结构的补齐、扩充、插入等自由变更的预分配结构（扩大识别范围）中，将引请求生成新的数组。</summary>
         protected virtual ExpandingList<T> MakeList(int lineIndex, IEnumerable<T> items = null)
         {
-            return ExpandingList<T>.Create(this.MakeValue, items);
+            return ExpandingList<T>.Create(this.MakeValue, items?.ToList());
         }
 
         public override bool Addable(bool onColumn)

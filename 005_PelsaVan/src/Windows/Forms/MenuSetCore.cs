@@ -525,6 +525,7 @@ namespace PelsaVan.Windows.Forms
         }
         public bool OpenFile(FileInfo file, bool checkType = false)
         {
+            if (file == null || !file.Exists) return false;
             var pair = this.MakeFilePair(file, checkType);
             var bol = this.OpenCore(pair);
             return bol;
@@ -563,14 +564,14 @@ namespace PelsaVan.Windows.Forms
 
         private KeyValuePair<IOBinder, FileInfo> MakeFilePair(FileInfo file, bool checkType)
         {
-            if (file == null || !file.Exists) return default;
+            if (file == null) return default;
             var type = this.CurrentFileType;
             // The binder is matched by file extension when asked to or when nothing is open yet.
             // The current type is put first so it wins ties; if no extension matches, the current
             // type, or failing that the first binder, is used.
             if (checkType || type == null)
             {
-                type = this.FileTypes.ConcatInFirst(new[] { type }).Where().Where(kind => kind.Base.Extensions.Contains(file.Extension)).
+                type = this.FileTypes.ConcatInFirst(new[] { type }).Where().Where(kind => kind.Base.Extensions.Contains(file.Extension.TrimStart('.'))).
                     FirstOrDefault(type ?? this.FileTypes.FirstOrDefault());
             }
             if (type == null) return default;
