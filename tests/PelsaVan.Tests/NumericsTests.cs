@@ -285,5 +285,27 @@ namespace PelsaVan.Tests
             AssertMatrix(new double[,] { { 1, 4 }, { 2, 5 }, { 3, 6 } }, !~m);
             Assert.Equal(14, v.MultiplyDeterminal(v), 9);
         }
+
+        [Fact]
+        public void DoubleOuterProductsOfOneColumnAndOneRowArrays()
+        {
+            var w = new double[] { 1, 2 }.ToVector();
+            AssertMatrix(new double[,] { { 1, 2 }, { 2, 4 }, { 3, 6 } }, !(new double[,] { { 1 }, { 2 }, { 3 } }.ToMatrix() & ~w));
+            Matrix<double> column = new double[] { 1, 2, 3 }.ToVector();
+            AssertMatrix(new double[,] { { 1, 2, 3 }, { 2, 4, 6 }, { 3, 6, 9 } }, !(column & new double[,] { { 1, 2, 3 } }.ToMatrix()));
+        }
+
+        [Fact]
+        public void IntegerFormulaCaretIsExclusiveOr()
+        {
+            ParameterFormula<int> k = "k";
+            Assert.Equal(3, (k ^ 6).MakeFunction(k).Function(5));
+        }
+
+        [Fact]
+        public void LimitRangeOfThreePiIsPi()
+        {
+            Assert.Equal(Math.PI, SpatialAngle.LimitRange(3 * Math.PI), 9);
+        }
     }
 }

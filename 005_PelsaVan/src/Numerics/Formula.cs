@@ -202,7 +202,8 @@ namespace PelsaVan.Numerics
 
         public static Formula<T> operator ^(Formula<T> x, Formula<T> y)
         {
-            return Method.ExclusiveOr<T>() != null ? x.Xor(y) : x.Power(y);
+            var code = Type.GetTypeCode(typeof(T));
+            return Method.ExclusiveOr<T>() != null || typeof(T).IsPrimitive && code >= TypeCode.Boolean && code <= TypeCode.UInt64 && code != TypeCode.Char ? x.Xor(y) : x.Power(y);
         }
 
         public static Formula<T> operator ~(Formula<T> x)

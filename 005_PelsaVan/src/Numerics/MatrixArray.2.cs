@@ -56,7 +56,7 @@ namespace PelsaVan.Numerics
             // An operand backed by double[] is a vector, so the product is a vector when the
             // result is one, or a matrix otherwise.
             IComposite<double[]> composite = value as IComposite<double[]>;
-            if (composite != null)
+            if (composite != null && value.DimJ == 1)
             {
                 IComposite<double[]> composite2 = result as IComposite<double[]>;
                 if (composite2 != null)

@@ -59,7 +59,7 @@ namespace PelsaVan.Numerics
                 }
             }
             IComposite<double[,]> composite = value as IComposite<double[,]>;
-            if (composite != null)
+            if (composite != null && _transpose)
             {
                 IComposite<double[]> composite2 = result as IComposite<double[]>;
                 if (composite2 != null)

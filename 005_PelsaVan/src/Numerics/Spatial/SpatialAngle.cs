@@ -320,9 +320,9 @@ namespace PelsaVan.Numerics.Spatial
 			}
 			else if (angle > Math.PI)
 			{
-				// Example: for 3π/2, wk = 2.5π/2π = 1.25. Its fraction 0.25 gives 0.5π - π = -π/2.
-				var wk = (angle + Math.PI) / Math.PI / 2;
-				angle = (wk - Math.Floor(wk)) * Math.PI * 2 - Math.PI;
+				// Example: for 3π/2, wk = -0.5π/2π = -0.25. Its fraction 0.75 gives π - 1.5π = -π/2.
+				var wk = (Math.PI - angle) / Math.PI / 2;
+				angle = Math.PI - (wk - Math.Floor(wk)) * Math.PI * 2;
 			}
 			return angle;
 		}
