@@ -149,6 +149,15 @@ namespace PelsaVan.Tests
         }
 
         [Fact]
+        public void GridSearchMovesPastAnIntervalThatIsNotConvex()
+        {
+            // Two dips, at 1 and 3; the sample at 2 is not convex, and the deeper dip lies past it.
+            var multi = new GoldenSectionMethod<double>.MultiMethod(new ScalaExpressionFunction<double>(x => (x - 0.8) * (x - 0.8) * (x - 3.2) * (x - 3.2) - 0.3 * x), 4) { Interval = 1, MaxCount = 4000 };
+            multi.Update();
+            Assert.Equal(3.2252, multi.MinimizeParameter, 4);
+        }
+
+        [Fact]
         public void FitStatisticsAndReportOfARegression()
         {
             var regression = new MultipleRegression(Columns(new[] { 1.0, 2, 3, 4, 5 }, new[] { 1.0, 3, 2, 5, 4 }));

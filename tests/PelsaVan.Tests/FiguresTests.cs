@@ -22,6 +22,23 @@ namespace PelsaVan.Tests
             }
             public Point Cell(float x, float y) => ToBitMapPoint(new PointF(x, y));
             public PointF Image(float x, float y) => ToImagePoint(new PointF(x, y));
+            public int Plots;
+            protected override bool AddPlot(PointF plot, int count, ref float main, ref float sub)
+            {
+                Plots++;
+                return base.AddPlot(plot, count, ref main, ref sub);
+            }
+        }
+
+        // Records the lines and marks the plot chart draws: start, end, width and both patterns.
+        sealed class PlotProbe : FigurePlotMaker
+        {
+            public readonly List<Tuple<PointF, PointF, float, string>> Lines = new List<Tuple<PointF, PointF, float, string>>();
+            public readonly List<PointF> Marks = new List<PointF>();
+            protected override void DrawLine(MetaImageBuilder meta, PointF start, PointF end, float width, Color color, string pattern, string patternSub) =>
+                Lines.Add(Tuple.Create(start, end, width, pattern + "/" + patternSub));
+            protected override void DrawPoint(MetaImageBuilder meta, PointF location, float width, float height, Color color, string pattern, string patternSub) =>
+                Marks.Add(location);
         }
 
         // The default colour of a colouring with its hue turned by the offset and its saturation and
@@ -54,9 +71,9 @@ namespace PelsaVan.Tests
             plots.Draw(Column(FigureScaleType.X, new[] { 0.0, 1 }), Column(FigureScaleType.Y, new[] { 0.0, 1 }),
                 Column(FigureScaleType.PlotColor, new[] { 1.0, 4 }), Column(FigureScaleType.LineEndX, new[] { new PointF(0, 0), new PointF(5, 50) }));
             Assert.Equal(4.0, plots.Axi.PlotColor.MaximumValue);
-            // Line ends give their X to the end X axis and their Y to the end Y axis.
-            Assert.Equal(5.0, plots.Axi.LineEndX.MaximumValue);
-            Assert.Equal(50.0, plots.Axi.LineEndY.MaximumValue);
+            // Line ends are placed on the X and Y axes.
+            Assert.Same(plots.Axi.X, plots.Axi.LineEndX);
+            Assert.Same(plots.Axi.Y, plots.Axi.LineEndY);
         }
 
         [Fact]
@@ -64,8 +81,8 @@ namespace PelsaVan.Tests
         {
             var probe = new BitmapProbe();
             Assert.Equal(new Size(400, 300), probe.Format.BitMapSize);
-            Assert.Equal(new Point(200, 225), probe.Cell(0.5f, 0.25f));
-            Assert.Equal(new Point(-1, -1), probe.Cell(0.5f, 0f));
+            Assert.Equal(new Point(199, 225), probe.Cell(0.5f, 0.25f));
+            Assert.Equal(new Point(-1, -1), probe.Cell(0.5f, -0.5f));
             Assert.Equal(new PointF(280, 245), probe.Image(0.5f, 0.25f));
             Assert.True(float.IsNaN(probe.Image(1.5f, 0.5f).X));
 
@@ -74,6 +91,36 @@ namespace PelsaVan.Tests
             Assert.Equal(Turned(probe.Format.Coloring, 212), bitmap.GetPixel(30, 40));
             Assert.Equal(Color.FromArgb(127, 0, 0, 0), bitmap.GetPixel(50, 60));
             Assert.Equal(0, bitmap.GetPixel(0, 0).A);
+        }
+
+        [Fact]
+        public void DensityChartKeepsThePointsOnItsEdges()
+        {
+            var probe = new BitmapProbe();
+            probe.Draw(Column(FigureScaleType.X, new[] { 10.0, 10, 0 }), Column(FigureScaleType.Y, new[] { 10.0, 10, 0 })).Dispose();
+            Assert.Equal(3, probe.Plots);
+            Assert.Equal(2.0, probe.Axi.Color.MaximumValue);
+        }
+
+        [Fact]
+        public void PlotLinesEndAtTheirPointsWithSubLinesAndWidths()
+        {
+            var start = new PointF(2, 10);
+            var probe = new PlotProbe();
+            probe.Draw(Column(FigureScaleType.X, new[] { 2.0, 4, 6 }), Column(FigureScaleType.Y, new[] { 10.0, 40, 60 }),
+                Column(FigureScaleType.LineStartX, new[] { start, start, start }), Column(FigureScaleType.LineEndX, new[] { new PointF(4, 40), new PointF(6, 60), new PointF(6, 60) }),
+                Column(FigureScaleType.LineWidth, new[] { 1.0, 2, 3 }), Column(FigureScaleType.LineType, new[] { "Round", "Flat", "Flat" })).Dispose();
+            // The line (2,10)→(4,40) ends at the mark of (4,40), on the X and Y axes.
+            Assert.Equal(probe.Marks[1], probe.Lines[0].Item2);
+            Assert.Equal(new[] { 0f, 0.5f, 1f }, probe.Lines.Select(line => line.Item3));
+            Assert.Equal(new[] { "Round/", "Flat/", "Flat/" }, probe.Lines.Select(line => line.Item4));
+
+            // Two records, each with a line and a sub-line.
+            var sub = new PlotProbe();
+            var ends = new[] { start, new PointF(6, 60) };
+            sub.Draw(Column(FigureScaleType.X, new[] { 2.0, 6 }), Column(FigureScaleType.Y, new[] { 10.0, 60 }),
+                Column(FigureScaleType.LineStartX, ends), Column(FigureScaleType.LineEndX, ends), Column(FigureScaleType.LineSubStartX, ends), Column(FigureScaleType.LineSubEndX, ends)).Dispose();
+            Assert.Equal(4, sub.Lines.Count);
         }
 
         [Fact]
@@ -103,6 +150,25 @@ namespace PelsaVan.Tests
             var points = new[] { new PointF(10, 10), new PointF(50, 10), new PointF(90, 40) };
             using (var image = network.Nodes.OrderBy(node => node.Name).Take(2).DrawGraph(node => points[node.Name[0] - 'A']))
                 Assert.True(image.IsEditable);
+        }
+
+        [Fact]
+        public void NetworkIsLaidOutFromItsLinks()
+        {
+            var network = Graph.Make(new[] { "A", "B", "C" }, new[] { Tuple.Create("A", "B", 30f), Tuple.Create("B", "C", 40f), Tuple.Create("C", "A", 50f) },
+                name => name, link => link.Item1, link => link.Item2).ToGraph();
+            var last = network.Links.DrawGraph(link => link.Value.Item3).Last();
+            using (var image = last())
+                Assert.True(image.IsEditable);
+            // The last step's positions are the node points its drawing holds.
+            var points = last.Target.GetType().GetFields().Select(field => field.GetValue(last.Target))
+                .OfType<IDictionary<Graph<string, Tuple<string, string, float>>.Node, PointF>>().Single();
+            foreach (var link in network.Links)
+            {
+                var start = points[link.StartNode];
+                var goal = points[link.GoalNode];
+                Assert.Equal(link.Value.Item3, Math.Sqrt((goal.X - start.X) * (goal.X - start.X) + (goal.Y - start.Y) * (goal.Y - start.Y)), 1);
+            }
         }
 
         [Fact]

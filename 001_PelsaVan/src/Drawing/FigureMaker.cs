@@ -55,6 +55,8 @@ namespace PelsaVan.Drawing
                                 case FigureScaleType.X: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.Y);
                                 case FigureScaleType.LineStartX: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.LineStartY);
                                 case FigureScaleType.LineEndX: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.LineEndY);
+                                case FigureScaleType.LineSubStartX: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.LineSubStartY);
+                                case FigureScaleType.LineSubEndX: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.LineSubEndY);
                                 case FigureScaleType.PlotSize: return Tuple.Create(pair.Value, pair.Key, FigureScaleType.PlotSubSize);
                             }
                             return (Tuple<IEnumerable, FigureScaleType, FigureScaleType>)null;
@@ -716,9 +718,9 @@ namespace PelsaVan.Drawing
         }
 
         /// <summary>
-        /// Y is flipped and values are truncated toward zero. With a size of 100, X 0.5 maps to 50.
-        /// A ratio of exactly 1 in X, or 0 in Y, lands on index 100, so it returns (-1, -1), just
-        /// as NaN input does.
+        /// Y is flipped and values are truncated toward zero. The ratios 0 to 1 are spread over the
+        /// indices 0 to size - 1, so both ends of the range stay inside; with a size of 100, X 0.5
+        /// maps to 49. An index outside the bitmap returns (-1, -1), just as NaN input does.
         /// </summary>
         protected Point ToBitMapPoint(PointF ratioPoint)
         {
@@ -727,7 +729,7 @@ namespace PelsaVan.Drawing
             int dim_i = Format.BitMapSize.Width;
             int dim_j = Format.BitMapSize.Height;
 
-            var result = new Point((int)(ratioPoint.X * dim_i), dim_j - (int)(ratioPoint.Y * dim_j));
+            var result = new Point((int)(ratioPoint.X * (dim_i - 1)), dim_j - 1 - (int)(ratioPoint.Y * (dim_j - 1)));
             if (result.X < 0 || dim_i <= result.X ||
                 result.Y < 0 || dim_j <= result.Y)
                 return new Point(-1, -1);

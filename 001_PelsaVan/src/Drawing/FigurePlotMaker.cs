@@ -54,13 +54,13 @@ namespace PelsaVan.Drawing
                 var a_color = DataColoring.ToColor(coloring, v.Ratios.LineColor(), v.Ratios.LineSubColor());
                 if (a_start.IsValid() && a_end.IsValid())
                 {
-                    DrawLine(meta, a_start, a_end, v.Ratios.PlotWidth(), a_color, s.Value.PlotType, s.Value.PlotSubType);
+                    DrawLine(meta, a_start, a_end, v.Ratios.LineWidth(), a_color, s.Value.LineType, s.Value.LineSubType);
                 }
                 a_start = ToImagePoint(p.Value.LineSubStartX);
-                a_end = ToImagePoint(p.Value.LineSubEndY);
+                a_end = ToImagePoint(p.Value.LineSubEndX);
                 if (a_start.IsValid() && a_end.IsValid())
                 {
-                    DrawLine(meta, a_start, a_end, v.Ratios.PlotWidth(), a_color, s.Value.PlotType, s.Value.PlotSubType);
+                    DrawLine(meta, a_start, a_end, v.Ratios.LineWidth(), a_color, s.Value.LineType, s.Value.LineSubType);
                 }
 
                 // 点の描画.

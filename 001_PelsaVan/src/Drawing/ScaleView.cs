@@ -184,6 +184,8 @@ namespace PelsaVan.Drawing
                         _list.TryGetValue(key, out value) ||
                         //Sub系
                         _list.TryGetValue(key | FigureScaleType.Sub, out value) ||
+                        //派生プロパティ
+                        _list.TryGetValue(XYZ2Cokor(key), out value) ||
                         //派生Sub系
                         _list.TryGetValue(XYZ2Cokor(key) | FigureScaleType.Sub, out value);
                 case FigureScaleType.LineSubStartX:

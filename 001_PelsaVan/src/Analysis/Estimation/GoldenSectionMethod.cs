@@ -307,10 +307,12 @@ namespace PelsaVan.Analysis.Estimation
 					// The golden search covers one interval centred on the convex sample.
 					this._method.InitialValue = __add(MakeParameter(gm_i), __mul(Interval, OperationInfo.ConstReal<T>(-0.5)));
 					this._method.InitializeParameter();
-					return _is_convex;
 				}
-
-				_method.UpdateStepSetParameter();
+				else
+					_method.UpdateStepSetParameter();
+				// A skipped step still moves the phase on, so the next interval is reached.
+				if (!_is_convex)
+					_calcurating_phase++;
 				return _is_convex;
 			}
 

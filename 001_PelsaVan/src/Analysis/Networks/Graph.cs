@@ -363,8 +363,10 @@ namespace PelsaVan.Analysis.Networks
         }
 
         /// <summary>
-        /// Draws starting from links, with a length for each link. Only the arguments are checked,
-        /// and the result is null.
+        /// Draws starting from links, with a length for each link. Each item is one step of a
+        /// layout in which every link's drawn length approaches its given length, and calling it
+        /// draws that step. The nodes start spread on a circle; the steps end when no node moves
+        /// more than 0.01, or after 1000 steps.
         /// </summary>
         public static IEnumerable<Func<MetaImageBuilder>> DrawGraph<TNodeData, TLinkData>(
             this IEnumerable<Graph<TNodeData, TLinkData>.Link> links,
@@ -373,7 +375,41 @@ namespace PelsaVan.Analysis.Networks
             Checker.ArgumentNotNull(links, 1);
             Checker.ArgumentNotNull(linkLengthSelector, 1);
 
-            return null;
+            return DrawGraphSteps(links.ToArray(), linkLengthSelector);
+        }
+
+        static IEnumerable<Func<MetaImageBuilder>> DrawGraphSteps<TNodeData, TLinkData>(
+            Graph<TNodeData, TLinkData>.Link[] links,
+            Func<Graph<TNodeData, TLinkData>.Link, float> linkLengthSelector)
+        {
+            var nodes = links.SelectMany(link => new[] { link.StartNode, link.GoalNode }).Distinct().ToArray();
+            // The circle's radius is the longest link's length, and its centre lies that far from
+            // both axes.
+            var radius = links.Select(linkLengthSelector).DefaultIfEmpty().Max();
+            var points = nodes.ZipValue((node, i) => new PointF(
+                radius * (1 + (float)Math.Cos(2 * Math.PI * i / nodes.Length)),
+                radius * (1 + (float)Math.Sin(2 * Math.PI * i / nodes.Length)))).ToDictionary();
+            for (int step = 0; step < 1000; step++)
+            {
+                var next = new Dictionary<Graph<TNodeData, TLinkData>.Node, PointF>(points);
+                foreach (var link in links)
+                {
+                    var start = next[link.StartNode];
+                    var goal = next[link.GoalNode];
+                    var dx = goal.X - start.X;
+                    var dy = goal.Y - start.Y;
+                    var length = (float)Math.Sqrt(dx * dx + dy * dy);
+                    if (length == 0) { continue; }
+                    // Each end moves along the link by a quarter of the difference from the wanted length.
+                    var share = 0.25f * (length - linkLengthSelector(link)) / length;
+                    next[link.StartNode] = new PointF(start.X + share * dx, start.Y + share * dy);
+                    next[link.GoalNode] = new PointF(goal.X - share * dx, goal.Y - share * dy);
+                }
+                var moved = nodes.Select(node => Math.Sqrt(Math.Pow(next[node].X - points[node].X, 2) + Math.Pow(next[node].Y - points[node].Y, 2))).DefaultIfEmpty().Max();
+                points = next;
+                yield return () => DrawGraphCore<TNodeData, TLinkData>(next, links);
+                if (moved <= 0.01) { yield break; }
+            }
         }
     }
 }
