@@ -76,7 +76,7 @@ namespace PelsaVan
 			// invalidGetter is called once, here, and its result is fixed into the converter.
 			invalidGetter = invalidGetter ?? OperationInfo.ConstInvalid<T>;
 
-			return typeof(T).IsSerializable ? (IValueConverter<string, T>)new StringConverterFormat<T>(ob, invalidGetter()) : new StringConverterFormatSerializable<T>(ob, invalidGetter());
+			return typeof(T).IsSerializable ? (IValueConverter<string, T>)new StringConverterFormatSerializable<T>(ob, invalidGetter()) : new StringConverterFormat<T>(ob, invalidGetter());
 		}
 
 		public static Func<T,string> ToStringFunc<T>() {

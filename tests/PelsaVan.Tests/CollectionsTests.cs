@@ -222,6 +222,15 @@ namespace PelsaVan.Tests
 		}
 
 		[Fact]
+		public void TreesWithASharedMemberBecomeDataAgain()
+		{
+			var shared = Tree.CreateData(new[] { Tree.Create(new[] { Tree.Create("a") }, "p"), Tree.Create(new[] { Tree.Create("a") }, "q") });
+			var data = Tree.CreateData(Tree.CreateTrees(shared)).ToArray();
+			Assert.Equal(new[] { "p", "q" }, data.Select(vec => vec.Name));
+			Assert.Equal(new[] { "a" }, data[1].ToArray<string>());
+		}
+
+		[Fact]
 		public void TreeDividesIntoItsLargestParts()
 		{
 			var left = Tree.Create(Tree.Create(1), Tree.Create(2));

@@ -219,6 +219,13 @@ namespace PelsaVan.Tests
 		}
 
 		[Fact]
+		public void ColumnsAddedLaterAreAsLongAsTheTable()
+		{
+			var note = NamesTable().AddColumn<int>("note", 5);
+			Assert.Equal(new[] { 5, 5 }, note);
+		}
+
+		[Fact]
 		public void HeaderRecordsEnumerate()
 		{
 			var table = NamesTable();
@@ -298,6 +305,22 @@ namespace PelsaVan.Tests
 				Assert.Equal(new[] { "n", "x", "y" }, lines.Select(line => line.Trim('"')));
 			}
 			finally { file.Delete(); }
+		}
+
+		[Fact]
+		public void TablesExportTypeLinesAndStayUnchanged()
+		{
+			var table = NamesTable();
+			var rows = table.ExportSaveValues(new ColumnHeaderFormat(2)).ToArray();
+			Assert.Equal(new[] { "System.String", "n", "x", "y" }, rows.Select(row => row.Single()));
+			var file = new FileInfo(Path.Combine(Path.GetTempPath(), "DataTests" + Guid.NewGuid().ToString("N") + ".csv"));
+			try
+			{
+				table.Save(file: file);
+				Assert.Equal(10, File.ReadAllLines(file.FullName).Length);
+			}
+			finally { file.Delete(); }
+			Assert.Equal(2, table.Headers.Dim);
 		}
 
 		// Job 10
@@ -394,6 +417,7 @@ namespace PelsaVan.Tests
 		{
 			var dataSet = new DataSet();
 			var names = NamesTable("Names", dataSet);
+			names.Setter.AddToTable();
 			var orders = new DataTable("Orders", dataSet);
 			var index = Make<DataRelationIndexColumn>(names, orders);
 			var relation = Make<DataRelationColumn<string>>(index, names.Columns.GetColumn<string>("n"));
@@ -406,7 +430,9 @@ namespace PelsaVan.Tests
 			Assert.Equal("x", orders.GetRecord(1)[1].ValueText);
 			relation[1] = "z";
 			Assert.Equal("z", names.Columns.GetColumn<string>("n")[0]);
+			Assert.Equal(new[] { 1, 0 }, index);
 			Assert.True(index.IsValid(2, 0));
+			Assert.False(index.IsValid(3, 0));
 			Assert.False(index.IsValid(-2, 0));
 		}
 

@@ -56,6 +56,13 @@ namespace PelsaVan.Tests
 		}
 
 		[Fact]
+		public void FormatConvertersOfSerializableTypesAreListedSerializable()
+		{
+			var converter = ValueConverters.StringConverter<int>();
+			Assert.Contains(converter.GetType(), ValueConverters.SerializableTypes(typeof(string), typeof(int)));
+		}
+
+		[Fact]
 		public void SerializableConvertersSurviveARoundTrip()
 		{
 			var converter = RoundTrip(ValueConverters.Converter<string, int>(from1: int.Parse, from2: Convert.ToString));

@@ -122,9 +122,9 @@ namespace PelsaVan.Data
         {
             Checker.ArgumentNotNull(format, 1);
 
-            foreach (var header in format.MakeOutputHeaders(this))
+            foreach (var header in format.MakeOutputHeaders(Columns))
             {
-                yield return header.Select(ad => ad.ValueText).ToArray();
+                yield return header;
             }
 
             var iterator = GetRecordIterator();

@@ -34,9 +34,9 @@ namespace PelsaVan.Data {
 		public DataTableCore RelationTable { get { return _related_table; } }
 
 		/// <summary>
-		/// The length follows the record count of the related table.
+		/// The length follows the record count of its own table.
 		/// </summary>
-		public sealed override int Dim { get { return _related_table.RecordCount; } }
+		public sealed override int Dim { get { return Table.RecordCount; } }
 
 		public sealed override bool IsSizeFixed { 
 
@@ -54,8 +54,8 @@ namespace PelsaVan.Data {
 		/// 参照先の範囲内の数値かどうか
 		/// </summary>
 		public sealed override bool IsValid(int item, int i) {
-			// Accepts -1 through RecordCount inclusive, so with 3 records the values -1 to 3 pass.
-			var isvalid = -1 <= item && item <= _related_table.RecordCount;
+			// Accepts -1 (no row) through RecordCount - 1, so with 3 records the values -1 to 2 pass.
+			var isvalid = -1 <= item && item < _related_table.RecordCount;
 			return isvalid;
 		}
 	}

@@ -162,6 +162,7 @@ namespace PelsaVan.Data {
 
 				_headers.AddHeaderItem (h, column.IDIndex);
 			}
+			column.AddValue ();
 		}
 
 		#region read-only-properties

@@ -42,7 +42,7 @@ namespace PelsaVan.Collections.Generic {
             // Builds a structural key from the item and the keys of all branches, so equal shapes
             // with equal items share one entry.
             name = tree => (tree.HasItem ? tree.Item ?? "" : "") + "(" + string.Concat(tree.Branches.Select(name)) + ")";
-            var dict = trees.Concat(trees.SelectMany(tree => tree.Branches)).Distinct().ZipKey(name).SelectValues(tree => tree.HasItem ? tree.Item ?? "" : null).ToDictionary();
+            var dict = trees.Concat(trees.SelectMany(tree => tree.Branches)).Distinct(name).ZipKey(name).SelectValues(tree => tree.HasItem ? tree.Item ?? "" : null).ToDictionary();
             var index = 1;
             foreach (var key in dict.Keys.ToArray()) {
                 if (dict[key] == null) {
