@@ -71,6 +71,7 @@ namespace PelsaVan
 				{
 					__default.Out = value.Out;
 					__default.In = value.In;
+					__default_table = null;
 				}
 			}
 		}
@@ -369,6 +370,7 @@ namespace PelsaVan
 			}
 
 			Default.Out = writer;
+			__default_table = null;
 			return writer;
 		}
 

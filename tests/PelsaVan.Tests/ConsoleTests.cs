@@ -115,6 +115,27 @@ namespace PelsaVan.Tests
             }
         }
 
+        [Fact]
+        public void ConsoleTableGoesToTheWriterSetLast()
+        {
+            var original = Consoles.Original.Out;
+            var first = new StringWriter();
+            var second = new StringWriter();
+            try
+            {
+                first.SetToConsole();
+                Consoles.WriteTable(new[] { new[] { "a", "b" } });
+                second.SetToConsole();
+                Consoles.WriteTable(new[] { new[] { "a", "b" } });
+                Assert.Equal(first.ToString(), second.ToString());
+                Assert.Contains("       a       b", second.ToString());
+            }
+            finally
+            {
+                original.SetToConsole();
+            }
+        }
+
         // Job 4
         [Fact]
         public void OriginalConsoleOutputIsObserved()

@@ -114,6 +114,26 @@ namespace PelsaVan.Tests
             Assert.Equal(100, v);
         }
 
+        [Fact]
+        public void BlendOfManyMixesInEqualParts()
+        {
+            AssertRgb(85, 85, 84, new[] { Color.Red, Color.Lime, Color.Blue }.Blend());
+        }
+
+        [Fact]
+        public void ContrastDividePushesBothValuesApart()
+        {
+            Color a = Colors.FromHsv(0, 0, 200), b = Colors.FromHsv(0, 0, 100);
+            Colors.MakeContrastDivide(ref a, ref b, 40);
+            AssertRgb(220, 220, 220, a);
+            AssertRgb(80, 80, 80, b);
+            a = Colors.FromHsv(0, 0, 120);
+            b = Colors.FromHsv(0, 0, 130);
+            Colors.MakeContrastDivide(ref a, ref b, 40);
+            AssertRgb(100, 100, 100, a);
+            AssertRgb(150, 150, 150, b);
+        }
+
         // Job 2
         [Fact]
         public void PixelsAreEditedInTheBuffer()
@@ -270,6 +290,16 @@ namespace PelsaVan.Tests
                 var l = Inked(large);
                 Assert.InRange(l.Height / (double)s.Height, 3, 5);
             }
+        }
+
+        [Fact]
+        public void TextHeightKeepsThePixelUnitOfTheFont()
+        {
+            using (var pixel = new Font(FontFamily.GenericSansSerif, 20f, GraphicsUnit.Pixel))
+            using (var point = new Font(FontFamily.GenericSansSerif, 15f))
+            using (var byPixel = White(300, 200, g => g.DrawString("W", 10, 10, 80f, TextAlignment.NearTop, pixel)))
+            using (var byPoint = White(300, 200, g => g.DrawString("W", 10, 10, 80f, TextAlignment.NearTop, point)))
+                Assert.InRange(Inked(byPixel).Height / (double)Inked(byPoint).Height, 0.9, 1.1);
         }
 
         [Fact]

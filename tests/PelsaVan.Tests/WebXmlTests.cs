@@ -262,6 +262,20 @@ namespace PelsaVan.Tests
         }
 
         [Fact]
+        public void ReadDocumentIsSavedOverItsFile()
+        {
+            var file = NewFile("x.xml");
+            Sample().Save(file);
+            var loaded = XmlChain.LoadDocument(file);
+            var c = loaded.GetChildNodes().ToList().First(n => n.Name == "c");
+            using (File.Open(file.FullName, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            c.AddAttribute("n", "2");
+            loaded.Save(file);
+            Assert.Contains("<c n=\"2\">C</c>", File.ReadAllText(file.FullName));
+            Assert.Contains("<c>C</c>", File.ReadAllText(NewFile("~x.xml").FullName));
+        }
+
+        [Fact]
         public void InMemoryAndStreamedChainsAgree()
         {
             var file = NewFile("x.xml");

@@ -364,6 +364,19 @@ namespace PelsaVan.Tests
         }
 
         [Fact]
+        public void LineBreaksInValuesKeepTheRowWhole()
+        {
+            var rows = new[] { new[] { "l1\r\nl2", "k" } };
+            var file = NewFile("lines.csv");
+            var io = Files.Csv(Encoding.UTF8);
+            io.Save(file, rows, FileOpenOptions.Save);
+            Assert.Equal(new[] { new[] { "l1  l2", "k" } }, io.Load(file, null).ToArray());
+            io = Files.Csv(Encoding.UTF8, XsvOptions.Catcher | XsvOptions.MultiLine);
+            io.Save(file, rows, FileOpenOptions.Save);
+            Assert.Equal(rows, io.Load(file, null).ToArray());
+        }
+
+        [Fact]
         public void FormatsWithoutCatcherDropSeparatorsAndLineBreaks()
         {
             var sw = new StringWriter();
@@ -427,6 +440,44 @@ namespace PelsaVan.Tests
             Files.Xml().Save(file, document, FileOpenOptions.Save);
             using (File.Open(file.FullName, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
             Assert.Contains("<b>1</b>", File.ReadAllText(file.FullName));
+        }
+
+        [Fact]
+        public void DataSetSchemeKeepsTheColumnTypes()
+        {
+            var dataSet = new DataSet();
+            var table = new PelsaVan.Data.DataTable("T", dataSet);
+            table.AddColumn<string>("Name", "");
+            table.AddColumn<int>("Age", 0);
+            table.AddColumn<float>("Score", 0f);
+            var file = NewFile("scheme.xml");
+            var io = Files.DataSetScheme<DataSet>(Files.Kind("Scheme", "xml"), typeof(int), typeof(float));
+            io.Save(file, dataSet, FileOpenOptions.Save);
+            var loaded = io.Load(file, null).GetTable("T");
+            Assert.Equal(new[] { "Name", "Age", "Score" }, Enumerable.Range(0, 3).Select(i => loaded.GetColumn(i).Name));
+        }
+
+        [Fact]
+        public void AnyFileKindFiltersEveryFile()
+        {
+            Assert.Equal("Any Kinds Of File|*.*", Files.Any().FileKindString());
+        }
+
+        [Fact]
+        public void DirectoryFromAPathHasNoTrailingSeparator()
+        {
+            var file = NewFile("sub/b.tar.gz");
+            Directory.CreateDirectory(file.DirectoryName);
+            File.WriteAllText(file.FullName, "");
+            var sub = (_dir.FullName + "/sub").ToDirectory();
+            Assert.True(sub.PathEquals(_dir.GetRelativeDirectory("sub")));
+            Assert.Equal("b.tar.gz", sub.GetRelativePath(file));
+        }
+
+        [Fact]
+        public void ProgramFileSkipsEmptySpecialFolders()
+        {
+            Assert.Null(Files.ProgramFile("nothing-here.exe"));
         }
 
         [Fact]

@@ -390,15 +390,18 @@ namespace PelsaVan.Drawing
         private static Color Blend(this Color[] colors, int startIndex, int endIndex)
         {
             // The array is split in half recursively over the half-open range from start to end,
-            // and pairs are combined with the alpha-weighted Blend. When only one element remains,
-            // mid equals start and the colour is blended with itself.
+            // and the halves are combined weighted by the sum of the alphas each holds, so a half
+            // of two colours weighs twice one of one. When only one element remains, mid equals
+            // start and the colour is blended with itself.
             var mid = (startIndex + endIndex) >> 1;
             if (mid == startIndex)
             {
                 var cc = Blend(colors[startIndex], colors[endIndex - 1]);
                 return cc;
             }
-            var ccm = Blend(Blend(colors, startIndex, mid), Blend(colors, mid, endIndex));
+            var all = colors.Skip(startIndex).Take(endIndex - startIndex).Sum(c => c.A);
+            var w = all == 0 ? 0 : colors.Skip(mid).Take(endIndex - mid).Sum(c => c.A) * 0xff / all;
+            var ccm = Color.FromArgb(Math.Min(0xff, all), Blend(Blend(colors, startIndex, mid), Blend(colors, mid, endIndex), 0xff - w, w));
             return ccm;
         }
 
@@ -461,9 +464,9 @@ namespace PelsaVan.Drawing
             // gives 2 and 3.
             var pv = value >> 1;
             var nv = value - pv;
-            // This expression reads as (a > b) ^ (value > 0). A positive value pushes the two
-            // channels apart, and a value of zero or less moves them toward each other.
-            if (a > b ^ value > 0)
+            // The halves carry the sign of the value, so a positive value pushes the two channels
+            // apart, and a negative value moves them toward each other.
+            if (a > b)
             {
                 a = a + pv;
                 b = b - nv;

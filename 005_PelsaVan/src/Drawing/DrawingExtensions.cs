@@ -374,16 +374,16 @@ namespace PelsaVan.Drawing
     #endregion
     #region Create Font
 
-    public static Font ChangeFamily( this Font font, FontFamily family ) => new Font( family, font.Size, font.Style );
+    public static Font ChangeFamily( this Font font, FontFamily family ) => new Font( family, font.Size, font.Style, font.Unit );
     /// <summary>
     /// A null font passes the family check but still dereferences font.Style, so null only moves
     /// the failure.
     /// </summary>
-    public static Font ChangeSize( this Font font, float size ) => new Font( font != null ? font.FontFamily : DrawingItems.DefaultFamily, size, font.Style );
+    public static Font ChangeSize( this Font font, float size ) => new Font( font != null ? font.FontFamily : DrawingItems.DefaultFamily, size, font.Style, font.Unit );
     public static Font ChangeStyle( this Font font, FontStyle style = FontStyle.Regular, float size = float.NaN )
     {
       if( float.IsNaN( size ) ) size = font.Size;
-      return new Font( font != null ? font.FontFamily : DrawingItems.DefaultFamily, size, style );
+      return new Font( font != null ? font.FontFamily : DrawingItems.DefaultFamily, size, style, font.Unit );
     }
 
     #endregion

@@ -29,7 +29,7 @@ namespace PelsaVan.IO
             this._scheme_io =
                 new XmlIO<DataTableCore.Scheme[]>(
                         name, extensions,
-                        DataTableCore.GetSerializingTypes().ConcatItem( typeList ).Distinct().ToArray() );
+                        DataTableCore.GetSerializingTypes( typeList ).ToArray() );
         }
 
         //------------------------------

@@ -40,7 +40,7 @@ namespace PelsaVan.IO
             // characters are trimmed and runs of "*" collapse to one, so ".**" becomes "*";
             // empties and duplicates are dropped while first-seen order is kept.
             _extensions
-              = extensions.Select(ext => ext == null ? null : ext.ToFileSystemValidChars().TrimStart(separator_chars).ReplaceByRegexWithoutTags(@"\*+", "*"))
+              = extensions.Select(ext => ext == null ? null : ext.ToFileSystemValidChars(any: true).TrimStart(separator_chars).ReplaceByRegexWithoutTags(@"\*+", "*"))
                           .Where(ext => ext != null && ext.Length > 0)
                           .Distinct()
                           .ToArray()

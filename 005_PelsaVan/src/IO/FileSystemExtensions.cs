@@ -139,6 +139,7 @@ namespace PelsaVan.IO
 		{
 			Checker.NotNull(file, 1);
 
+			file.Refresh();
 			if (!file.Exists)
 				return;
 
@@ -1043,8 +1044,7 @@ namespace PelsaVan.IO
 
 			// Fixing to valid path and make instance and return it
 			try {
-				// The trailing backslash makes DirectoryInfo take the last segment as a directory.
-				var ret = new DirectoryInfo(ToFileSystemValidPath(fullPath, toFullPath: true) + "\\");
+				var ret = new DirectoryInfo(ToFileSystemValidPath(fullPath, toFullPath: true));
 				ret.Refresh();
 				return ret;
 			} catch (IOException exception) {
@@ -1216,7 +1216,9 @@ namespace PelsaVan.IO
 		public static string GetRelativePath(this DirectoryInfo dirInfo, FileInfo target)
 		{
 			Checker.ArgumentNotNull(target, 1);
-			var result = dirInfo.GetRelativePath(target.Directory) + "/" + target.Name;
+			// A file in the folder itself has no folder part, so it gets no "/" before its name.
+			var path = dirInfo.GetRelativePath(target.Directory);
+			var result = path.Length == 0 ? target.Name : path + "/" + target.Name;
 			return result;
 		}
 

@@ -80,11 +80,11 @@ namespace PelsaVan.IO
         /// <returns></returns>
         public static ITextValueIO Csv(Encoding encoding = null, XsvOptions option = XsvOptions.Catcher, object name = null)
         {
-            // Flags are checked in order and later matches overwrite earlier ones, so Catcher wins
-            // over MultiLine when both are set.
+            // Flags are checked in order and later matches overwrite earlier ones, so MultiLine wins
+            // over Catcher when both are set.
             var format = XsvFormat.Csv;
-            if (option.HasFlag(XsvOptions.MultiLine)) format = XsvFormat.CsvMultiLine;
             if (option.HasFlag(XsvOptions.Catcher)) format = XsvFormat.CsvExtended;
+            if (option.HasFlag(XsvOptions.MultiLine)) format = XsvFormat.CsvMultiLine;
             var result = Xsv(format, encoding, name);
             return result;
         }
@@ -331,7 +331,7 @@ namespace PelsaVan.IO
             // Both program folders are searched, 64-bit first, and the first matching file is
             // returned, or null if none.
             var programs = new[] { Environment.SpecialFolder.ProgramFiles, Environment.SpecialFolder.ProgramFilesX86 };
-            var targets = programs.Select(v => Environment.GetFolderPath(v).ToDirectory()).Where(dir => dir != null)
+            var targets = programs.Select(v => Environment.GetFolderPath(v)).Where(path => path.Length > 0).Select(path => path.ToDirectory()).Where(dir => dir != null)
                                   .SelectMany(dir => dir.GetRelativeFiles(inProgramDirPath));
             return targets.FirstOrDefault();
         }

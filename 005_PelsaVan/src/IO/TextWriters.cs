@@ -368,8 +368,9 @@ namespace PelsaVan.IO
 			#region Writer
 			var core = WriterJoinedCore(options, null, null, null, baseWriter);
 			// Unlike Writer, this method never returns null. When no table format results from the
-			// arguments, it falls back to a matrix with right alignment and an empty separator.
-			var table = WriterTableCore(core, options, valueLength, alignment, separator, matrixFormat, xsvFormat) ?? new TableWriterMatrix(core, new MatrixFormat(valueLength, null, alignment ?? TextAlignment.Right, separator ?? "", "\r\n"));
+			// arguments, it falls back to a matrix with right alignment and an empty separator,
+			// 8 wide when valueLength is omitted.
+			var table = WriterTableCore(core, options, valueLength, alignment, separator, matrixFormat, xsvFormat) ?? new TableWriterMatrix(core, new MatrixFormat(valueLength > 0 ? valueLength : 8, null, alignment ?? TextAlignment.Right, separator ?? "", "\r\n"));
 			if (table is TableWriterMatrix) { ((TableWriterMatrix)table).SetFormatLength(ref valueLength); }
 
 			if (WriterFormaterCore(ref intFormat, ref realFormat, options, valueLength, alignment))
@@ -461,8 +462,10 @@ namespace PelsaVan.IO
 					catche |= text.Contains("\n");
 					catche |= text.Contains("\r");
 				}
+				else { text = text.Replace('\n', ' ').Replace('\r', ' '); }
 				// A value is quoted when it contains the separator or already starts with the
-				// catcher. When multi-line is supported, a CR or LF also causes quoting.
+				// catcher. When multi-line is supported, a CR or LF also causes quoting; otherwise
+				// line breaks become spaces, so the value stays on one line.
 				catche |= text.IndexOf(_format.Separator) >= 0;
 				catche |= text.StartsWith(_format.Catcher);
 

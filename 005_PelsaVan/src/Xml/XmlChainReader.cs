@@ -226,7 +226,7 @@ namespace PelsaVan.Xml
 				private Reader(XmlChainReader owner)
 				{
 					_owner = owner;
-					_reader = XmlReader.Create(owner._file.ToReadingStream());
+					_reader = XmlReader.Create(owner._file.ToReadingStream(), new XmlReaderSettings { CloseInput = true });
 				}
 
 				private bool MoveNext()
