@@ -149,8 +149,7 @@ intptr_t SendMessage(HWND hwnd, int msg, intptr_t wparam, intptr_t lparam)
 BOOL RegisterHotKey(HWND hwnd, int id, unsigned modifiers, unsigned vk)
 {
     for (int i = 0; i < hot_key_count; i++)
-        if ((hot_keys[i].hwnd == hwnd && hot_keys[i].id == id) ||
-            (hot_keys[i].modifiers == modifiers && hot_keys[i].vk == vk)) return 0;
+        if (hot_keys[i].modifiers == modifiers && hot_keys[i].vk == vk) return 0;
     hot_keys = realloc(hot_keys, sizeof(HotKey) * (hot_key_count + 1));
     hot_keys[hot_key_count++] = (HotKey){ hwnd, id, modifiers, vk };
     return 1;

@@ -124,6 +124,19 @@ namespace PelsaVan.Tests
 		}
 
 		[Fact]
+		public void ColorBrowserTakesSixHexDigits()
+		{
+			var window = WindowForms.ColorBrowser();
+			var form = (Form)window;
+			WhenShown(form, () =>
+			{
+				Find<TextBox>(form, "_textBox_hex").Text = "00FF80";
+				form.AcceptButton.PerformClick();
+			});
+			Assert.Equal(Color.FromArgb(0, 255, 128).ToArgb(), window.ShowDialogSelectOrDefault(Color.Black).ToArgb());
+		}
+
+		[Fact]
 		public void ColoringArgsDialogEditsTheRules()
 		{
 			var found = StringSearchArgs.FromPattern("a+", StringSearchOptions.UseRegex).ColoringArgs(Color.Yellow, false);
@@ -323,7 +336,10 @@ namespace PelsaVan.Tests
 			form.Invoke((Action)(() => box.Text = box.Text + "typed\r\n"));
 			Assert.True(reading.Join(10000));
 			Assert.Equal("typed", line);
-			Assert.StartsWith("hello", (string)form.Invoke((Func<string>)(() => box.Text)));
+			Assert.Equal("Console", console.Title);
+			// The entered line is taken once.
+			Thread.Sleep(500);
+			Assert.Equal("hello\u3000> typed\r\n", (string)form.Invoke((Func<string>)(() => box.Text)));
 			console.Close();
 			console.CloseWeit();
 			console.Out.Write("after");
@@ -470,6 +486,26 @@ namespace PelsaVan.Tests
 			});
 			var file = files.ShowDialogSelectOrDefault(new FileInfo(Path.Combine(dir.FullName, "one.txt")));
 			Assert.Equal("two.txt", file.Name);
+		}
+
+		[Fact]
+		public void FilesBrowserOpensOnTheStartFiles()
+		{
+			var dir = new DirectoryInfo(TempDir());
+			File.WriteAllText(Path.Combine(dir.FullName, "one.txt"), "1");
+			File.WriteAllText(Path.Combine(dir.FullName, "two.txt"), "2");
+			var files = WindowForms.FilesBrowser(Files.Text(Encoding.UTF8));
+			var form = (Form)files;
+			var path = "";
+			WhenShown(form, () =>
+			{
+				path = Find<TextBox>(form, "_textBox_path").Text;
+				All<ListView>(form).Single().Items.Cast<ListViewItem>().Single(i => i.Text == "two.txt").Selected = true;
+				form.AcceptButton.PerformClick();
+			});
+			var picked = files.ShowDialogSelectOrDefault(dir.GetFiles("one.txt"));
+			Assert.Contains(dir.Name, path);
+			Assert.Equal(new[] { "two.txt" }, picked.Select(f => f.Name));
 		}
 
 		[Fact]
@@ -735,6 +771,8 @@ namespace PelsaVan.Tests
 			Assert.Equal(ConsoleColor.DarkCyan, Color.FromArgb(50, 150, 150).ToByteColor());
 			Assert.Equal(ConsoleColor.Black, Color.FromArgb(50, 50, 50).ToByteColor());
 			Assert.Equal(ConsoleColor.Gray, Color.FromArgb(128, 128, 128).ToByteColor());
+			// Every console colour comes back from its RGB.
+			Assert.All((ConsoleColor[])Enum.GetValues(typeof(ConsoleColor)), c => Assert.Equal(c, c.ToColor().ToByteColor()));
 		}
 
 		#endregion

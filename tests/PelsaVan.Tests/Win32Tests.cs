@@ -72,5 +72,16 @@ namespace PelsaVan.Tests
             form.UnregistAll();
             Assert.False(hotkey.IsRegisted);
         }
+
+        [Fact]
+        public void HotKeysOfOneKeyWithOtherModifiersStandTogether()
+        {
+            var form = Mfc.__wnd_proc;
+            var first = form.SetHotKey(Keys.Control | Keys.Alt | Keys.K, false);
+            var second = form.SetHotKey(Keys.Shift | Keys.K, true);
+            Assert.True(first.IsRegisted);
+            Assert.True(second.IsRegisted);
+            form.UnregistAll();
+        }
     }
 }

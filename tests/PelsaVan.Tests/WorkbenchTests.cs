@@ -633,6 +633,36 @@ namespace PelsaVan.Tests
             Assert.Equal("needle", args.Pattern);
         }
 
+        [Fact]
+        public void PlacesWithTheFilesFlagAskForTheFiles()
+        {
+            var file = new FileInfo(Path.Combine(Path.GetTempPath(), "places-" + Guid.NewGuid().ToString("N") + ".txt"));
+            File.WriteAllText(file.FullName, "ab ab");
+            KeyValuePair<TextEditor, IndexRange>[] places = null;
+            Exception failure = null;
+            // On an STA thread the files are asked for through the system's file dialog.
+            var thread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    WhenShown(f => true, f =>
+                    {
+                        All(f).OfType<ComboBox>().Single(c => c.Text == "").Text = file.FullName;
+                        Press(f, "Open");
+                    });
+                    var io = Files.Text(System.Text.Encoding.UTF8).Base;
+                    places = new TextEditor[0].Places(StringSearchPlaces.CoreString | StringSearchPlaces.Files, null, new[] { io }).ToArray();
+                }
+                catch (Exception e) { failure = e; }
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(20000));
+            Assert.Null(failure);
+            Assert.Equal("ab ab", places.Single().Key.Text);
+        }
+
         // Job 10
         [Fact]
         public void SelectionDialogsGiveTheChosenValue()

@@ -569,7 +569,8 @@ namespace PelsaVan.IO
 				dialog.CheckFileExists = true;
 				dialog.CheckPathExists = true;
 
-				dialog.FilterIndex = fileKinds.IndexOf(initialFilter, (f1, f2) => f1.Name == f2.Name) + 1;
+				if (initialFilter != null)
+					dialog.FilterIndex = fileKinds.IndexOf(initialFilter, (f1, f2) => f1.Name == f2.Name) + 1;
 				dialog.FileName = initialInfo.DefaultFile(option, kinds).Cash().IfNotNull(f => f.Name, "");
 
 				try {

@@ -555,6 +555,11 @@ namespace PelsaVan.Windows.Forms
         {
             string text = _textBox_hex.Text;
             int length = text.Length;
+            int rgb;
+            // Six hex digits set the colour; the form's own writes to the box come while
+            // RefreshColor runs, which then ignores them.
+            if (length == 6 && int.TryParse(text, System.Globalization.NumberStyles.HexNumber, null, out rgb))
+                RefreshColor(rgb >> 16, (rgb >> 8) & 0xFF, rgb & 0xFF, -1, -1, -1);
         }
 
         /// <summary>

@@ -52,7 +52,6 @@ namespace PelsaVan.Windows.Forms
             InitializeComponent();
 
             _textBox_console.MaxLength = __max_length;
-            _textBox_console.DataBindings.Add("Text", this, "ConsoleText", false, DataSourceUpdateMode.OnPropertyChanged);
 
             // A null or empty prompt falls back to the default so the prompt searches in the
             // ConsoleText setter always have something to find.

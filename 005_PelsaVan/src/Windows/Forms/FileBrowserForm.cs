@@ -144,9 +144,11 @@ namespace PelsaVan.Windows.Forms
 
         protected override void OnLoad(EventArgs e)
         {
-            // Opens on the folder of a preset file; set before base.OnLoad.
-            if (_file != null)
-                _tree_view.SelectedFolder = _file.Directory;
+            // Opens on the folder of a preset file (the first of them in multi-select mode); set
+            // before base.OnLoad.
+            FileInfo file = ((ISelectionWindow<FileInfo>)this).Item;
+            if (file != null)
+                _tree_view.SelectedFolder = file.Directory;
 
             base.OnLoad(e);
         }

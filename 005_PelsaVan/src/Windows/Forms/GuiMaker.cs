@@ -65,6 +65,8 @@ namespace PelsaVan.Windows.Forms
 		/// </summary>
 		public static ConsoleColor ToByteColor(this Color color)
 		{
+			if (color.ToArgb() == Color.DarkGray.ToArgb())
+				return ConsoleColor.DarkGray;
 			if (color.R > 176)
 				return ToByteLignt(ConsoleColor.Red, color.G, color.B, ConsoleColor.Yellow, ConsoleColor.Magenta);
 			if (color.G > 176)
@@ -72,7 +74,7 @@ namespace PelsaVan.Windows.Forms
 			if (color.B > 176)
 				return ToByteLignt(ConsoleColor.Blue, color.R, color.G, ConsoleColor.Magenta, ConsoleColor.Cyan);
 			// Reached only when no channel is over 176. The first channel under 80 picks the dark
-			// family, and the other two are judged against 128. Example: (50, 150, 150) becomes
+			// family, and the other two are judged against 127. Example: (50, 150, 150) becomes
 			// DarkCyan; (50, 50, 50) becomes Black.
 			if (color.R < 80)
 				return ToByteDark(ConsoleColor.DarkCyan, color.G, color.B, ConsoleColor.DarkGreen, ConsoleColor.DarkBlue);
@@ -105,18 +107,18 @@ namespace PelsaVan.Windows.Forms
 		}
 
 		/// <summary>
-		/// Both other channels over 128 gives the mix colour passed first. One alone gives its own
-		/// dark colour, and neither gives Black.
+		/// Both other channels at 127 or over give the mix colour passed first. One alone gives its
+		/// own dark colour, and neither gives Black.
 		/// </summary>
 		private static ConsoleColor ToByteDark(this ConsoleColor _23, byte rgb2, byte rgb3, ConsoleColor _2, ConsoleColor _3)
 		{
-			if (rgb2 > 128)
+			if (rgb2 >= 127)
 			{
-				if (rgb3 > 128)
+				if (rgb3 >= 127)
 					return _23;
 				return _2;
 			}
-			if (rgb3 > 128)
+			if (rgb3 >= 127)
 				return _3;
 			return ConsoleColor.Black;
 		}
@@ -287,7 +289,7 @@ namespace PelsaVan.Windows.Forms
 				fileIOs = fileIOs.Where().ToArray();
 				if (place.Files())
 				{
-					if (files == null)
+					if (files == null || files.Length == 0)
 					{
 						// Last-access state is reset before the file list is gathered, and only
 						// when the caller passed no files.

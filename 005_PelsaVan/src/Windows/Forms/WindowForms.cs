@@ -37,8 +37,8 @@ namespace PelsaVan.Windows.Forms {
         /// </summary>
         public static IConsoleWindow ConsoleImitation(string title = null, string nextCheck = "\u3000>", ADialogSyncCallback callBack = null, IWin32Window owner = null, TextWriter switchWriter = null, TextReader switchReader = null) {
             var window = new ConsoleForm(nextCheck, switchWriter, switchReader);
+            if (title != null) window.Text = title;
             var screen = new ConsoleSynchronizer(window, callBack, owner);
-            if (title != null) screen.Title = title;
             return screen;
         }
         /// <summary>
