@@ -41,6 +41,12 @@ namespace PelsaVan.Text
 		/// 指数が 0 のときは、指数部を省きます。
 		NearZeroEsuObmit = 0x10000,
 
+		/// 配置の各ビット (<see cref="TextAlignment"/> の Center, Far, Middle, Bottom)。どのビットにも名前があれば、
+		/// 組み合わせた値もシリアル化できます。
+		AlignCenter = 0x100000,
+		AlignFar = 0x200000,
+		AlignMiddle = 0x400000,
+		AlignBottom = 0x800000,
 		AlignmentMask = 0xF00000,
 	}
 }
