@@ -179,9 +179,9 @@ namespace PelsaVan.Analysis.Estimation
 			for (_calculation_count = 0; _calculation_count < _calculation_count_max; _calculation_count++)
 			{
 				UpdateDecentVector();
+				_prev.Assign(_current);
 				_current.Assign(_decented);
 				EstimationExtensions.MakeGradientVector(_result.Base, _grad, _epsilon_mul, _epsilon_add);
-				_prev.Assign(_current);
 				_decent_prev.Assign(_decent);
 				// Stops when UpdatingCheck returns false; the count then stays below the maximum,
 				// which the return value reports.
@@ -201,7 +201,7 @@ namespace PelsaVan.Analysis.Estimation
 		}
 
 		/// <summary>
-		/// Continues while the squared length of the descent vector is below the threshold; for
+		/// Continues while the squared length of the descent vector is above the threshold; for
 		/// example, a descent of (3, 4) gives 25.
 		/// </summary>
 		protected virtual bool UpdatingCheck()
@@ -211,7 +211,7 @@ namespace PelsaVan.Analysis.Estimation
 			{
 				sum_sq = _add(sum_sq, _mul(_decent[i], _decent[i]));
 			}
-			var result = _less_than(sum_sq, _threshold);
+			var result = _less_than(_threshold, sum_sq);
 			return result;
 		}
 
