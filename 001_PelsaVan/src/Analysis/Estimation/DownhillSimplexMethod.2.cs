@@ -506,6 +506,8 @@ namespace PelsaVan.Analysis.Estimation
 				estimator.Result.WriteResult(output.TableWriter, NumberFormats.Real(5), NumberFormats.Exponent(2), quick);
 
 				informMinimumCost(estimator);
+				initializer = initializerFact(estimator);
+				assignAllower = assignAllowerFact(estimator);
 				// The best cost is put in the file name, with a trailing "+" when detailed output
 				// was requested.
 				output.Save("./c" + estimator.Result.CostMin + (quick ? "" : "+"));
