@@ -47,9 +47,9 @@ namespace PelsaVan.Analysis.Estimation
 
         NewtonsMethod = DecentMethod | HessianDiverse,
         /// <summary>
-        /// This has the same value as NewtonsMethod, so the two cannot be told apart.
+        /// Newton's method using the Levenberg-Marquardt Hessian.
         /// </summary>
-        NewtonsMethodLevenbergMarquardt = DecentMethod | HessianDiverse,
+        NewtonsMethodLevenbergMarquardt = DecentMethod | HessianLevenbergMarquardt,
         QuasiNewtonsMethodBFGS = DecentMethod | HessianBFGS | ScalaThresholdArmijo | ScalaMultipleExp,
         QuasiNewtonsMethodDFP = DecentMethod | HessianDFP | ScalaThresholdArmijo | ScalaMultipleExp,
 
