@@ -224,9 +224,9 @@ namespace PelsaVan.Analysis.Estimation
 
             // const = mean(y) - sum(b_i * mean(x_i)).
             _const_value = _values.Average(indice) - x_average.Select((v, i) => _result[i].Value * v).Sum();
-            // Var(const)/sigma² = xbarᵀ (XᵀX)⁻¹ xbar + 1/n. Here n is DataCount, not
-            // ValidDataCount.
-            _const_standard_error = x_average.SelectMany((vi, i) => x_average.Select((vj, j) => _result.InverseMatrix(i, j) * vi * vj)).Sum() + 1.0 / _values.DataCount;
+            // Var(const)/sigma² = xbarᵀ (XᵀX)⁻¹ xbar + 1/n. Here n is ValidDataCount, the
+            // number of rows used in the fit.
+            _const_standard_error = x_average.SelectMany((vi, i) => x_average.Select((vj, j) => _result.InverseMatrix(i, j) * vi * vj)).Sum() + 1.0 / _values.ValidDataCount;
 
             _const_standard_error = Math.Sqrt(_const_standard_error * _result.EstimationVariance);
         }
