@@ -324,6 +324,11 @@ namespace PelsaVan.Tests
             Assert.True(double.IsNaN(paths.GetMinimumCost(back)));
             Assert.Null(paths.GetPath(back));
 
+            // Imported under new names, the copy's links join the copy's nodes.
+            network.ImportScheme(network.ExportScheme(), true);
+            Assert.Equal(8, network.CountNode);
+            Assert.Equal(new[] { "A-B", "A-C" }, a.StartLinks.Select(link => link.Name).OrderBy(name => name));
+
             network.IsReadOnly = true;
             Assert.Throws<InvalidOperationException>(() => network.GetOrMakeNode("E"));
         }

@@ -373,6 +373,7 @@ namespace PelsaVan.Analysis.Networks
 
                 // Entries whose name is null, empty or whitespace are skipped instead of raising
                 // the name check.
+                var renamed = new Dictionary<String, String>();
                 foreach (var node in scheme.Node.Where(ns => !String.IsNullOrWhiteSpace(ns.ToString())))
                 {
                     var name = node.ToString();
@@ -385,6 +386,7 @@ namespace PelsaVan.Analysis.Networks
                     for (int i = -1; ContainsNode(new_name); new_name = name + (++i).ToExcelColumnLabel()) { }
 
                     GetOrMakeNode(new_name, node.Data);
+                    renamed[name] = new_name;
                 }
                 foreach (var link in scheme.Link.Where(ls => !String.IsNullOrWhiteSpace(ls.ToString())))
                 {
@@ -393,7 +395,9 @@ namespace PelsaVan.Analysis.Networks
                     var new_name = name;
                     for (int i = -1; ContainsLink(new_name); new_name = name + (++i).ToExcelColumnLabel()) { }
 
-                    GetOrMakeLink(new_name, link.Start, link.Goal, link.Data);
+                    var start = link.Start != null && renamed.ContainsKey(link.Start) ? renamed[link.Start] : link.Start;
+                    var goal = link.Goal != null && renamed.ContainsKey(link.Goal) ? renamed[link.Goal] : link.Goal;
+                    GetOrMakeLink(new_name, start, goal, link.Data);
                 }
             }
 
