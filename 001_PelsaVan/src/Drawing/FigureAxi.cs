@@ -391,10 +391,10 @@ namespace PelsaVan.Drawing {
 			}
 			//X/Y
 			if(label != null) {
-				// The header label is appended to the current label, which falls back to the scale
-				// type name when no label was set.
-				Label += label + " X";
-				axiY.Label += label + " Y";
+				// The header label is appended to the current label, or used alone when no label
+				// was set.
+				Label = _label + label + " X";
+				axiY.Label = axiY._label + label + " Y";
 			}
 			Unit = Unit ?? unit;//単位は同じ
 			axiY.Unit = axiY.Unit ?? unit;
