@@ -48,7 +48,8 @@ namespace PelsaVan.Drawing
                 Console.WriteLine("Figure Destribution x SubValues Mode");
                 var values = data.GetXYPlots(
                     (plot, list) => TypeInference.Cash(list.Value.SubColor).WithKey(plot));
-                DrawCore(meta, values, AxiValid.Color(), pair => pair.Key, pair => pair.Value, AddPlot);
+                DrawCore(meta, values, AxiValid.Color(), pair => pair.Key, pair => pair.Value,
+                    (double v, int c, ref float m, ref float s) => AddPlot(v, c, ref s, ref m));
             }
             else
             {
