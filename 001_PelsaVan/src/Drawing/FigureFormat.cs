@@ -194,7 +194,11 @@ namespace PelsaVan.Drawing
 		{
 			// Yields the common axis pen only when all axes share one distinct pen; with none or
 			// with differing pens it falls back to the frame pen.
-			get { return _axis.Select(pair => pair.Value.Line).Distinct().SingleOrDefault() ?? _pen_flame; }
+			get
+			{
+				var pens = _axis.Select(pair => pair.Value.Line).Distinct().Take(2).ToArray();
+				return (pens.Length == 1 ? pens[0] : null) ?? _pen_flame;
+			}
             set 
             {
                 if (null != value)
@@ -210,7 +214,11 @@ namespace PelsaVan.Drawing
 		public Pen ScaleLine
 		{
             // Null when the axes use different scale pens or when there are no axes.
-            get { return _axis.Select(pair => pair.Value.ScaleLine).Distinct().SingleOrDefault(); }
+            get
+            {
+                var pens = _axis.Select(pair => pair.Value.ScaleLine).Distinct().Take(2).ToArray();
+                return pens.Length == 1 ? pens[0] : null;
+            }
             set
             {
                 if (null != value)
