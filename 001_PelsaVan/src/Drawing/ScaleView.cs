@@ -293,13 +293,13 @@ namespace PelsaVan.Drawing
         /// <returns>削除に成功した場合には<c>true</c>、失敗した場合には<c>false</c>。</returns>
         public bool Remove(FigureScaleType key)
         {
-            // Rebuilds the store from the enumerated view, so resolved fallback values for other
-            // keys are written back as stored entries; the method returns true even when the key
-            // was never present.
-            var arr = this.Where(pair => pair.Key != key).ToArray();
+            // Rebuilds the store from the stored entries only, keeping their order, and returns
+            // whether an entry for the key was stored.
+            var arr = this._list.Where(pair => pair.Key != (key & FigureScaleType.SubTime)).ToArray();
+            var removed = arr.Length != _list.Count;
             _list.Clear();
             arr.Eval(this.Set);
-            return true;
+            return removed;
         }
         /// <summary>指定したキーの値を含める対象とします。</summary>
         public void Where(params FigureScaleType[] keys)
