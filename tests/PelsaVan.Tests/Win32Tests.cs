@@ -81,6 +81,9 @@ namespace PelsaVan.Tests
             var second = form.SetHotKey(Keys.Shift | Keys.K, true);
             Assert.True(first.IsRegisted);
             Assert.True(second.IsRegisted);
+            // Each hot key has an id of its own, so unregistering one leaves the other registered.
+            second.IsRegisted = false;
+            Assert.True(form.SetHotKey(Keys.Shift | Keys.K, true).IsRegisted);
             form.UnregistAll();
         }
     }
