@@ -92,6 +92,8 @@ namespace PelsaVan.Tests
 			Assert.Equal(3, matrix[1, 0]);
 			Assert.Equal(new[] { 2, 2 }, matrix.GetDimensions());
 			Assert.Equal(new[] { 10, 20, 30, 40 }, matrix.Select(v => v * 10).GetValues().SelectMany(line => line));
+			Assert.Equal(new[] { new[] { 1, 2, 3 }, new[] { 4, 5, 6 } },
+				((Array)new[,] { { 1, 2, 3 }, { 4, 5, 6 } }).GetValues().Cast<IEnumerable>().Select(row => row.Cast<int>().ToArray()));
 			Assert.Equal(new[,] { { 1, 1 }, { 1, 1 } }, 2.LengthArrayMatrix(1));
 
 			var list = new List<int> { 0, 0, 0, 0 };

@@ -364,12 +364,12 @@ namespace PelsaVan.Collections.Generic
 
         private static IEnumerable GetValuesCheck(IEnumerator enumor, int[] dim, int rank)
         {
-            return (rank > 0 ? GetValues(enumor, dim, rank) : GetValues(enumor, dim[0]));
+            return (rank > 0 ? GetValues(enumor, dim, rank) : GetValues(enumor, dim[dim.Length - 1]));
         }
 
         private static IEnumerable GetValues(IEnumerator enumor, int[] dim, int rank)
         {
-            for (int i = 0; i < dim[rank]; i++)
+            for (int i = 0; i < dim[dim.Length - 1 - rank]; i++)
                 { yield return GetValuesCheck(enumor, dim, rank - 1); }
         }
 
