@@ -252,6 +252,8 @@ namespace PelsaVan.Tests
 			Assert.Equal(2, parts.Length);
 			Assert.Contains(left, parts);
 			Assert.Contains(right, parts);
+			// A leaf can't be divided, so it stays the only part.
+			Assert.Equal(new[] { right }, right.DivideTo(2));
 		}
 	}
 }

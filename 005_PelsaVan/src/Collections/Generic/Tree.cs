@@ -163,7 +163,9 @@ namespace PelsaVan.Collections.Generic {
             size = size ?? (tree => tree.AllBranches.Count());
             var set = this.Cash().Repeat(1).ZipValue(size).ToDictionary();
             while (set.Count < count) {
-                var pair = set.MaxBy(p => p.Value).First();
+                var splittable = set.Where(p => p.Key.Branches.Count > 0);
+                if (!splittable.Any()) break;
+                var pair = splittable.MaxBy(p => p.Value).First();
                 // A largest size of zero means no part can shrink further, so fewer than count
                 // parts may be returned.
                 if (pair.Value == 0) break;
