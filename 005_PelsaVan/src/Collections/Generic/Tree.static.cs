@@ -29,8 +29,11 @@ namespace PelsaVan.Collections.Generic {
                 if (dict_tree[name] != null) return dict_tree[name];
                 // A name becomes a branch only when it names a vector of dimension above zero; any
                 // other name becomes a plain leaf.
-                if (dict_data.ContainsKey(name) && dict_data[name].Dim > 0) return Create(dict_data[name].Select(factory), name);
-                return Create(name);
+                if (dict_data.ContainsKey(name) && dict_data[name].Dim > 0) {
+                    dict_tree[name] = Create(name);
+                    return dict_tree[name] = Create(dict_data[name].Select(factory).ToArray(), name);
+                }
+                return dict_tree[name] = Create(name);
             };
 
             return data.Select(vec => factory(vec.Name));
