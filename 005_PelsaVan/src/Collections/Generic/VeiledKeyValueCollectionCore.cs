@@ -193,7 +193,7 @@ namespace PelsaVan.Collections.Generic
         }
 
         /// <summary>派生类可以重写该方法以确定集合是否包含指定的键。</summary>
-        public virtual bool ContainsKey(TKey key) { return this.Keys.Contains(key); }
+        public virtual bool ContainsKey(TKey key) { return this.KeysEnumImpl().Contains(key); }
 
         /// <summary>派生类可以重写该方法以确定集合是否实现只读方式。</summary>
         public virtual bool IsReadOnly { get { return false; } }
