@@ -202,6 +202,7 @@ namespace PelsaVan.Tests
 			Assert.Equal(1, table.RecordCount);
 			Assert.Equal("staged", name[0]);
 			Assert.Equal(7, count[0]);
+			Assert.True(((ICollection<string>)name).Contains("staged"));
 
 			var record = table.GetRecord(0);
 			record[1].ValueText = "12";

@@ -136,7 +136,7 @@ using PelsaVan.Numerics;
         }
 
         bool ICollection<T>.Contains(T item) {
-            return Enumerable.Contains<T>(this, item);
+            return Enumerable.Contains<T>(this, item, EqualityComparer<T>.Default);
         }
 
         void ICollection<T>.CopyTo(T[] array, int arrayIndex) {
