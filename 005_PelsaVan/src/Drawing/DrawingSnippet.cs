@@ -187,6 +187,7 @@ namespace PelsaVan.Drawing
             Checker.StateTrue(this._memory_stream != null);
             // A reference device context is needed to set the resolution of the metafile. A
             // temporary Form provides one when no form is given.
+            var ownForm = baseForm == null;
             baseForm = baseForm ?? new Form();
             var g = baseForm.CreateGraphics();
             var Hdc = g.GetHdc();
@@ -195,6 +196,7 @@ namespace PelsaVan.Drawing
             var meta = new Metafile(this._memory_stream, Hdc, EmfType.EmfPlusDual);
             g.ReleaseHdc(Hdc);
             g.Dispose();
+            if (ownForm) { baseForm.Dispose(); }
             return meta;
         }
 
