@@ -101,8 +101,10 @@ namespace PelsaVan.IO
 			if(kind == null || kind.Name == null || files == null)	return;
 
 			// Files that are null or missing are skipped before numbering, so the saved keys have
-			// no gaps. Keys beyond the new count are not removed.
+			// no gaps. Earlier numbered keys of the kind are removed first.
 			var		paths	= files.Where(file => file != null && file.Exists).ZipKey((path, i) => i == 0 ? kind.Name : kind.Name + i);
+			foreach(var key in LoadFilePath.Keys.Where(key => key != null && key.StartsWith(kind.Name) && key.Substring(kind.Name.Length).All(char.IsDigit)).ToArray())
+				LoadFilePath.Remove(key);
 			foreach(var path in paths)
 				LoadFilePath[path.Key]	= path.Value.FullName;
 		}
