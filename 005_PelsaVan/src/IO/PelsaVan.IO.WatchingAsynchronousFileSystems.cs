@@ -234,7 +234,7 @@ namespace PelsaVan.IO {
         }
         /// <summary>
         /// Each header name is kept in at most one slot. Setting a name clears it everywhere else,
-        /// and the slot's previous name moves to the lowest slot that also held it. An index
+        /// and the slot's previous name moves to the lowest slot that held the new name. An index
         /// outside 0..15 only clears the name, and null or empty there does nothing.
         /// </summary>
         void SetHeaderSwaping(String name, Int32 index) {
@@ -252,8 +252,8 @@ namespace PelsaVan.IO {
                 var before = _header_name[index];
                 var none = -1;
                 // Walking down from the top, the last slot cleared is the lowest one that held the
-                // old name, so that slot gets the old name back.
-                foreach (var i in range.Where(i => _header_name[i] == before).Reverse()) {
+                // new name, so that slot takes the old name.
+                foreach (var i in range.Where(i => _header_name[i] == name).Reverse()) {
                     _header_name[i] = "";//他部分の先頭
                     none = i;
                 }
