@@ -105,7 +105,7 @@ namespace PelsaVan.IO
     )
     {
       var selector = MakeSelectorCore(name, labelComparer, maxNest, typeof(T));
-      return selector as ColumnSelector<T>;
+      return (selector as ColumnSelector<T>)?.ChangeDefault(@default);
     }
 
     /// <summary>
@@ -138,7 +138,8 @@ namespace PelsaVan.IO
               Expression.Parameter(field.FieldType, field.Name))
             .Result;
         })
-        .Where();
+        .Where()
+        .ToArray();
 
       var body = MakeExpression(dataType, cands, maxNest);
       var lambda = Expression.Lambda
@@ -561,17 +562,22 @@ namespace PelsaVan.IO
     {
       if (selectMethod is System.Reflection.MethodInfo)
       {
+        var created = System.Linq.Expressions.Expression.Variable(type);
         System.Linq.Expressions.Expression body = System.Linq.Expressions.Expression.Call(selectMethod as System.Reflection.MethodInfo, args);
         var inis = initializing
           .SelectKeys(prop => prop.GetSetMethod())
           .Where(ini => ini.Key != null && ini.Key.GetParameters().Length == 1)
-          .Select(ini => System.Linq.Expressions.Expression.Call(ini.Key, ini.Value))
-          .ConcatInFirst(body)
+          .Select(ini => (System.Linq.Expressions.Expression)System.Linq.Expressions.Expression.Call(created, ini.Key, ini.Value))
+          .ConcatInFirst((System.Linq.Expressions.Expression)System.Linq.Expressions.Expression.Assign(created, body))
           .ToArray();
         
         if (inis.Length > 1)
         {
-          body = System.Linq.Expressions.Expression.Block(inis);
+          body = System.Linq.Expressions.Expression.Block
+            (
+              new[] { created },
+              inis.Concat(new System.Linq.Expressions.Expression[] { created })
+            );
         }
 
         return body;
@@ -762,6 +768,7 @@ namespace PelsaVan.IO
       // itself is not expanded endlessly.
       var properties = ctor.ValueType
         .GetProperties()
+        .Where(prop => prop.GetIndexParameters().Length == 0)
         .Select(prop => prop.ToDynamicDelegate())
         .Where(prop => !upperProperties.Contains(prop.Info))
         .ToArray();
