@@ -405,7 +405,7 @@ namespace PelsaVan.Numerics
         /// <param name="value">左から乗算する行列。</param>
         protected sealed override Matrix<T> MultiplyMatrixSquareLeftCore(Matrix<T> value)
         {
-            return MultiplyMatrix(value);
+            return value.MultiplyMatrix(this);
         }
 
         /// <summary>
