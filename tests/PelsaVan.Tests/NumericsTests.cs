@@ -90,6 +90,8 @@ namespace PelsaVan.Tests
             var doubled = source.ToVectorRefered().SelectToVector(x => x * 2);
             Assert.Equal(new[] { 18, 4, 6 }, doubled.ToArray());
             Assert.Equal(new[] { 1, 2, 3, 4 }, new[,] { { 1, 2 }, { 3, 4 } }.ToMatrix().SelectManyToVector().ToArray());
+            // The element hashes wrap around instead of overflowing.
+            Assert.Equal(-2, new[,] { { int.MaxValue, int.MaxValue } }.ToMatrix().GetHashCode());
         }
 
         [Fact]

@@ -103,7 +103,7 @@ namespace PelsaVan.Numerics
         }
 
         public sealed override Int32 GetHashCode()
-        { return this.AsEnumerable().Select(v => v.GetHashCode()).Sum(); }
+        { return this.AsEnumerable().Select(v => v.GetHashCode()).Aggregate(0, (a, h) => unchecked(a + h)); }
 
         // ******** From IMatrixOperand ********
         /// <summary>
