@@ -119,6 +119,7 @@ namespace PelsaVan.Tests
             var y = new SpatialVector(0, 1, 0);
             Assert.Equal(new SpatialVector(0, 0, 1), x ^ y);
             Assert.Equal(0, x & y);
+            Assert.Equal(new[] { 1, -1 }, new[] { x.CompareTo(y), y.CompareTo(x) });
             Assert.Equal(Math.PI / 2, x.AngleBetween(y), 9);
             Assert.Equal(Math.PI / 2, y.DirectionAngle.Yaw, 9);
             Assert.Equal(-Math.PI / 2, SpatialAngle.LimitRange(3 * Math.PI / 2), 9);

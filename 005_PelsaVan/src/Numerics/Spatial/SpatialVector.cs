@@ -57,12 +57,16 @@ namespace PelsaVan.Numerics.Spatial
         // ******** From IComparable ********
         public Int32 CompareTo(SpatialVector other)
         {
-            // Unequal vectors are ordered by length only. When the lengths match, the result is
-            // always 1 in both directions, so the order is not antisymmetric.
+            // Unequal vectors are ordered by length first. When the lengths match, the
+            // components X, Y and Z are compared in turn.
             if (this.Equals(other)) return 0;
             var asc = this.Abs().CompareTo(other.Abs());
             if (asc != 0) return asc;
-            else return 1;
+            asc = this.X.CompareTo(other.X);
+            if (asc != 0) return asc;
+            asc = this.Y.CompareTo(other.Y);
+            if (asc != 0) return asc;
+            else return this.Z.CompareTo(other.Z);
         }
 
         // ******** From IDownCast ********
