@@ -275,7 +275,7 @@ namespace PelsaVan
         }
         /// <summary>
         /// Not a true ordering: equal items give 0; otherwise null sorts after non-null, then by
-        /// hash difference, and equal hashes fall back to 1, so Compare(x, y) and Compare(y, x) can
+        /// hash code, and equal hashes fall back to 1, so Compare(x, y) and Compare(y, x) can
         /// both be positive.
         /// </summary>
         public static int Compare<T>(this EqualityComparison<T> comparison, T x, T y)
@@ -284,9 +284,8 @@ namespace PelsaVan
             if (comparison(x, y)) return 0;
             if (x is null) return 1;
             if (y is null) return -1;
-            // Plain subtraction of hash codes can overflow and flip sign, e.g. int.MinValue - 1
-            // wraps to int.MaxValue, so the sign does not follow hash order.
-            var result = x.GetHashCode() - y.GetHashCode();
+            // The sign of the result follows the order of the hash codes.
+            var result = x.GetHashCode().CompareTo(y.GetHashCode());
             if (result != 0) return result;
             // Unequal values with the same hash always report x as greater, whichever argument
             // comes first.
