@@ -327,19 +327,25 @@ namespace PelsaVan.Tests
 			var fallback = new StringWriter();
 			var console = WindowForms.ConsoleImitation("Console", null, null, null, fallback);
 			var form = WaitForForm("ConsoleForm");
-			console.Out.Write("hello");
-			string line = null;
-			var reading = new Thread(() => line = console.ReadLine(50));
-			reading.Start();
 			var box = Find<TextBox>(form, "_textBox_console");
-			for (int i = 0; i < 50 && !box.Text.Contains(">"); i++) { Thread.Sleep(100); }
-			form.Invoke((Action)(() => box.Text = box.Text + "typed\r\n"));
-			Assert.True(reading.Join(10000));
-			Assert.Equal("typed", line);
+			Func<string, string> enter = typed =>
+			{
+				string line = null;
+				var reading = new Thread(() => line = console.ReadLine(50));
+				reading.Start();
+				for (int i = 0; i < 50 && !box.Text.EndsWith("> "); i++) { Thread.Sleep(100); }
+				form.Invoke((Action)(() => box.Text = box.Text + typed + "\r\n"));
+				Assert.True(reading.Join(10000));
+				return line;
+			};
+			// A line is entered also while the prompt is all there is.
+			Assert.Equal("first", enter("first"));
+			console.Out.Write("hello");
+			Assert.Equal("typed", enter("typed"));
 			Assert.Equal("Console", console.Title);
 			// The entered line is taken once.
 			Thread.Sleep(500);
-			Assert.Equal("hello\u3000> typed\r\n", (string)form.Invoke((Func<string>)(() => box.Text)));
+			Assert.Equal("\u3000> first\r\nhello\u3000> typed\r\n", (string)form.Invoke((Func<string>)(() => box.Text)));
 			console.Close();
 			console.CloseWeit();
 			console.Out.Write("after");

@@ -178,17 +178,18 @@ namespace PelsaVan.Windows.Forms
                 if (!_reading_line || _closed || value == null || value.Length < _cash_length)
                     return;
 
+                lock (_lock_key)
                 try
                 {
-                    // Typed input starts after the last prompt; a match at index 0 counts as not
-                    // found, and with no prompt at all nothing is taken as input.
+                    // Typed input starts after the last prompt; with no prompt at all nothing is
+                    // taken as input.
                     int start = value.LastIndexOf(_next_waight);
-                    if (start > 0)
+                    if (start >= 0)
                         start += _next_waight.Length;
                     else
                     {
                         start = value.LastIndexOf(_next_check);
-                        if (start > 0)
+                        if (start >= 0)
                             start += _next_check.Length;
                         else
                             start = value.Length;
@@ -290,6 +291,7 @@ namespace PelsaVan.Windows.Forms
                         // Drops any partial input and prompt before appending, so output never
                         // mixes with typed text.
                         _builder.Remove(_cash_length, _builder.Length - _cash_length);
+                        _reading_length = 0;
                         _builder.Append(text);
 
                         // Past the limit, earlier output is discarded and only this write is kept.
