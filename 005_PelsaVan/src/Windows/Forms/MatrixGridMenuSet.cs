@@ -59,7 +59,11 @@ namespace PelsaVan.Windows.Forms
 		[MenuStripItem(65, 16, "Edit", -1, -1, Shortcut = Keys.Control | Keys.X), ContextStripItem(1, 0)]
 		virtual public void Cut()
 		{
+			_copyFailed = false;
 			Copy();
+			if (_copyFailed) {
+				return;
+			}
 
 			// clear
 			var m1 = Content.Items;
@@ -102,6 +106,7 @@ namespace PelsaVan.Windows.Forms
 				Clipboard.SetText(sb.ToString(), (tvf.Extensions.Contains("csv") ? TextDataFormat.CommaSeparatedValue : TextDataFormat.Text));
 			}
 			catch (Exception ex) {
+				_copyFailed = true;
 				Console.WriteLine(ex.Message);
 			}
 		}
@@ -299,5 +304,7 @@ namespace PelsaVan.Windows.Forms
 			indexEdit = 16;
 
 		private readonly bool _expanding;
+
+		private bool _copyFailed;
 	}
 }
