@@ -81,6 +81,11 @@ namespace PelsaVan.Windows.Forms
                 this.CameraTake();
             };
             timer.Interval = 50;
+            this.PageInfo.Closed += () =>
+            {
+                timer.Enabled = false;
+                timer.Dispose();
+            };
             // Repeated capture turns auto-save on or off with itself, so every frame taken at the
             // 50 ms tick is written to disk rather than only shown. The timer runs only while the
             // flag is true.
@@ -438,7 +443,7 @@ namespace PelsaVan.Windows.Forms
         {
             // The current file type is added to the end of the list, so declared binders are
             // searched first for one whose Base matches TKind. The result is null if none matches.
-            var value = this.FileTypes.ConcatItem(this.CurrentFileType).
+            var value = this.FileTypes.ConcatItem(this.CurrentFileType).Where().
                 Select(kind => kind.Base as TKind).Where().FirstOrDefault();
             return value;
         }
