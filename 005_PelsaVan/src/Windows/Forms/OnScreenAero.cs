@@ -50,6 +50,7 @@ namespace PelsaVan.Windows.Forms
             if (GuiMaker.IsEdge(edge))
             {
                 _window.IsMaximized = true;
+                _maximized = true;
 
                 // At the top or bottom edge, only the maximized flag is set. Size and position are
                 // left to the window.
@@ -67,6 +68,7 @@ namespace PelsaVan.Windows.Forms
                 // Away from any edge, the size saved at mouse-down is restored, and the window
                 // follows the cursor again.
                 _window.IsMaximized = false;
+                _maximized = false;
                 _window.OnScreenSize = _form_size;
                 base.OnMouseMoved();
             }
