@@ -235,15 +235,23 @@ namespace PelsaVan.Windows.Forms
 		}
 		private void Stop()
 		{
+			ProgressForm form;
+			int interval;
 			lock (_sync) {
-				if (_form != null) {
-					_form.Stop();
+				form = _form;
+				interval = _complete_close_interval;
 
-					// A negative close interval leaves the window open and keeps _form set.
-					if (_complete_close_interval >= 0) {
-						_form.TimerClose(_complete_close_interval);
-						_form = null;
-					}
+				// A negative close interval leaves the window open and keeps _form set.
+				if (form != null && interval >= 0) {
+					_form = null;
+				}
+			}
+
+			if (form != null) {
+				form.Stop();
+
+				if (interval >= 0) {
+					form.TimerClose(interval);
 				}
 			}
 		}
