@@ -51,10 +51,16 @@ namespace PelsaVan.Windows.Forms
 		
 		public void TimerClose(int waitTime)
 		{
+			if (waitTime == 0)
+			{
+				Invoke((Action)Close);
+				return;
+			}
 			System.Timers.Timer timer = new System.Timers.Timer();
 			timer.Interval = waitTime;
+			timer.AutoReset = false;
 			// Elapsed runs on a thread-pool thread, so Close is marshalled to the UI thread.
-			timer.Elapsed += (_, __) => Invoke((Action)Close);
+			timer.Elapsed += (_, __) => { timer.Dispose(); Invoke((Action)Close); };
 			timer.Enabled = true;
 		}
 
