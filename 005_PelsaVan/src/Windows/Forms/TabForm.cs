@@ -626,6 +626,9 @@ namespace PelsaVan.Windows.Forms
             lock (typeof(TabForm)) {
                 new_form._prev = this;
                 new_form._next = this._next;
+                if (this._next != null) {
+                    this._next._prev = new_form;
+                }
                 this._next = new_form;
             }
         }
@@ -679,7 +682,7 @@ namespace PelsaVan.Windows.Forms
                 // window are cleared before Close, so the other windows' OnClosing has no pages
                 // left to ask.
                 if (this.WindowTabs.All(panel => panel.TabPageMenu.PageInfo.ClosePage())) {
-                    foreach (var wnd in this.AllWindows) {
+                    foreach (var wnd in this.AllWindows.ToArray().OrderBy(w => w._prev == null)) {
                         wnd._tabControl_main.Controls.Clear();
                         wnd.Close();
                     }
