@@ -107,8 +107,9 @@ namespace PelsaVan.Windows.Forms
 					var menu_sub = sub as ToolStripMenuItem;
 					if(menu_sub != null)
 					{
-						menu_sub.Visible = menu_sub.DropDownItems.Count > 0;
-						result |= menu_sub.Visible;
+						bool has_items = menu_sub.DropDownItems.Count > 0;
+						menu_sub.Visible = has_items;
+						result |= has_items;
 					}
 				}
 				this._menuStrip0.Visible = result;
