@@ -227,7 +227,7 @@ namespace PelsaVan.Data
                 // Different types with the same short name, in different namespaces, are ordered
                 // by hash code. If the hashes are also equal, 1 is returned either way, so the
                 // order is not symmetric.
-                d = x.ValueType.GetHashCode() - y.ValueType.GetHashCode();
+                d = x.ValueType.GetHashCode().CompareTo(y.ValueType.GetHashCode());
                 if (d != 0) return d;
 
                 return 1;
