@@ -42,7 +42,7 @@ namespace PelsaVan.Win32
 
         public void Select()
         {
-            Mfc.IsFocused(_hwnd);
+            Mfc.SetForeground(_hwnd);
         }
 
         public void Close()
