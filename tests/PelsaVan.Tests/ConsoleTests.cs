@@ -22,7 +22,6 @@ namespace PelsaVan.Tests
             public void ResetIO() { WasReset = true; }
         }
 
-        // Job 3
         [Fact]
         public void ConsoleFacadeWritesReadsAndLoops()
         {
@@ -136,7 +135,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 4
         [Fact]
         public void OriginalConsoleOutputIsObserved()
         {
@@ -165,7 +163,7 @@ namespace PelsaVan.Tests
             public string A;
         }
 
-        // Job 13 (the data file goes through Files.InitializerFile)
+        // The data file goes through Files.InitializerFile.
         [Fact]
         public void PerTypeDataIsKeptAsAnXmlFile()
         {

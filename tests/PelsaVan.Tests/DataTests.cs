@@ -35,7 +35,6 @@ namespace PelsaVan.Tests
 			return table;
 		}
 
-		// Job 1
 		[Fact]
 		public void HeadsCompareHashAndDeduplicate()
 		{
@@ -74,7 +73,6 @@ namespace PelsaVan.Tests
 			Assert.Equal(typeof(int), DataHead.ToType(head.GetHeaderValue(DataHead.Keys.ValueType)));
 		}
 
-		// Job 2
 		[Fact]
 		public void TypeNamesBecomeTypes()
 		{
@@ -87,7 +85,6 @@ namespace PelsaVan.Tests
 			Assert.Null(DataHead.ToType("No.Such.Type"));
 		}
 
-		// Job 3
 		[Fact]
 		public void HeadFromHeaderLines()
 		{
@@ -102,7 +99,6 @@ namespace PelsaVan.Tests
 			Assert.Equal(typeof(string), DataHead.FromHeaders(new Dictionary<string, string>(), 0).ValueType);
 		}
 
-		// Job 4
 		[Fact]
 		public void NamedScalarValues()
 		{
@@ -119,7 +115,6 @@ namespace PelsaVan.Tests
 			Assert.Equal(3, "beta".ToDataHead(typeof(int)).ToDataValue(3).Value);
 		}
 
-		// Job 5
 		[Fact]
 		public void NamedVectorsCopyViewAndTransform()
 		{
@@ -146,7 +141,6 @@ namespace PelsaVan.Tests
 			Assert.Contains("x", doubled.Name);
 		}
 
-		// Job 6
 		[Fact]
 		public void HeaderSetsFindByNamePositionAndClosestName()
 		{
@@ -190,7 +184,6 @@ namespace PelsaVan.Tests
 			Assert.True(DataSetExtensions.TypeMatch(typeof(int), typeof(long), TypeMatchingOptions.DownCastable | TypeMatchingOptions.DownConvertable));
 		}
 
-		// Job 7
 		[Fact]
 		public void TablesStageCommitReadAndWrite()
 		{
@@ -276,7 +269,6 @@ namespace PelsaVan.Tests
 			Assert.Equal(-2.0, converter.Convert("?"));
 		}
 
-		// Job 8
 		[Fact]
 		public void ColumnFromHeaderDescription()
 		{
@@ -288,7 +280,6 @@ namespace PelsaVan.Tests
 			Assert.Same(column, table.GetColumn(0));
 		}
 
-		// Job 9
 		[Fact]
 		public void TablesExportAndSaveAsCsv()
 		{
@@ -324,7 +315,6 @@ namespace PelsaVan.Tests
 			Assert.Equal(2, table.Headers.Dim);
 		}
 
-		// Job 10
 		[Fact]
 		public void TableStructureIsSavedAndRebuilt()
 		{
@@ -362,7 +352,6 @@ namespace PelsaVan.Tests
 			}
 		}
 
-		// Job 11
 		[Fact]
 		public void TableAsGridCollection()
 		{
@@ -402,7 +391,6 @@ namespace PelsaVan.Tests
 			Assert.Equal(new[] { "x", "y" }, cells);
 		}
 
-		// Job 12
 		[Fact]
 		public void ColumnsByNameThroughDynamic()
 		{
@@ -411,7 +399,6 @@ namespace PelsaVan.Tests
 			Assert.Equal("n", column.Name);
 		}
 
-		// Job 13
 		private static T Make<T>(params object[] args) =>
 			(T)Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.NonPublic, null, args, null);
 
@@ -469,7 +456,6 @@ namespace PelsaVan.Tests
 			Assert.Same(rebuilt.GetTable("Names"), ((DataRelationIndexColumn)rebuilt.GetTable("Orders").GetColumn(0)).RelationTable);
 		}
 
-		// Job 14
 		[Fact]
 		public void RecordClassSourceCompilesAndCompares()
 		{
@@ -510,7 +496,6 @@ namespace PelsaVan.Tests
 			Assert.Equal(new[] { "1.5", "2" }, rows.Select(r => (string)r.UnitPrice));
 		}
 
-		// Job 15
 		[Fact]
 		public void StandardKeysAndCodeWords()
 		{

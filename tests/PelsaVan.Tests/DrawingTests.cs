@@ -38,7 +38,6 @@ namespace PelsaVan.Tests
             return bmp;
         }
 
-        // Job 1
         [Fact]
         public void HueShiftTurnsRedIntoGreen()
         {
@@ -134,7 +133,6 @@ namespace PelsaVan.Tests
             AssertRgb(150, 150, 150, b);
         }
 
-        // Job 2
         [Fact]
         public void PixelsAreEditedInTheBuffer()
         {
@@ -200,7 +198,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 3
         [Fact]
         public void FontAndPenSnapshotsRebuildTheirObjects()
         {
@@ -262,7 +259,6 @@ namespace PelsaVan.Tests
             finally { DrawingItems.DefaultColor = old; }
         }
 
-        // Job 4
         [Fact]
         public void TextIsDrawnAtItsAlignment()
         {

@@ -66,7 +66,6 @@ namespace PelsaVan.Tests
 
         static string[] Names(IEnumerable<Uri> uris) => uris.Select(u => u.AbsolutePath).OrderBy(p => p).ToArray();
 
-        // Job 5
         [Fact]
         public void PageFromAFileIsTakenApart()
         {
@@ -127,7 +126,6 @@ namespace PelsaVan.Tests
             Assert.Equal(("", ""), (html.Title, html.MetaText));
         }
 
-        // Job 6
         [Fact]
         public void LinksAreCrawledToADepth()
         {
@@ -149,7 +147,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 7
         [Fact]
         public void TextIsEscapedToHtmlAndBack()
         {
@@ -184,7 +181,6 @@ namespace PelsaVan.Tests
             Assert.Null("no uri".ToUri());
         }
 
-        // Job 8
         static XmlChain Sample() =>
             XmlChain.NewDocument(Encoding.UTF8)
                 .AddNode("root", root => root

@@ -98,7 +98,6 @@ namespace PelsaVan.Tests
             return (MatrixGridMenuSet)factory.LastCore;
         }
 
-        // Job 1
         [Fact]
         public void TabbedWorkbenchMakesSplitsAndMergesPages()
         {
@@ -203,7 +202,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 2
         [Fact]
         public void GridPageShowsAMatrix()
         {
@@ -263,7 +261,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 3
         [Fact]
         public void GridControlShowsRowsAndSelection()
         {
@@ -338,7 +335,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 4
         [Fact]
         public void PageStripsAreBuiltFromAttributes()
         {
@@ -414,7 +410,6 @@ namespace PelsaVan.Tests
             Assert.Equal(new StripIndex(3, "a"), new StripIndex(3, "b"));
         }
 
-        // Job 5
         [Fact]
         public void FileBackedPageOpensAndSavesFiles()
         {
@@ -515,7 +510,6 @@ namespace PelsaVan.Tests
             public override string ToString() { return "WorkbenchTests"; }
         }
 
-        // Job 6
         [Fact]
         public void SettingsAreSavedAndRestored()
         {
@@ -539,7 +533,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 7
         [Fact]
         public void WatchersValidateAndBindBothWays()
         {
@@ -578,7 +571,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 8
         [Fact]
         public void EditorsReplaceAndReportChanges()
         {
@@ -651,7 +643,6 @@ namespace PelsaVan.Tests
             Assert.Equal("AXYccabcc", rec.Text);
         }
 
-        // Job 9
         [Fact]
         public void ReplaceDialogReplacesThroughItsButtons()
         {
@@ -726,7 +717,6 @@ namespace PelsaVan.Tests
             Assert.Equal("ab ab", places.Single().Key.Text);
         }
 
-        // Job 10
         [Fact]
         public void SelectionDialogsGiveTheChosenValue()
         {
@@ -750,7 +740,6 @@ namespace PelsaVan.Tests
             Assert.Equal("none", WindowForms.TextInput(true).ShowDialogSelectOrDefault("start", "none"));
         }
 
-        // Job 11
         [Fact]
         public void ProgressWindowNestsAndCancels()
         {
@@ -773,7 +762,6 @@ namespace PelsaVan.Tests
             GuiSynchronizer.ToValid(null).Step = 2;
         }
 
-        // Job 12
         [Fact]
         public void ScreenGeometryFindsEdgesAndCentres()
         {
@@ -792,7 +780,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 13
         [Fact]
         public void ConsoleWindowWrapsTheConsole()
         {
@@ -814,7 +801,6 @@ namespace PelsaVan.Tests
             Assert.Equal("through", writer.ToString());
         }
 
-        // Job 14
         [Fact]
         public void ImageVersionFrameAndSplashWindowsOpen()
         {
@@ -837,7 +823,6 @@ namespace PelsaVan.Tests
             Assert.False(splash.Visible);
         }
 
-        // Job 15
         [Fact]
         public void CameraTakesThePageAndSavesIt()
         {
@@ -861,7 +846,6 @@ namespace PelsaVan.Tests
             }
         }
 
-        // Job 16
         [Fact]
         public void ReplaceCaptionsFallBackToDefaults()
         {

@@ -27,7 +27,6 @@ namespace PelsaVan.Tests
 
         static readonly string[][] Rows = { new[] { "a", "b" }, new[] { "1", "2" } };
 
-        // Job 1
         [Fact]
         public void RowsAreWrittenAsCsv()
         {
@@ -36,7 +35,6 @@ namespace PelsaVan.Tests
             Assert.Equal("a,b" + NL + "1,2" + NL, File.ReadAllText(file.FullName));
         }
 
-        // Job 2
         [Fact]
         public void CsvIsReadBackIntoRows()
         {
@@ -46,7 +44,6 @@ namespace PelsaVan.Tests
             Assert.Equal(Rows, io.Load(file, null).ToArray());
         }
 
-        // Job 3
         [Fact]
         public void FixedWidthTableIsWrittenAndRead()
         {
@@ -64,7 +61,6 @@ namespace PelsaVan.Tests
             Assert.Equal(Rows, io.Load(file, null).ToArray());
         }
 
-        // Job 4
         [Fact]
         public void TableWriterFramesATable()
         {
@@ -73,7 +69,6 @@ namespace PelsaVan.Tests
             Assert.Equal(NL + "a,b" + NL + "c,d" + NL + NL, sw.ToString());
         }
 
-        // Job 5
         [Fact]
         public void WriterIsBuiltFromOptionFlags()
         {
@@ -91,7 +86,6 @@ namespace PelsaVan.Tests
             Assert.Equal("aa", File.ReadAllText(file.FullName));
         }
 
-        // Job 6
         [Fact]
         public void UtilityWritersTeeAndThrow()
         {
@@ -104,7 +98,6 @@ namespace PelsaVan.Tests
             Assert.Same(error, Assert.Throws<InvalidOperationException>(() => TextWriters.ErrorThrow.Write(error)));
         }
 
-        // Job 7
         [Fact]
         public void NumbersAreWrittenInTheGivenFormat()
         {
@@ -113,7 +106,6 @@ namespace PelsaVan.Tests
             Assert.Equal(NumberFormats.DefaultDouble.ToString(1.5), sw.ToString());
         }
 
-        // Job 8
         [Fact]
         public void TextFileAsLinesOrOneString()
         {
@@ -126,7 +118,6 @@ namespace PelsaVan.Tests
 
         public class Dto { public string Name { get; set; } public int Age { get; set; } }
 
-        // Job 9
         [Fact]
         public void BinaryAndSerializedFiles()
         {
@@ -141,7 +132,6 @@ namespace PelsaVan.Tests
             Assert.Equal(30, dto.Age);
         }
 
-        // Job 10
         [Fact]
         public void ImageFileByExtension()
         {
@@ -152,7 +142,6 @@ namespace PelsaVan.Tests
             Assert.Contains(Files.ImagesIO(), io => io.Extensions.Contains("png"));
         }
 
-        // Job 11
         [Fact]
         public void FileKindsAndDialogFilters()
         {
@@ -163,7 +152,7 @@ namespace PelsaVan.Tests
             Assert.Equal("", Files.Any().DefaultExtension);
         }
 
-        // Job 12 (the store itself; files get into it through the dialogs)
+        // The store itself; files get into it through the dialogs.
         [Fact]
         public void LastFileOfAKindIsNoneBeforeAnyChoice()
         {
@@ -174,7 +163,6 @@ namespace PelsaVan.Tests
 
         static readonly string[][] People = { new[] { "Name", "Age" }, new[] { "Ann", "30" }, new[] { "Bob", "41" } };
 
-        // Job 13
         [Fact]
         public void TableIsLoadedAsTypedRecords()
         {
@@ -203,7 +191,6 @@ namespace PelsaVan.Tests
             Assert.Equal("Ann", (string)person.Name);
         }
 
-        // Job 14
         [Fact]
         public void HeaderLayoutAndColumnTypesAreInferred()
         {
@@ -212,7 +199,6 @@ namespace PelsaVan.Tests
             Assert.Equal(typeof(string), heads.Single(h => h.Name == "Name").ValueType);
         }
 
-        // Job 15
         [Fact]
         public void ColumnsAreMappedToTypedValues()
         {
@@ -221,7 +207,6 @@ namespace PelsaVan.Tests
             Assert.Equal(42, column.ToValue(new[] { "42" }));
         }
 
-        // Job 16
         [Fact]
         public void SparseCellsMakeATextTable()
         {
@@ -249,7 +234,6 @@ namespace PelsaVan.Tests
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
-        // Job 17
         [Fact]
         public void PrimitivesAndArraysAreEncodedAsBytes()
         {
@@ -260,7 +244,6 @@ namespace PelsaVan.Tests
             Assert.Equal(new[] { 1.0, 2.5 }, bytes.GetArrayDouble());
         }
 
-        // Job 18
         [Fact]
         public void EncodingsAreFoundByTheirDisplayNames()
         {
@@ -269,7 +252,6 @@ namespace PelsaVan.Tests
             Assert.Equal(51932, TextEncorders.GetEncoding(Encoding.GetEncoding("euc-jp").Name()).CodePage);
         }
 
-        // Job 19
         [Fact]
         public void CommandLineIsSplitIntoArguments()
         {
@@ -282,7 +264,6 @@ namespace PelsaVan.Tests
             Assert.Equal(new[] { "x", "y", "z" }, TextCommandSet.FromFile(inf).ToArray());
         }
 
-        // Job 20
         [Fact]
         public void PathHelpers()
         {
@@ -299,7 +280,6 @@ namespace PelsaVan.Tests
             Assert.Equal(new byte[] { 9 }, File.ReadAllBytes(NewFile("s.bin").FullName));
         }
 
-        // Job 21
         [Fact]
         public void ApplicationFolders()
         {
@@ -307,7 +287,6 @@ namespace PelsaVan.Tests
             Assert.Equal(Files.StartUp.FullName.TrimEnd('/'), Files.Initializer.Parent.FullName.TrimEnd('/'));
         }
 
-        // Job 22
         [Fact]
         public void FileIOIsBoundToGetterAndSetter()
         {
@@ -321,7 +300,6 @@ namespace PelsaVan.Tests
 
         public class Person : DynamicCandicate<Person> { public int Age { get; set; } }
 
-        // Job 23
         [Fact]
         public void MembersAreReachedByApproximateName()
         {
@@ -331,7 +309,6 @@ namespace PelsaVan.Tests
             Assert.Equal(3, (int)person.AGE);
         }
 
-        // Job 24
         [Fact]
         public void TableBufferedInMemoryIsSaved()
         {
