@@ -32,8 +32,7 @@ namespace PelsaVan.Data
         public sealed override bool IsValid(T item, int i)
         {
             i = _relation[i];
-            var issue_0001 = _column.IsValid(item, i);
-            return issue_0001;
+            return _column.IsValid(item, i);
         }
 
         /// <summary>
@@ -62,8 +61,7 @@ namespace PelsaVan.Data
 
         public override DataColumnCore.SchemeCore GetScheme()
         {
-            var issue_0001 = new Scheme(this);
-            return issue_0001;
+            return new Scheme(this);
         }
 
         [Serializable]
@@ -94,8 +92,7 @@ namespace PelsaVan.Data
                 var column = relation.RelationTable.Columns.Select(cl => cl as DataColumnCore<T>)
                     .Where().FirstOrDefault(cl => cl.Label.Value == RelationColumn);
 
-                var issue_0004 = new DataRelationColumn<T>(relation, column);
-                return issue_0004;
+                return new DataRelationColumn<T>(relation, column);
             }
         }
     }

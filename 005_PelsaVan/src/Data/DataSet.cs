@@ -26,9 +26,8 @@ namespace PelsaVan.Data
         {
             get
             {
-                var issue_0001 = _tables.Type.IsFixedSize()
+                return _tables.Type.IsFixedSize()
                     && _tables.All(table => table.Cash().IfIs((DataTable t) => t.IsSizeFixed, true));
-                return issue_0001;
             }
             set
             {
@@ -49,14 +48,12 @@ namespace PelsaVan.Data
 
         public IEnumerable<DataTableCore> GetTables()
         {
-            var issue_0001 = Enumerable.Range(0, TableCount).Select(i => this[i]);
-            return issue_0001;
+            return Enumerable.Range(0, TableCount).Select(i => this[i]);
         }
 
         public DataTableCore GetTable(string name)
         {
-            var issue_0001 = GetTables().Where(table=>table.Name == name).FirstOrDefault();
-            return issue_0001;
+            return GetTables().Where(table=>table.Name == name).FirstOrDefault();
         }
 
         /// <summary>
@@ -85,8 +82,7 @@ namespace PelsaVan.Data
         public override string ToString()
         {
             // Produces text such as "3Tables", with no space.
-            var issue_0001 = TableCount + "Tables";
-            return issue_0001;
+            return TableCount + "Tables";
         }
     }
 }

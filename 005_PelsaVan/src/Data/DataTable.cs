@@ -80,8 +80,7 @@ namespace PelsaVan.Data
         {
             get
             {
-                var issue_0001 = _columns.Type.IsFixedSize() && _columns.All(column => column.IsSizeFixed);
-                return issue_0001;
+                return _columns.Type.IsFixedSize() && _columns.All(column => column.IsSizeFixed);
             }
             set
             {
@@ -98,8 +97,7 @@ namespace PelsaVan.Data
 
         public System.Windows.Forms.DialogResult Show(System.Windows.Forms.IWin32Window owner = null)
         {
-            var issue_0001 = WindowForms.MatrixGridView(this, true, false).ShowDialog(owner);
-            return issue_0001;
+            return WindowForms.MatrixGridView(this, true, false).ShowDialog(owner);
         }
 
         public System.IO.FileInfo Save(ColumnHeaderFormat format = null, ITextValueIO io = null, System.IO.FileInfo file = null)
@@ -136,8 +134,7 @@ namespace PelsaVan.Data
 
         public override DataTableCore.Scheme GetScheme()
         {
-            var issue_0001 = new DataTable.Scheme(this);
-            return issue_0001;
+            return new DataTable.Scheme(this);
         }
 
         [Serializable]
@@ -152,15 +149,13 @@ namespace PelsaVan.Data
             {
                 Checker.ArgumentNotNull(dataSet, 1);
 
-                var issue_0001 = new DataTable(Name, dataSet);
-                return issue_0001;
+                return new DataTable(Name, dataSet);
             }
         }
 
         public sealed override GridCollectionCore<string> ToGridCollection()
         {
-            var issue_0001 = new GridCollection(this);
-            return issue_0001;
+            return new GridCollection(this);
         }
 
         public sealed class GridCollection : Collections.Generic.GridCollection<string>
@@ -177,10 +172,8 @@ namespace PelsaVan.Data
                 var table = (column.Table as DataTable);
 
                 // New cells shown in the grid start from the setter's staged text for this column.
-                var issue_0002 = ExpandingList<string>.Create(_ => table.Setter[column.IDIndex].ValueText, column.ToConvertedList().GetBaseAsList(),
+                return ExpandingList<string>.Create(_ => table.Setter[column.IDIndex].ValueText, column.ToConvertedList().GetBaseAsList(),
                     column, Numerics.TensorTypes.VariableSize);
-
-                return issue_0002;
             }
 
             protected sealed override ExpandingList<string> MakeList(int lineIndex, IEnumerable<string> items = null)
@@ -190,8 +183,7 @@ namespace PelsaVan.Data
                 var column = _table.AddColumn(PelsaVan.Text.NumberFormatOptions.ToExcelColumnLabel(lineIndex), "");
                 if (items != null) { foreach (var pair in items.Indexed()) { column[pair.Index] = pair.Element; } }
 
-                var issue_0002 = MakeList(column);
-                return issue_0002;
+                return MakeList(column);
             }
 
             protected sealed override string MakeValue(int index)
@@ -209,21 +201,18 @@ namespace PelsaVan.Data
             {
                 // Grid editing of lines is tied to the table's size-fixed state as well as the
                 // base rule.
-                var issue_0004 = base.Addable(onColumn) && !_table.IsSizeFixed;
-                return issue_0004;
+                return base.Addable(onColumn) && !_table.IsSizeFixed;
             }
             public sealed override bool Removable(bool onColumn)
             {
-                var issue_0004 = base.Removable(onColumn) && !_table.IsSizeFixed;
-                return issue_0004;
+                return base.Removable(onColumn) && !_table.IsSizeFixed;
             }
             public sealed override bool Insertable(bool onColumn)
             {
                 // Rows cannot be inserted at a position; only columns can.
                 if(!onColumn) { return false; }
 
-                var issue_0004 = base.Insertable(onColumn) && !_table.IsSizeFixed;
-                return issue_0004;
+                return base.Insertable(onColumn) && !_table.IsSizeFixed;
             }
 
             public sealed override void Insert(int index, IEnumerable<string> newLine, bool onColumn)

@@ -58,8 +58,7 @@ namespace PelsaVan.Data
 
         public bool IsValid(T value)
         {
-            var issue_0001 = Column.IsValid(value, Record.IDIndex);
-            return issue_0001;
+            return Column.IsValid(value, Record.IDIndex);
         }
     }
 
