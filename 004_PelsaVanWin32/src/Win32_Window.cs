@@ -259,12 +259,12 @@ namespace PelsaVan.Win32
             return intval;
         }
 
-        private static int ToID(Keys key)
+        private static int ToID(Keys key, bool modifierWindows)
         {
-            // The id keeps the virtual-key code in the low byte and the Control, Shift and Alt
-            // modifier flags above it, and forces the top two bits of 16, landing in 0xC000–0xCFFF.
-            // Callers add 0x800 for the Win modifier, so each key and modifier set has its own id.
-            int intval = (int)(ToModifier(key, false) << 8 | ToUInt(key)) | 0xc000;
+            // The id keeps the virtual-key code in the low byte and the modifier flags above it,
+            // and forces the top two bits of 16, landing in 0xC000–0xCFFF, so each key and
+            // modifier set has its own id.
+            int intval = (int)(ToModifier(key, modifierWindows) << 8 | ToUInt(key)) | 0xc000;
             return intval;
         }
 
@@ -353,7 +353,7 @@ namespace PelsaVan.Win32
                 if (hotkey.IsRegisted || modifier == 0) return;
 
                 var lparam = ToKeyLParam(hotkey.Key, hotkey.WinModifier);
-                var key_ulong = ToID(hotkey.Key) | (hotkey.WinModifier ? 0x800 : 0);
+                var key_ulong = ToID(hotkey.Key, hotkey.WinModifier);
                 var key_raw = ToUInt(hotkey.Key);
 
                 var success = Mfc._RegisterHotKey(this.Handle, key_ulong, modifier, key_raw);
@@ -370,7 +370,7 @@ namespace PelsaVan.Win32
             {
                 if (hotkey == null) throw new ArgumentNullException();
 
-                var key_id = ToID(hotkey.Key) | (hotkey.WinModifier ? 0x800 : 0);
+                var key_id = ToID(hotkey.Key, hotkey.WinModifier);
 
                 var success = Mfc._UnregisterHotKey(this.Handle, key_id);
                 if (success)

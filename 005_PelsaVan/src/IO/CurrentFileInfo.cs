@@ -87,7 +87,7 @@ namespace PelsaVan.IO
 			// Keys are the kind name followed by digits only; sorting by length first gives
 			// numeric order, so Name2 comes before Name10.
 			var		files	= LoadFilePath
-										.Where(pair => pair.Value != null && pair.Key != null && pair.Key.StartsWith(kind.Name) && pair.Key.Substring(kind.Name.Length).All(char.IsDigit))
+										.Where(pair => pair.Value != null && IsLoadingKey(pair.Key, kind))
 										.SelectValues(ToLoadingFile)
 										.Where(pair => pair.Value != null)
 										.OrderBy(pair => pair.Key.Length)
@@ -103,12 +103,17 @@ namespace PelsaVan.IO
 			// Files that are null or missing are skipped before numbering, so the saved keys have
 			// no gaps. Earlier numbered keys of the kind are removed first.
 			var		paths	= files.Where(file => file != null && file.Exists).ZipKey((path, i) => i == 0 ? kind.Name : kind.Name + i);
-			foreach(var key in LoadFilePath.Keys.Where(key => key != null && key.StartsWith(kind.Name) && key.Substring(kind.Name.Length).All(char.IsDigit)).ToArray())
+			foreach(var key in LoadFilePath.Keys.Where(key => IsLoadingKey(key, kind)).ToArray())
 				LoadFilePath.Remove(key);
 			foreach(var path in paths)
 				LoadFilePath[path.Key]	= path.Value.FullName;
 		}
 
+
+		static		bool					IsLoadingKey(string key, IFileKind kind)
+		{
+			return	key != null && key.StartsWith(kind.Name) && key.Substring(kind.Name.Length).All(char.IsDigit);
+		}
 
 		static		FileInfo				Get(Dictionary<string, string> path, IFileKind kind, Func<string, FileInfo> selector)
 		{

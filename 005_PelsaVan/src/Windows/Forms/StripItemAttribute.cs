@@ -263,7 +263,7 @@ namespace PelsaVan.Windows.Forms
                 control = control ?? MakeValue<Control>(type, target, getMethod, setMethod, maker: () => new TextBox());
                 // A control already placed in another parent cannot be hosted again, so it falls
                 // through to a check item that toggles its Enabled state.
-                if (control.Parent == null || (exist is ToolStripControlHost && ReferenceEquals(((ToolStripControlHost)exist).Control, control)))
+                if (control.Parent == null || ReferenceEquals((exist as ToolStripControlHost)?.Control, control))
                 {
                     var item = exist as ToolStripControlHost;
                     if (item == null)
@@ -333,7 +333,7 @@ namespace PelsaVan.Windows.Forms
             {
                 var getter = getMethod.ToDelegate<Func<int>>(target);
                 var setter = setMethod.ToDelegate<Action<int>>(target);
-                var control = ExistNumeric(exist) ?? new NumericUpDown();
+                var control = (exist as ToolStripControlHost)?.Control as NumericUpDown ?? new NumericUpDown();
                 var strip = exist ?? (ValueExportable ? (ToolStripItem)new ToolStripControlHostExportable(control) : new ToolStripControlHost(control));
                 // The bounds are widened before Value is set, since NumericUpDown throws when the
                 // value falls outside Minimum and Maximum.
@@ -353,7 +353,7 @@ namespace PelsaVan.Windows.Forms
             if (type.Inherits(typeof(ValueWatcher<int>)))
             {
                 var watcher = MakeValue<ValueWatcher<int>>(type, target, getMethod, setMethod);
-                var control = ExistNumeric(exist) ?? new NumericUpDown();
+                var control = (exist as ToolStripControlHost)?.Control as NumericUpDown ?? new NumericUpDown();
                 var strip = exist ?? (ValueExportable ? (ToolStripItem)new ToolStripControlHostExportable(control) : new ToolStripControlHost(control));
                 control.Maximum = int.MaxValue;
                 control.Minimum = int.MinValue;
@@ -486,12 +486,6 @@ namespace PelsaVan.Windows.Forms
         private static double InheritanceLevel(Type t)
         {
             return t.InheritanceLevel();
-        }
-
-        private static NumericUpDown ExistNumeric(ToolStripItem exist)
-        {
-            var host = exist as ToolStripControlHost;
-            return host != null ? host.Control as NumericUpDown : null;
         }
 
         private static T MakeValue<T>(object target, MethodInfo getMethod, MethodInfo setMethod, Func<object> maker, T value)
