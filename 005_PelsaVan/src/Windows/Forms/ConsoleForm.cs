@@ -102,10 +102,9 @@ namespace PelsaVan.Windows.Forms
                     if (!refresh_need)
                         return;
 
+                    refresh_need = false;
                     this.Invoke(refresh_exe);
                 }
-
-                refresh_need = false;
             };
 
             // Runs on the UI thread. Refreshes at once when more than 0.3 s passed since the last
