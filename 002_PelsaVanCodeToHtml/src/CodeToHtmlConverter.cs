@@ -619,13 +619,13 @@ namespace PelsaVan.CodeToHtml
         {
             if (saveTarget == null || !saveTarget.Directory.Exists) { return; }
             // Page names are split on '-', so "A-B.html" gives the link keys "A" and "B".
-            // ToDictionary fails on a duplicate key, for example when two pages share a part of
-            // their names. Pages whose names do not start with a letter, and the target page
-            // itself, are left out.
+            // When two pages share a part of their names, the first page keeps that key. Pages
+            // whose names do not start with a letter, and the target page itself, are left out.
             var files = saveTarget.Directory
                 .GetFiles("*.html", SearchOption.TopDirectoryOnly)
                 .Where(file => file.Name.Length > 0 && char.IsLetter(file.Name[0]) && !saveTarget.PathEquals(file))
                 .SelectMany(file => { var name = file.NameWithoutExtension(FileExtensionOptions.RemoveSingle); return name.Split('-').ZipValue(_ => file); })
+                .Distinct(pair => pair.Key)
                 .ToDictionary();
 
             string link;

@@ -421,11 +421,11 @@ namespace PelsaVan
 						}
 						break;
 					case "EX":
-						// Each existing file that matches is started with the remaining arguments
-						// joined by spaces.
-						foreach (FileInfo f in dir.GetRelativeFiles(cmds.MainCommand).Where(f => f.Exists))
+						// Each existing file that matches the first argument is started with the
+						// remaining arguments joined by spaces. Without an argument nothing starts.
+						foreach (FileInfo f in dir.GetRelativeFiles(cmds.FirstArgument).Where(f => f.Exists && cmds.ArgumentsCount > 1))
 						{
-							f.ProcessStart(cmds.Arguments.ToSingleString(" "));
+							f.ProcessStart(cmds.Arguments.Skip(1).ToSingleString(" "));
 						}
 						return true;
 				}

@@ -146,7 +146,8 @@ namespace ITS
       // Each holiday is compared with the date itself and with the day before. If the day before
       // is a holiday, the date is a bridging national holiday when it falls after 1988-05-01 and
       // the next holiday in order is the day after. Otherwise it is a substitute holiday when it
-      // falls after 1973-04-01 and the day before was a Sunday. A holiday on the date itself comes
+      // falls after 1973-04-01 and the day before was a Sunday, or, from 2007, when a Sunday lies
+      // in the run of holidays that ends the day before. A holiday on the date itself comes
       // first; otherwise the first non-Weekday result wins.
       var exact = originals.FirstOrDefault( original => original.Date == date.Date );
       if( exact != null )
@@ -154,7 +155,7 @@ namespace ITS
       var holiday = originals.Select( ( original, index ) =>
                              ( original.Date == date.Date ) ? original.Type :
                              ( original.Date == date.AddDays( -1 ).Date ) ? ( date > new DateTime( 1988, 5, 1 ) && originals[( index + 1 ) % originals.Length].Date == date.AddDays( 1 ).Date ) ? JapaneseHolidayType.NationalHoliday :
-                                                                           ( date > new DateTime( 1973, 4, 1 ) && original.Date.DayOfWeek == DayOfWeek.Sunday ) ? JapaneseHolidayType.CompensatoryHoliday :
+                                                                           ( date > new DateTime( 1973, 4, 1 ) && Enumerable.Range( 0, date >= new DateTime( 2007, 1, 1 ) ? index + 1 : 1 ).TakeWhile( back => originals[index - back].Date == date.AddDays( -1 - back ).Date ).Any( back => originals[index - back].Date.DayOfWeek == DayOfWeek.Sunday ) ) ? JapaneseHolidayType.CompensatoryHoliday :
                                                                            JapaneseHolidayType.Weekday :
                                                                            JapaneseHolidayType.Weekday ).
                       FirstOrDefault( holy => holy != JapaneseHolidayType.Weekday );

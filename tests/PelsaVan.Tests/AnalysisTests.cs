@@ -129,6 +129,12 @@ namespace PelsaVan.Tests
             Assert.Equal(20.0, ((DownhillSimplexResult<double>)result).HessianDiagonalValue(1), 3);
             Assert.Equal(Math.Sqrt(0.5), result.StandardError(0), 4);
             Assert.Equal(2.0, ((DownhillSimplexResult<double>)result).HessianValue(0, 0, false), 3);
+
+            // A copy keeps the tuned settings.
+            method.ParameterLambda2 = 3;
+            var copy = (DownhillSimplexMethod<double>)method.Copy();
+            Assert.Equal(400, copy.CalculationCount);
+            Assert.Equal(3.0, copy.ParameterLambda2);
         }
 
         [Fact]
@@ -141,6 +147,11 @@ namespace PelsaVan.Tests
             var multi = new GoldenSectionMethod<double>.MultiMethod(new ScalaExpressionFunction<double>(x => (x - 2.3) * (x - 2.3)), 4) { Interval = 1, MaxCount = 200 };
             multi.Update();
             Assert.Equal(2.3, multi.MinimizeParameter, 4);
+
+            // A budget too small to give each interval a golden-search step still runs.
+            var small = new GoldenSectionMethod<double>.MultiMethod(new ScalaExpressionFunction<double>(x => (x - 2.3) * (x - 2.3)), 4) { Interval = 1, MaxCount = 6 };
+            small.Update();
+            Assert.Equal(2.0, small.MinimizeParameter, 1);
 
             var steps = new ScalaMinimizationMultiple<double>(new ScalaExpressionFunction<double>(x => (x - 3) * (x - 3))) { MaxCount = 60 };
             steps.Update();

@@ -115,6 +115,7 @@ namespace PelsaVan.Tests
             var dir = Path.Combine(NewFolder(), "html");
             var converter = Converter(VSEditorVersion.VS2012ExpressDesktop);
             converter.SaveHtmlFile(new FileInfo(Path.Combine(dir, "Foo-IBar.html")), Rtf);
+            converter.SaveHtmlFile(new FileInfo(Path.Combine(dir, "Qux-IBar.html")), RtfBaz);
             var fragment = converter.SaveHtmlFile(new FileInfo(Path.Combine(dir, "Baz.html")), RtfBaz);
             Assert.Contains("<a class=\"UserTypes\" href=\"./Foo-IBar.html\"><code class=\"UserTypes\">Foo</code></a>", fragment);
             Assert.Contains("<code class=\"UserTypes\">Baz</code>", fragment);

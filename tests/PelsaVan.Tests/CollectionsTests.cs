@@ -131,6 +131,12 @@ namespace PelsaVan.Tests
 		{
 			var list = ExpandingList<int>.Create(i => -1, new FailingOnce());
 			Assert.Equal(new[] { 0, 1, 2, 3 }, Enumerable.Range(0, 4).Select(i => list[i]));
+
+			// Built over a list as read-only, it refuses writes and leaves the list as it was.
+			var source = new List<int> { 1, 2 };
+			var fixedList = ExpandingList<int>.Create(i => -1, source, editMode: TensorTypes.Construct | TensorTypes.ReadOnly);
+			Assert.ThrowsAny<Exception>(() => fixedList[0] = 5);
+			Assert.Equal(new[] { 1, 2 }, source);
 		}
 
 		/// <summary>Yields 0..3; the first enumeration throws when it reaches 2.</summary>

@@ -75,6 +75,18 @@ namespace PelsaVan.Tests
             var seen = new List<string>();
             console.CommandPrompt((dir, commands) => { seen.Add(commands.MainCommand + ":" + commands.FirstArgument); return null; });
             Assert.Equal(new[] { "foo:bar" }, seen);
+
+            // EX starts the file that its argument names, with the arguments after it.
+            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var script = Path.Combine(dir, "run.sh");
+            File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > \"$0.out\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
+            new TestConsole("EX " + script + " hello world\nx\n").CommandPrompt();
+            for (var wait = 0; wait < 100 && !File.Exists(script + ".out"); wait++)
+                System.Threading.Thread.Sleep(50);
+            System.Threading.Thread.Sleep(100);
+            Assert.Equal("hello world\n", File.ReadAllText(script + ".out"));
         }
 
         [Fact]

@@ -302,8 +302,18 @@ namespace PelsaVan.Tests
 		{
 			using (var dialog = new DialogFormCore())
 			{
-				WhenShown(dialog, () => dialog.Close());
+				var inner = new Panel { Location = new Point(30, 20) };
+				var at = Point.Empty;
+				var expected = Point.Empty;
+				WhenShown(dialog, () =>
+				{
+					dialog.Controls.Add(inner);
+					at = inner.OnScreenPoint();
+					expected = dialog.PointToScreen(inner.Location);
+					dialog.Close();
+				});
 				dialog.ShowDialog();
+				Assert.Equal(expected, at);
 				Assert.NotNull(dialog.Icon);
 				Assert.False(dialog.ControlBox);
 				Assert.False(dialog.ShowInTaskbar);
@@ -581,6 +591,21 @@ namespace PelsaVan.Tests
 			Assert.Equal("title", view.Text);
 			Assert.True(view.SetImage(new Bitmap(32, 32)));
 			Assert.False(view.SetImage((Image)null));
+
+			// Without a caption, a click on the picture closes the view.
+			var closing = WindowForms.ImageView(image, clickClose: true);
+			var closed = 0;
+			var closedByClick = 0;
+			closing.FormClosing += (_, __) => closed++;
+			WhenShown(closing, () =>
+			{
+				typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.Invoke(Find<PictureBox>(closing, "pictureBox_main"), new object[] { EventArgs.Empty });
+				closedByClick = closed;
+				if (closed == 0) closing.Close();
+			});
+			closing.ShowDialog();
+			Assert.Equal(1, closedByClick);
 		}
 
 		[Fact]

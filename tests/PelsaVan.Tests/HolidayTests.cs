@@ -16,6 +16,7 @@ namespace PelsaVan.Tests
         [InlineData(2009, 9, 22, JapaneseHolidayType.NationalHoliday)]       // 敬老の日と秋分の日の間
         [InlineData(2008, 11, 24, JapaneseHolidayType.CompensatoryHoliday)]  // 日曜の勤労感謝の日の翌日
         [InlineData(2009, 5, 4, JapaneseHolidayType.GreeneryDay)]            // 日曜の祝日の翌日でも祝日そのもの
+        [InlineData(2009, 5, 6, JapaneseHolidayType.CompensatoryHoliday)]   // 日曜の憲法記念日に続く祝日の翌日
         [InlineData(2024, 1, 7, JapaneseHolidayType.Sunday)]
         [InlineData(2024, 1, 6, JapaneseHolidayType.HoliSaturday)]
         [InlineData(1996, 1, 13, JapaneseHolidayType.HoliSaturday)]          // 第2土曜

@@ -187,6 +187,11 @@ namespace PelsaVan.Tests
             System.Linq.Expressions.Expression<Func<double, double>> twice = v => v * 2;
             var lambda = (LambdaFormula<double, Func<double, double>>)Formulation.FromLambdaExpression((System.Linq.Expressions.LambdaExpression)twice);
             Assert.Equal(6, lambda.Function(3), 9);
+
+            // Formulas built apart from the same tree are equal and hash alike.
+            ParameterFormula<double> x2 = "x";
+            Assert.Equal(f, x2 * x2 + 1.0);
+            Assert.Contains(x2 * x2 + 1.0, new System.Collections.Generic.HashSet<Formula<double>> { f });
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace PelsaVan.Numerics
         {
             // Hashing follows the expression tree, so equal formulas must produce equal expression
             // hashes.
-            return Expression.GetHashCode();
+            return Expression2.GetHashCode(Expression);
         }
 
         public sealed override string ToString()

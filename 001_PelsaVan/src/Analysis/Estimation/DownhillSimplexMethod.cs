@@ -198,22 +198,18 @@ namespace PelsaVan.Analysis.Estimation
         _one = OperationInfo.One<T>();
         _zero = OperationInfo.Zero<T>();
 
-        // The defaults must stay consistent with the *_sub fields set below: 1-0.4=0.6 and 1-2=-1.
-        // The setters are not used here.
-        _lambda_1 = OperationInfo.ConstReal<T>(0.4);
-        _lambda_2 = OperationInfo.ConstReal<T>(2);
-
-        _lambda_1_sub = OperationInfo.ConstReal<T>(0.6);
-        _lambda_2_sub = OperationInfo.ConstReal<T>(-1);
-
-        _epsilon_mul = OperationInfo.ConstReal<T>(0.001);
-        _epsilon_add = OperationInfo.ConstReal<T>(0.001);
-
-        _calculation_count = 100;
-
-        // The defaults above are assigned before the null check and are not taken from the copy,
-        // so tuned lambda, epsilon and count values are reset to defaults in the copy.
+        // The tuned lambda, epsilon and count values are taken from the copy.
         Checker.ArgumentNotNull(copy, 1, null);
+        _lambda_1 = copy._lambda_1;
+        _lambda_2 = copy._lambda_2;
+
+        _lambda_1_sub = copy._lambda_1_sub;
+        _lambda_2_sub = copy._lambda_2_sub;
+
+        _epsilon_mul = copy._epsilon_mul;
+        _epsilon_add = copy._epsilon_add;
+
+        _calculation_count = copy._calculation_count;
 
         _x_n = copy._x_n;
         _cost_zero = copy._cost_zero;

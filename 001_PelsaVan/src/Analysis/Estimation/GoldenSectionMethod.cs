@@ -272,7 +272,7 @@ namespace PelsaVan.Analysis.Estimation
 				// Spreads the remaining evaluation budget evenly over the intervals for each
 				// golden search.
 				if (MaxCount > CountIntervals)
-					this._method.MaxCount = (this.MaxCount - CountIntervals) / CountIntervals;
+					this._method.MaxCount = Math.Max(1, (this.MaxCount - CountIntervals) / CountIntervals);
 				_calcurating_phase = -1;
 				UpdateStepSetParameter();
 			}

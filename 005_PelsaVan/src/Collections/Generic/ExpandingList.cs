@@ -30,7 +30,8 @@ namespace PelsaVan.Collections.Generic
                 {
                     // A non-null refer means the caller asked to build over the given list
                     // directly, so Simple keeps it as its overflow store instead of wrapping it.
-                    if (refer == null)
+                    // A read-only list is wrapped, so it never writes to the source.
+                    if (refer == null || @readonly)
                         return TypeInference.ReturnAs<ExpandingList<T>>(new Wrap(list, @default,
                             @readonly || list.IsReadOnly));
                     else

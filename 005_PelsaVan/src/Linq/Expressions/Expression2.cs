@@ -18,6 +18,12 @@ namespace PelsaVan.Linq.Expressions
             return Tokens.Of(x).SequenceEqual(Tokens.Of(y));
         }
 
+        /// <summary>式の構造から求めるハッシュ値を返します。構造が等しい式は同じ値になります。</summary>
+        public static int GetHashCode(Expression expression)
+        {
+            return Tokens.Of(expression).Aggregate(17, (hash, token) => unchecked(hash * 31 + (token?.GetHashCode() ?? 0)));
+        }
+
         /// <summary>式の中の引数 <paramref name="original"/> を <paramref name="dest"/> に置き換えます。型が違えば元の型へ変換します。</summary>
         public static Expression Convert(Expression expression, Expression original, Expression dest)
         {

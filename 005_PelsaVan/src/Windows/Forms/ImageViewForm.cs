@@ -96,9 +96,9 @@ namespace PelsaVan.Windows.Forms
             _binders = Files.ImagesIO().ConcatItem().Select(io => io.Bind(SetImage, () => DataImage, canSave: () => DataImage != null)).ConcatInFirst(
                 Files.MetaImage().Bind(SetImage, () => _meta, canSave: () => _meta != null));
 
-            // _label is null when text is null, so clickClose needs a caption.
+            // Without a caption the picture box takes the click.
             if (clickClose)
-                _label.Click += (_, __) => Close();
+                (_label ?? (Control)pictureBox_main).Click += (_, __) => Close();
         }
 
         public Image DataImage

@@ -57,7 +57,7 @@ namespace PelsaVan.Windows.Forms {
             // A hidden control has no on-screen rectangle, so its Location relative to its parent
             // is returned instead.
             if (control.Visible) {
-                var point = control.TopLevelControl.RectangleToScreen(control.ClientRectangle).Location;
+                var point = control.RectangleToScreen(control.ClientRectangle).Location;
                 return point;
             } else {
                 return control.Location;
