@@ -423,10 +423,11 @@ namespace PelsaVan
 					case "EX":
 						// Each existing file that matches the first argument is started with the
 						// remaining arguments joined by spaces. Without an argument nothing starts.
-						foreach (FileInfo f in dir.GetRelativeFiles(cmds.FirstArgument).Where(f => f.Exists && cmds.ArgumentsCount > 1))
-						{
-							f.ProcessStart(cmds.Arguments.Skip(1).ToSingleString(" "));
-						}
+						if (cmds.ArgumentsCount > 1)
+							foreach (FileInfo f in dir.GetRelativeFiles(cmds.FirstArgument).Where(f => f.Exists))
+							{
+								f.ProcessStart(cmds.Arguments.Skip(1).ToSingleString(" "));
+							}
 						return true;
 				}
 
