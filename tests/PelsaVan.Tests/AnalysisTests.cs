@@ -132,6 +132,9 @@ namespace PelsaVan.Tests
 
             // A copy keeps the tuned settings.
             method.ParameterLambda2 = 3;
+            // The contraction factor lies between zero and one, whatever the cost at zero (44 here).
+            method.ParameterLambda1 = 0.5;
+            Assert.Equal(0.5, method.ParameterLambda1);
             var copy = (DownhillSimplexMethod<double>)method.Copy();
             Assert.Equal(400, copy.CalculationCount);
             Assert.Equal(3.0, copy.ParameterLambda2);

@@ -236,6 +236,9 @@ namespace PelsaVan.Tests
 			table.IsSizeFixed = true;
 			Assert.True(table.IsSizeFixed);
 			Assert.ThrowsAny<InvalidOperationException>(() => table.Setter.AddToTable());
+			// Columns stay fixed once fixed, so unfixing leaves the table fixed.
+			table.IsSizeFixed = false;
+			Assert.True(table.IsSizeFixed);
 			table.Columns.GetColumn<string>("n")[0] = "z";
 			Assert.Equal("z", table.GetRecord(0)[0].ValueText);
 		}

@@ -117,6 +117,8 @@ namespace PelsaVan.Tests
         public void BlendOfManyMixesInEqualParts()
         {
             AssertRgb(85, 85, 84, new[] { Color.Red, Color.Lime, Color.Blue }.Blend());
+            // A single colour keeps its own alpha.
+            Assert.Equal(Color.FromArgb(100, 255, 0, 0), new[] { Color.FromArgb(100, 255, 0, 0) }.Blend());
         }
 
         [Fact]
@@ -405,6 +407,9 @@ namespace PelsaVan.Tests
             var hexagram = DrawingExtensions.SimplexPoints(0, 0, 2, 2, 6, 2, 0).ToArray();
             Assert.Equal(-1f, hexagram[0].Y, 4);
             Assert.Equal(1f, hexagram[3].Y, 4);
+            // Two squares: the second loop takes the four corners the first left out.
+            var octagram = DrawingExtensions.SimplexPoints(0, 0, 2, 2, 8, 2, 0).ToArray();
+            Assert.Equal(8, octagram.Select(p => new PointF((float)Math.Round(p.X, 3), (float)Math.Round(p.Y, 3))).Distinct().Count());
             Assert.Throws<ArgumentException>(() => DrawingExtensions.SimplexPoints(0, 0, 2, 2, 2, 2, 0).ToArray());
         }
 

@@ -384,6 +384,16 @@ namespace PelsaVan.Tests
 				Assert.Equal(DialogResult.OK, form.ShowDialogLocated(null, false, bounds));
 				Assert.Equal(bounds.Location, location);
 			}
+			// A form larger than the screen is placed at the working area's corner.
+			using (var form = new Form { Name = "large" })
+			{
+				var area = Screen.PrimaryScreen.WorkingArea;
+				form.Size = area.Size + new Size(100, 100);
+				var location = new Point(-1, -1);
+				WhenShown(form, () => { location = form.Location; form.DialogResult = DialogResult.OK; });
+				Assert.Equal(DialogResult.OK, form.ShowDialogLocated(null, true));
+				Assert.Equal(area.Location, location);
+			}
 			var background = new Form { Name = "background", Text = "first" };
 			var sync = background.ShowSync();
 			WaitForForm("background");

@@ -306,6 +306,16 @@ namespace PelsaVan.Tests
             Assert.Equal(new[] { "#text", "a", "root", "#document" }, root.FirstChild.FirstChild.ParentNodes().Select(n => n.Name));
             XmlChain chain = root;
             Assert.Equal("A-text", chain.ValueAs("a", ""));
+
+            // A self-closing element holds no text, read from memory or from a file; any chain hashes.
+            var empty = new XmlDocument();
+            empty.LoadXml("<r><e/><n>12</n></r>");
+            XmlChain inMemory = empty;
+            Assert.Equal(5, inMemory.ValueAs("e", 5));
+            var file = NewFile("e.xml");
+            empty.Save(file.FullName);
+            Assert.Equal(5, XmlChain.LoadDocument(file).ValueAs("e", 5));
+            Assert.Equal(6, new HashSet<XmlChain>(inMemory.GetChildNodes()).Count);
         }
     }
 }

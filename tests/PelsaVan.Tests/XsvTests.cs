@@ -104,6 +104,12 @@ namespace PelsaVan.Tests
             var sw = new StringWriter();
             TextWriters.Writer(TextWriterOptions.JoinedOther, realFormat: NumberFormats.DefaultDouble, baseWriter: sw).Write(1.5);
             Assert.Equal(NumberFormats.DefaultDouble.ToString(1.5), sw.ToString());
+            // The number flag alone gives reals the real default and integers the integer one.
+            var flagged = new StringWriter();
+            var writer = TextWriters.Writer(TextWriterOptions.JoinedOther | TextWriterOptions.FormatedNumber, baseWriter: flagged);
+            writer.Write(1.0 / 3);
+            writer.Write(7);
+            Assert.Equal(NumberFormats.DefaultFloat.ToString(1.0 / 3) + NumberFormats.DefaultInt.ToString(7L), flagged.ToString());
         }
 
         [Fact]
@@ -219,6 +225,10 @@ namespace PelsaVan.Tests
             Assert.Equal(2, text.Length);
             Assert.All(text, row => Assert.Equal(3, row.Length));
             Assert.Equal("x", text[1][2]);
+            // A list in a cell spreads over the cells to its right, and the extent takes them in.
+            var spread = new[] { new[] { 1, 2 }, new[] { 3, 4 } }.ToTextTable();
+            Assert.Equal(2, spread.ColumnCount);
+            Assert.Equal(new[] { "3", "4" }, spread.CoreText.Last());
         }
 
         sealed class ByteQueue : ISequenceSetter<byte>, ISequenceCollection<byte>
@@ -521,6 +531,12 @@ namespace PelsaVan.Tests
             writer.WriteLine(7u);
             writer.WriteLine(8ul);
             Assert.Equal(NumberFormats.DefaultInt.ToString(7L) + NL + NumberFormats.DefaultInt.ToString(8ul) + NL, sw.ToString());
+            var tw = new StringWriter();
+            var table = TextWriters.TableWriter(TextWriterOptions.JoinedOther | TextWriterOptions.Csv, intFormat: NumberFormats.DefaultInt, baseWriter: tw);
+            table.WriteLine(7u);
+            table.Write("x");
+            table.WriteLine();
+            Assert.Equal(NumberFormats.DefaultInt.ToString(7L) + NL + "x" + NL, tw.ToString());
         }
 
         [Fact]

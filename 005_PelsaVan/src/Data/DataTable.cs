@@ -90,8 +90,9 @@ namespace PelsaVan.Data
                 // value goes.
                 if (!_columns.Type.IsFixedSize()) { _columns = _columns.CashAndFixSize(); }
                 foreach (var column in _columns) { column.IsSizeFixed = value; }
-                // Propagates to the owning set so its aggregate flag stays consistent.
-                DataSet.IsSizeFixed = value;
+                // Propagates the state the table now has to the owning set, so its aggregate flag
+                // stays consistent; columns stay fixed once fixed, so unfixing leaves it true.
+                DataSet.IsSizeFixed = IsSizeFixed;
             }
         }
 

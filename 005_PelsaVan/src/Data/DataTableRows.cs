@@ -157,10 +157,10 @@ namespace PelsaVan.Data {
 
 				var item = src[i];
 				var dest = GetItemCore (i);
-				// When there is no adapter, or a direct set fails, the value is copied as text
-				// instead.
-				if (dest == null || dest.SetItemCore (item) == false)
-					GetItemCore (i).ValueText = item.ValueText;
+				// When a direct set fails, the value is copied as text instead; a column without
+				// an adapter is skipped.
+				if (dest != null && dest.SetItemCore (item) == false)
+					dest.ValueText = item.ValueText;
 			}
 		}
 

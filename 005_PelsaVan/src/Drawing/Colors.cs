@@ -392,11 +392,11 @@ namespace PelsaVan.Drawing
             // The array is split in half recursively over the half-open range from start to end,
             // and the halves are combined weighted by the sum of the alphas each holds, so a half
             // of two colours weighs twice one of one. When only one element remains, mid equals
-            // start and the colour is blended with itself.
+            // start and that colour is returned as it is.
             var mid = (startIndex + endIndex) >> 1;
             if (mid == startIndex)
             {
-                var cc = Blend(colors[startIndex], colors[endIndex - 1]);
+                var cc = colors[startIndex];
                 return cc;
             }
             var all = colors.Skip(startIndex).Take(endIndex - startIndex).Sum(c => c.A);

@@ -356,15 +356,17 @@ namespace PelsaVan.Drawing
     {
       phase += -Math.PI / 2;
       var current_phase = phase;
+      var restart = 0;
 
       for( var i = 0; i < simplex; i++ )
       {
-        // When rotation and simplex share a factor, the path returns to the start early. Here the
-        // phase is advanced by 2*PI*i/simplex so each new loop begins on fresh vertices. Example:
-        // simplex 6, rotation 2 gives indices 0 and 3 as restarts, yielding two interleaved
-        // triangles.
+        // When rotation and simplex share a factor, the path returns to the start early. Here each
+        // new loop begins one vertex before the one the last loop ended on, which no loop has
+        // visited yet. Example: simplex 6, rotation 2 gives indices 0 and 3 as restarts, yielding
+        // two interleaved triangles, the second from 180 degrees after the first ends at 240;
+        // simplex 8, rotation 2 gives two squares, the second from 225 degrees.
         if( rotation * i % simplex == 0 )
-          current_phase = phase + 2 * Math.PI * i / simplex;
+          current_phase = phase - 2 * Math.PI * ( rotation + 1 ) * restart++ / simplex;
 
         var rad = 2 * Math.PI * rotation * i / simplex + current_phase;
         yield return new PointF( (float)Math.Cos( rad ), (float)Math.Sin( rad ) );

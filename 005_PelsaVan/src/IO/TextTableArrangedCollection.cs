@@ -30,9 +30,8 @@ namespace PelsaVan.IO
             }
             set
             {
-                // Bounds grow from the index passed in, not from the cells a sequence value fills,
-                // so a list or nested table written here can reach past the extent that
-                // RecordCount and ColumnCount report.
+                // Bounds grow from the index passed in, and the maxima also from each cell that a
+                // list or nested table written here fills.
                 _max1record = Math.Max(index.I + 1, _max1record);
                 _min_record = Math.Min(index.I, _min_record);
                 _max1column = Math.Max(index.J + 1, _max1column);
@@ -55,6 +54,8 @@ namespace PelsaVan.IO
                             foreach (var p in origin)
                             {
                                 _core[i] = p;
+                                _max1record = Math.Max(i.I + 1, _max1record);
+                                _max1column = Math.Max(i.J + 1, _max1column);
                                 i = i.Offset(0, 1);
                             }
                             // Each inner sequence fills one record starting at the original
@@ -70,6 +71,7 @@ namespace PelsaVan.IO
                         foreach (var p in list)
                         {
                             _core[index] = p;
+                            _max1column = Math.Max(index.J + 1, _max1column);
                             index = index.Offset(0, 1);
                         }
                     }

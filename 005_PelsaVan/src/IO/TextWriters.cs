@@ -248,10 +248,11 @@ namespace PelsaVan.IO
 			// formatting layer is added.
 			if ((options & FormatMask) != 0 || intFormat != null || realFormat != null)
 			{
-				// intFormat is resolved first, so without the Hex flag it may take realFormat.
-				// realFormat, resolved next, can in turn fall back to that intFormat.
+				// Without the Hex flag intFormat may take the realFormat passed in, and without the
+				// Exp flag realFormat may take the intFormat passed in; else each has its default.
+				var intFormatPassed = intFormat;
 				intFormat = intFormat ?? ((options & TextWriterOptions.FormatedNumberHex) == 0 ? realFormat ?? NumberFormats.DefaultInt : NumberFormats.DefaultLong);
-				realFormat = realFormat ?? ((options & TextWriterOptions.FormatedNumberExp) == 0 ? intFormat ?? NumberFormats.DefaultFloat : NumberFormats.DefaultDouble);
+				realFormat = realFormat ?? ((options & TextWriterOptions.FormatedNumberExp) == 0 ? intFormatPassed ?? NumberFormats.DefaultFloat : NumberFormats.DefaultDouble);
 
 				if (valueLength > 0 || alignment != null)
 				{

@@ -196,14 +196,14 @@ namespace PelsaVan.Xml
 			var sb = new StringBuilder();
 			var start = false;
 
-			// Collects the text of every child element called name, in order; with no match the
-			// empty string is converted, which may give default.
+			// Collects the text of every child element called name, in order; a self-closing one
+			// holds none. With no match the empty string is converted, which may give default.
 			foreach (var node in this.GetChildNodes())
 			{
 				switch (node.NodeType)
 				{
 					case XmlNodeType.Element:
-						if (node.Name == name) start = true;
+						if (node.Name == name) start = !node.IsEmptyElement;
 						break;
 					case XmlNodeType.Text:
 						if (start) sb.Append(node.Value);
@@ -258,11 +258,10 @@ namespace PelsaVan.Xml
 
 		public sealed override int GetHashCode()
 		{
-			// Value, ValueType and the name parts are used without null checks, so a null Value or
-			// ValueType throws here.
+			// An element has no Value or ValueType; a missing one adds nothing to the code.
 			var code = this.Name.GetHashCode() ^ this.NodeType.GetHashCode()
 					^ this.LocalName.GetHashCode() ^ this.NamespaceURI.GetHashCode() ^ this.Prefix.GetHashCode()
-					^ this.ValueType.GetHashCode() ^ this.Value.GetHashCode();
+					^ (this.ValueType == null ? 0 : this.ValueType.GetHashCode()) ^ (this.Value == null ? 0 : this.Value.GetHashCode());
 
 			return code;
 		}

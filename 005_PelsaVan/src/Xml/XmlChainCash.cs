@@ -61,6 +61,8 @@ namespace PelsaVan.Xml
 		/// <summary>
 		/// Names such as #text and #comment are empty, as a reader reports them.
 		/// </summary>
+		public sealed override bool IsEmptyElement { get { return !_end && _owner is XmlElement && ((XmlElement)_owner).IsEmpty; } }
+
 		public sealed override string LocalName { get { return _owner.LocalName.StartsWith("#") ? "" : _owner.LocalName; } }
 
 		public sealed override string Name { get { return _owner.Name.StartsWith("#") ? "" : _owner.Name; } }

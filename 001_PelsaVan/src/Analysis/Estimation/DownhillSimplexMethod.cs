@@ -67,10 +67,10 @@ namespace PelsaVan.Analysis.Estimation
         get { return _lambda_1; }
         set
         {
-            // Only values strictly between the cost at the zero vector and one are accepted;
-            // anything else is dropped silently and the old value stays. The paired _sub value is
-            // recomputed on every accepted change.
-            if (_t_comparer.Compare(_cost_zero, value) < 0 && _t_comparer.Compare(value, _one) < 0)
+            // Only values strictly between zero and one are accepted; anything else is dropped
+            // silently and the old value stays. The paired _sub value is recomputed on every
+            // accepted change.
+            if (_t_comparer.Compare(_zero, value) < 0 && _t_comparer.Compare(value, _one) < 0)
             {
                 _lambda_1 = value;
                 _lambda_1_sub = _sub(_one, _lambda_1);
@@ -104,9 +104,8 @@ namespace PelsaVan.Analysis.Estimation
         get { return _epsilon_mul; }
         set
         {
-            // The lower bound is the cost at the zero vector, not zero, so the accepted range
-            // depends on the model function.
-            if (_t_comparer.Compare(_cost_zero, value) < 0 && _t_comparer.Compare(value, _one) < 0)
+            // Only values strictly between zero and one are accepted.
+            if (_t_comparer.Compare(_zero, value) < 0 && _t_comparer.Compare(value, _one) < 0)
             {
                 _epsilon_mul = value;
             }
@@ -121,7 +120,7 @@ namespace PelsaVan.Analysis.Estimation
         get { return _epsilon_add; }
         set
         {
-            if (_t_comparer.Compare(_cost_zero, value) < 0 && _t_comparer.Compare(value, _one) < 0)
+            if (_t_comparer.Compare(_zero, value) < 0 && _t_comparer.Compare(value, _one) < 0)
             {
                 _epsilon_add = value;
             }
@@ -256,8 +255,7 @@ namespace PelsaVan.Analysis.Estimation
         _x_n = OperationInfo.ConstInt<T>(function.Dim);
 
         _new = new DownhillSimplexVector<T>(function);
-        // The cost at the all-zero parameter vector is evaluated once and kept as the lower bound
-        // for the lambda1 and epsilon setters.
+        // The cost at the all-zero parameter vector is evaluated once and kept as CostZero.
         _new.Function.Assign(_zero.Cash().Repeat(function.Dim).ToVectorCopy());
         _new.UadateValue();
         _cost_zero = _new.Cost;

@@ -46,18 +46,19 @@ namespace PelsaVan.Windows.Forms
                 if (random)
                 {
                     // Each screen is picked with a chance proportional to its free area, which is
-                    // the working area minus the form's size. A random offset inside that free
-                    // area then keeps the form within the working area.
+                    // the working area minus the form's size, at least 0 each way. A random offset
+                    // inside that free area then keeps the form within the working area, or at its
+                    // top left corner when the form is larger.
                     Random rand = new Random();
                     var screens = Screen.AllScreens;
                     int r = rand.Next(screens.Select(scr =>
                     {
-                            var s = scr.WorkingArea.Size - form.Size;
+                            var s = new Size(Math.Max(0, scr.WorkingArea.Width - form.Width), Math.Max(0, scr.WorkingArea.Height - form.Height));
                         return s.Width*s.Height;
                     }).Sum());
                     foreach (var screen in Screen.AllScreens)
                     {
-                        var s = screen.WorkingArea.Size- form.Size;
+                        var s = new Size(Math.Max(0, screen.WorkingArea.Width - form.Width), Math.Max(0, screen.WorkingArea.Height - form.Height));
                         // r counts down, and the first screen that brings it to zero or below gets
                         // the form. For example, with free areas of 500000 and 20000, a value of
                         // 500001 falls to the second screen.
