@@ -51,14 +51,15 @@ namespace PelsaVan.Windows.Forms
                     // top left corner when the form is larger.
                     Random rand = new Random();
                     var screens = Screen.AllScreens;
+                    Func<Screen, Size> free = scr => new Size(Math.Max(0, scr.WorkingArea.Width - form.Width), Math.Max(0, scr.WorkingArea.Height - form.Height));
                     int r = rand.Next(screens.Select(scr =>
                     {
-                            var s = new Size(Math.Max(0, scr.WorkingArea.Width - form.Width), Math.Max(0, scr.WorkingArea.Height - form.Height));
+                            var s = free(scr);
                         return s.Width*s.Height;
                     }).Sum());
                     foreach (var screen in Screen.AllScreens)
                     {
-                        var s = new Size(Math.Max(0, screen.WorkingArea.Width - form.Width), Math.Max(0, screen.WorkingArea.Height - form.Height));
+                        var s = free(screen);
                         // r counts down, and the first screen that brings it to zero or below gets
                         // the form. For example, with free areas of 500000 and 20000, a value of
                         // 500001 falls to the second screen.
